@@ -1,0 +1,148 @@
+using ReactiveUI;
+using System;
+using System.Linq;
+using Nonlinear.Atlanta.Extensions;
+using System.Reactive.Linq;
+
+namespace Nonlinear.Controls.Wizard
+{
+    /// <summary>
+    /// Keeps a back-stack of visited pages so Back returns along the path actually taken, not a
+    /// fixed page order.
+    /// </summary>
+    public sealed class WizardNavigationViewModel : ReactiveObject
+    {
+        private IWizardPageViewModel currentPage;
+        private ReactiveCommand<object> finish;
+        private string finishText = "Finish";
+        private string cancelText = "Cancel";
+        private readonly ReactiveCommand<object> cancel;
+        private readonly ReactiveCommand<object> moveToNext;
+        private readonly ReactiveCommand<object> moveBack;
+        private readonly ReactiveList<IWizardPageViewModel> previousPages;
+        private readonly ObservableAsPropertyHelper<bool> isAtLastPage;
+
+        public WizardNavigationViewModel(IWizardPageViewModel startingPage)
+        {
+            this.previousPages = new ReactiveList<IWizardPageViewModel>();
+            // CountChanged fires only on changes, so StartWith(false) disables Back before the
+            // first page is pushed.
+            IObservable<bool> hasValidPreviousPagesHistory = this.previousPages.CountChanged.Select(count => count > 0).StartWith(false);
+            this.isAtLastPage = this.WhenAnyValue(me => me.CurrentPage.IsLastPage).StartWith(false).ToProperty(this, me => me.IsAtLastPage);
+
+            IObservable<bool> canMoveToNextPage = this.WhenAnyValue(me => me.CurrentPage.CanMoveToNextPage);
+
+            this.cancel =  ReactiveCommand.Create();
+
+            // Finish needs both the last page and that page's own permission to move on; a
+            // non-last page always yields false.
+            this.finish = ReactiveCommand.Create(Observable.CombineLatest(this.WhenAnyValue(me => me.IsAtLastPage), canMoveToNextPage, (last, canFinish) => last ? canFinish : false));
+
+            this.moveToNext = ReactiveCommand.Create(canMoveToNextPage);
+
+            this.moveToNext.SubscribeChecked(_ =>
+            {
+                // Push before switching so Back can restore this page; the stack grows by one per
+                // Next.
+                this.previousPages.Add(this.CurrentPage);
+                this.CurrentPage = this.CurrentPage.NextPage;
+            });
+
+            this.moveBack = ReactiveCommand.Create(hasValidPreviousPagesHistory);
+
+            this.moveBack.SubscribeChecked(_ =>
+            {
+                // Read the top before removing it; Back's can-execute keeps this from running on
+                // an empty stack.
+                IWizardPageViewModel previousPage = this.previousPages.Last();
+                this.previousPages.RemoveAt(this.previousPages.Count - 1);
+                this.CurrentPage = previousPage;
+            });
+
+            // Set last so the WhenAnyValue chains above see the starting page as a change and
+            // compute initial state.
+            this.CurrentPage = startingPage;
+        }
+
+        public IWizardPageViewModel CurrentPage
+        {
+            get
+            {
+                return this.currentPage;
+            }
+            private set
+            {
+                this.RaiseAndSetIfChanged(ref this.currentPage, value);
+            }
+        }
+
+        public ReactiveCommand<object> MoveToNext
+        {
+            get
+            {
+                return this.moveToNext;
+            }
+        }
+
+        public ReactiveCommand<object> MoveBack
+        {
+            get
+            {
+                return this.moveBack;
+            }
+        }
+
+        public ReactiveCommand<object> Finish
+        {
+            get
+            {
+                return finish;
+            }
+            // Replacing the command drops the can-execute rule built in the constructor.
+            set
+            {
+                this.RaiseAndSetIfChanged(ref this.finish, value);
+            }
+        }
+
+        public string FinishText
+        {
+            get
+            {
+                return this.finishText;
+            }
+            set
+            {
+                this.RaiseAndSetIfChanged(ref finishText, value);
+            }
+        }
+
+        public ReactiveCommand<object> Cancel
+        {
+            get
+            {
+                return this.cancel;
+            }
+        }
+
+        public string CancelText
+        {
+            get
+            {
+                return this.cancelText;
+            }
+            set
+            {
+                this.RaiseAndSetIfChanged(ref cancelText, value);
+            }
+        }
+
+        public bool IsAtLastPage
+        {
+            get
+            {
+                return this.isAtLastPage.Value;
+            }
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Globalization;
+using Nonlinear.Atlanta.Utilities;
+using Talrelor.Uep;
+using System.Linq;
+
+namespace UnifiReader
+{
+    public static class ResultExtensions
+    {
+        public const string ReplicateNumberFieldName = "replicateNumber";
+        public const string LockMassChannelName = "LockMassRefenceTableChannel";
+
+        public static string NameWithReplicateNumber(this IResult result)
+        {
+            var name = result.Name;
+            var replicateNumber = result.ReplicateNumber();
+            // For example, name "A" with replicate 2 gives "A [2]". Without a parseable replicate,
+            // only the sanitised name is returned.
+            return ValidFileNameGenerator.GenerateValidFileName(replicateNumber.HasValue ? string.Format(CultureInfo.InvariantCulture, "{0} [{1}]", name, replicateNumber) : name);
+        }
+
+        public static int? ReplicateNumber(this IResult result)
+        {
+            string replicateNumberString;
+            if (!result.SampleFields.TryGetValue(ReplicateNumberFieldName, out replicateNumberString))
+                return null;
+
+            int replicateNumber;
+            return int.TryParse(replicateNumberString, out replicateNumber) ? replicateNumber : (int?)null;
+        }
+
+        /// <summary>
+        /// True only when a lock-mass MS/MS channel, an unlock-mass or DDA MS/MS channel, and at
+        /// least one peptide intensity or StdE channel are all present.
+        /// </summary>
+        public static bool HasPeptide3dResults(this IResult result)
+        {
+            IChannel lockMasslJect = null, unlockMasslJect = null, lockLockMassCorrectedPeptide = null, unlockLockMassCorrectedPeptide = null;
+            foreach (var channel in result.Channels)
+            {
+                // Matched MS/MS channels skip the peptide checks via continue. If several match,
+                // the last one wins.
+                if ((channel.AcquisitionType == AcquisitionType.MsE) || (channel.AcquisitionType == AcquisitionType.CoMet))
+                {
+                    if (channel.DataType == DataType.MsMsMass)
+                    {
+                        lockMasslJect = channel;
+                        continue;
+                    }
+                }
+
+                if ((channel.AcquisitionType == AcquisitionType.UnlockMassMsE) || (channel.AcquisitionType == AcquisitionType.Dda))
+                {
+                    if (channel.DataType == DataType.MsMsMass)
+                    {
+                        unlockMasslJect = channel;
+                        continue;
+                    }
+                }
+
+                if (channel.DataType == DataType.PeptideIntensity)
+                    lockLockMassCorrectedPeptide = channel;
+                else if (channel.DataType == DataType.PeptideStdE)
+                    unlockLockMassCorrectedPeptide = channel;
+            }
+
+            return unlockMasslJect != null && lockMasslJect != null && (unlockLockMassCorrectedPeptide != null || lockLockMassCorrectedPeptide != null);
+        }
+
+        public static bool IsLockMassCorrected(this IResult result)
+        {
+            // Lock-mass correction is detected only from the presence of the named reference
+            // channel.
+            return (from channel in result.Channels where channel.ChannelName == LockMassChannelName select channel).Any();
+        }
+    }
+}

@@ -1,0 +1,171 @@
+namespace Talrelor.Uep.MSDataAccess.MZML
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Text;
+    using System.Xml;
+    using Talrelor.Uep.Common.ExceptionHandling;
+    using ExceptionHandling;
+
+    /// <summary>
+    /// This class allows the data contained in an XML document to be accessed in a polling fashion. The starting parse point
+    /// is determined by the offset parameter in the parse method. This class expects an xml formatted stream.
+    /// </summary>
+    public class SAXParser
+    {
+        /// <summary>
+        /// Newline used for build output.
+        /// </summary>
+        protected static string LineEnd = "\n";
+
+        /// <summary>
+        /// Defined for the stack.
+        /// </summary>
+        protected Stack stack = new Stack();
+
+        /// <summary>
+        /// Defined for the data length.
+        /// </summary>
+        protected StringBuilder elementData = new StringBuilder();
+
+        /// <summary>
+        /// Defined for the data length.
+        /// </summary>
+        protected StringBuilder cData = new StringBuilder();
+
+        /// <summary>
+        /// An object used to hold errors interfaces
+        /// </summary>
+        private IErrorHandler errorHandler = null;
+
+        /// <summary>
+        /// Default ctor for derived classes.
+        /// </summary>
+        public SAXParser()
+        {
+            stack = new Stack();
+            elementData = new StringBuilder();
+            cData = new StringBuilder();
+        }
+
+        /// <summary>
+        /// Parse XmlReader reader. 
+        /// </summary>
+        /// <param name="reader">An XmlReader for an XML file.</param>
+        /// <param name="handler">A DefaultHandler containing the specifics of the parse.</param>
+        public void Parse(XmlTextReader reader, DefaultHandler handler)
+        {
+            Stack atts = new Stack();
+            Locator locator = new Locator();
+
+            try
+            {
+                // Attributes in the XML namespace-declaration namespace are routed to
+                // StartPrefixMapping and kept out of the element's attribute list.
+                Object nsDecl = reader.NameTable.Add("http://www.w3.org/2000/xmlns/");
+
+                handler.StartDocument();
+                while (reader.Read())
+                {
+                    String nsURI = null;
+                    locator.LineNumber = reader.LineNumber;
+                    locator.ColumnNumber = reader.LinePosition;
+                    switch (reader.NodeType)
+                    {
+                        case XmlNodeType.Element:
+                            // A null marker separates this element's prefix declarations on the
+                            // stack; the stack is never popped here.
+                            atts.Push(null);
+
+                            Attributes _atts = new Attributes();
+                            while (reader.MoveToNextAttribute())
+                            {
+                                if (reader.NamespaceURI.Equals(nsDecl))
+                                {
+                                    nsURI = "";
+                                    if (reader.Prefix == "xmlns")
+                                        nsURI = reader.LocalName;
+                                    atts.Push(nsURI);
+                                    handler.StartPrefixMapping(nsURI, reader.Value);
+                                }
+                                else
+                                {
+                                    _atts.Add(new SaxAttribute(reader.Name, reader.NamespaceURI, reader.Value));
+                                }
+                            }
+                            // The reader must return to the element node so its names and
+                            // IsEmptyElement describe the element, not the last attribute.
+                            reader.MoveToElement();
+                            handler.StartElement(reader.NamespaceURI, reader.LocalName, reader.Name, _atts.TrimArray());
+                            // An empty element gets no EndElement node from the reader, so its end
+                            // is reported here to keep start and end calls paired.
+                            if (reader.IsEmptyElement)
+                            {
+                                handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
+
+                            }
+                            break;
+                        case XmlNodeType.EndElement:
+                            handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
+                            break;
+
+                        case XmlNodeType.Text:
+                            handler.Characters(reader.Value.ToCharArray(), 0, reader.Value.Length);
+                            break;
+
+
+                        case XmlNodeType.ProcessingInstruction:
+                            handler.ProcessingInstruction(reader.Name, reader.Value);
+                            break;
+
+                        case XmlNodeType.Whitespace:
+                            // Only the first character of the whitespace is reported.
+                            handler.IgnorableWhitespace(reader.Value.ToCharArray(), 0, 1);
+                            break;
+
+                        case XmlNodeType.Entity:
+                            handler.SkippedEntity(reader.Name);
+                            break;
+
+                        case XmlNodeType.CDATA:
+                            // CDATA content is passed on only to lexical handlers, wrapped in
+                            // start and end calls so the handler can rebuild the section.
+                            if (handler is ILexicalHandler)
+                            {
+                                ILexicalHandler h = (ILexicalHandler)handler;
+                                h.StartCDATA();
+                                handler.Characters(reader.Value.ToCharArray(), 0, reader.Value.Length);
+                                h.EndCDATA();
+                            }
+                            break;
+                    }
+                }
+
+                handler.EndDocument();
+
+            }
+            catch (Exception e)
+            {
+                // The error handler receives the wrapped exception with the reader's line number,
+                // while the original exception is what propagates.
+                SAXParseException se = new SAXParseException(e.Message, e);
+                se.LineNumber = reader.LineNumber.ToString();
+                se.SystemID = "";
+                if (errorHandler != null)
+                {
+                    errorHandler.Error(se);
+                }
+
+                // Rethrowing with "throw e" resets the stack trace of the original exception.
+                throw e;
+            }
+            finally
+            {
+                // The reader is always closed, whether parsing finishes, stops early or fails.
+                if (reader.ReadState != ReadState.Closed)
+                    reader.Close();
+            }
+        }
+    }
+}
