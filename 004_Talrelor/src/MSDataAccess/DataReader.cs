@@ -128,6 +128,22 @@ namespace Talrelor.MSDataAccess
             return this;
         }
         /// <summary>
+        /// Takes ownership of a reader opened elsewhere and sets it up as OpenFileReader does.
+        /// </summary>
+        protected IMSChannelReader Open(IntPtr reader)
+        {
+            this._reader = reader;
+            if (Status == 0)
+            {
+                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
+                int blockSize = 1;
+                HPReaderImport.GetBlockSize(this._reader, &blockSize);
+                this.isIMS = blockSize > 1;
+            }
+            return this;
+        }
+
+        /// <summary>
         /// This method returns the scan size.
         /// </summary>        
         public int GetScanSize(int whichScan, int whichDrift, bool zeroPad)

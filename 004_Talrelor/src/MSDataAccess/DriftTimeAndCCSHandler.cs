@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using Talrelor.MSDataAccess.Interfaces;
-using Talrelor.Informatics.Interfaceimport.Interfaces;
 
 namespace Talrelor.MSDataAccess
 {

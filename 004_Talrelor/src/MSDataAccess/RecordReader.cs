@@ -190,7 +190,7 @@ namespace Talrelor.MSDataAccess
         public bool[] ReadFieldBool(string fieldName)
         {
             FieldInfo info = null;
-            if (ContainsKey(fieldName) && (info = this[fieldName]).Type == "boolean")
+            if (ContainsKey(fieldName) && (info = this[fieldName]).Type == "bool")
             {
                 return FieldReader.ReadFieldB(recordBytes, info.Offset, recordSize, recordCount);
             }

@@ -10,6 +10,8 @@ namespace Talrelor.Uep.MSDataAccess
     using System.Xml;
     using System.Xml.Linq;
     using System.Xml.Schema;
+    using Talrelor.MSDataAccess;
+    using FieldInfo = Talrelor.MSDataAccess.FieldInfo;
 
     #endregion
 

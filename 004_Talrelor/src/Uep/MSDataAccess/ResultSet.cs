@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Talrelor.Uep.MSDataAccess
+{
+    /// <summary>
+    /// A top-level item of a package, holding its results.
+    /// </summary>
+    internal class ResultSet : IResultSet
+    {
+        public string Name { get; set; }
+
+        public Guid Id { get; set; }
+
+        public List<IResult> Results { get; set; }
+    }
+}
