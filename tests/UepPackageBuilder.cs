@@ -98,6 +98,38 @@ namespace Tests
             return new XElement(Udf + "stream", new XAttribute("location", N(location)), name == null ? null : new XAttribute("name", name), fields);
         }
 
+        /// <summary>
+        /// Writes a scanning channel's header and data streams in the native stand-in's format
+        /// (stubs/HPReader): per scan its time, set mass and the points of each drift bin, every
+        /// scan with the same number of bins. Returns the header stream element.
+        /// </summary>
+        public XElement ScanStreams((double Rt, double SetMass, (double Mass, double Intensity)[][] Bins)[] scans, string settings = "")
+        {
+            var header = new BinaryWriter(new MemoryStream());
+            var data = new BinaryWriter(new MemoryStream());
+            int bins = scans.Length == 0 ? 1 : scans[0].Bins.Length;
+            header.Write(scans.Length);
+            header.Write(bins);
+            foreach (var scan in scans)
+            {
+                header.Write(scan.Rt);
+                header.Write(scan.SetMass);
+            }
+            foreach (var bin in scans.SelectMany(scan => scan.Bins))
+            {
+                header.Write(bin.Length);
+                foreach (var point in bin)
+                {
+                    data.Write(point.Mass);
+                    data.Write(point.Intensity);
+                }
+            }
+            header.Write(settings.Length);
+            header.Write(Encoding.ASCII.GetBytes(settings));
+            return StreamElement("MSScanningStream", Stream(((MemoryStream)header.BaseStream).ToArray()), new XAttribute("blockRecordCount", bins),
+                DataStream(Stream(((MemoryStream)data.BaseStream).ToArray())));
+        }
+
         public static XElement Field(string name, string dataType) { return new XElement(Udf + name, new XAttribute("dataType", dataType)); }
 
         public string Save(string path)

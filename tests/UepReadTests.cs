@@ -14,7 +14,7 @@ namespace Tests
 {
     public class UepReadTests
     {
-        static string TempPath() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".uep"); }
+        internal static string TempPath() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".uep"); }
 
         /// <summary>
         /// One result set with results "Run A" (MS, IMS and an MSe binning record channel) and

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using Talrelor.MSDataAccess;
+using Talrelor.Uep;
+using Xunit;
+using static Tests.UepPackageBuilder;
+
+namespace Tests
+{
+    /// <summary>Channel scans and drift/CCS calibration (S2, S3) through the native stand-in.</summary>
+    public class ChannelScanTests
+    {
+        const string Settings = "{\"DriftCalibration\":{\"a_max\":1.5,\"pusherInterval\":0.069,\"edc\":1.57,\"reducedCollisionCrossSection\":[100.0,120.0,150.0,190.0]}}";
+        static readonly (double, double)[] Empty = new (double, double)[0];
+        // Three scans of one bin, the second without points.
+        static readonly (double, double, (double, double)[][])[] MsScans =
+        {
+            (0.5, 0, new[] { new[] { (100.5, 10.0), (200.25, 30.0) } }),
+            (1.0, 0, new[] { Empty }),
+            (1.5, 0, new[] { new[] { (300.75, 5.0) } })
+        };
+        // Two scans of three drift bins.
+        static readonly (double, double, (double, double)[][])[] ImsScans =
+        {
+            (0.6, 400.5, new[] { new[] { (101.0, 1.0) }, Empty, new[] { (102.0, 2.0), (103.0, 3.0) } }),
+            (1.2, 500.5, new[] { Empty, new[] { (104.0, 4.0) }, new[] { (105.0, 5.0) } })
+        };
+
+        static IReader Build(out IChannel ms, out IChannel ims)
+        {
+            var b = new UepPackageBuilder();
+            b.Result(b.ResultSet("Study"), "Run", null,
+                Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", b.ScanStreams(MsScans)),
+                Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED", b.ScanStreams(ImsScans, Settings)));
+            IReader reader = Factory.CreateUepReader(b.Save(UepReadTests.TempPath()));
+            var channels = reader.ReadResultSets()[0].Results[0].Channels;
+            ms = channels[0];
+            ims = channels[1];
+            return reader;
+        }
+
+        static (double, double)[] Points(double[] masses, double[] intensities) { return masses.Zip(intensities, (m, i) => (m, i)).ToArray(); }
+
+        [Fact]
+        public void ChannelReaderGivesTheWrittenScans()
+        {
+            IReader reader = Build(out var ms, out var ims);
+            using (var r = reader.CreateAccurateMassChannelReader(ms))
+            {
+                Assert.Equal(MsScans.Select(s => s.Item1), r.GetRTs());
+                for (int scan = 0; scan < MsScans.Length; scan++)
+                {
+                    double[] masses = null, intensities = null;
+                    r.GetScan(scan, ref masses, ref intensities);
+                    Assert.Equal(MsScans[scan].Item3[0], Points(masses, intensities));
+                }
+                Assert.Equal(new[] { 40.0, 0, 5 }, r.GetScanStatsField("TIC"));
+            }
+            using (var r = reader.CreateAccurateMassChannelReader(ims))
+            {
+                Assert.Equal(ImsScans.Select(s => s.Item1), r.GetRTs());
+                Assert.Equal(ImsScans.Select(s => s.Item2), r.GetSetMasses());
+                for (int scan = 0; scan < ImsScans.Length; scan++)
+                {
+                    for (int bin = 0; bin < 3; bin++)
+                    {
+                        double[] masses = null, intensities = null;
+                        r.GetScan(scan, bin, ref masses, ref intensities);
+                        Assert.Equal(ImsScans[scan].Item3[bin], Points(masses, intensities));
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void UnknownChannelOrSectionIsReported()
+        {
+            IReader reader = Build(out var ms, out _);
+            ms.GetType().GetProperty("Id").SetValue(ms, Guid.NewGuid());
+            Assert.Throws<ChannelNotFoundException>(() => reader.CreateAccurateMassChannelReader(ms));
+            ms.GetType().GetProperty("SectionId").SetValue(ms, Guid.NewGuid());
+            Assert.Throws<ChannelParseException>(() => reader.CreateAccurateMassChannelReader(ms));
+        }
+
+        static void Near(double[] expected, double[] actual)
+        {
+            Assert.Equal(expected.Select(v => Math.Round(v, 9)), actual.Select(v => Math.Round(v, 9)));
+        }
+
+        [Fact]
+        public void CalibrationSettingsRoundTripAndConversionsInvert()
+        {
+            IReader reader = Build(out _, out var ims);
+            string settings;
+            using (var r = reader.CreateAccurateMassChannelReader(ims))
+            using (var fromChannel = r.CreateDriftTimeAndCCSHandler())
+            {
+                settings = fromChannel.GetDriftAndCCSCalibrationSettings().Trim('\0');
+            }
+            Assert.Equal(Settings, settings);
+
+            using (var h = Factory.CreateDriftTimeAndCCSHandler(settings))
+            {
+                double[] bins = { 1.5, 2, 3 }, mz = { 500, 600, 700 }, rts = { 1, 1, 1 };
+                int[] charges = { 1, 2, 3 };
+                double[] times = h.RawDriftBinToRawDriftTime(bins);
+                Near(bins.Select(b => b * 0.069).ToArray(), times);
+                Near(bins, h.RawDriftTimeToRawDriftBin(times));
+                double[] aligned = h.RawDriftBinToAlignedDriftTime(bins, mz);
+                Near(times.Select((t, i) => t - 1.57 * Math.Sqrt(mz[i]) / 1000).ToArray(), aligned);
+                Near(aligned, h.RawDriftTimeAlignedDriftTime(times, mz));
+                Near(bins, h.AlignedDriftTimeToRawDriftBin(aligned, mz));
+                Near(times, h.AlignedDriftTimeToRawDriftTime(aligned, mz));
+                double[] reduced = h.RawDriftBinToReducedCCS(bins, mz, rts);
+                Assert.All(reduced, v => Assert.InRange(v, 100, 190));
+                Near(bins, h.ReducedCCSToRawDriftBin(reduced, mz, rts));
+                Near(reduced, h.CCSToReducedCCS(h.ReducedCCSToCCS(reduced, mz, charges), mz, charges));
+            }
+        }
+    }
+}
