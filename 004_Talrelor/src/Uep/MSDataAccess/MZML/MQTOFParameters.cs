@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Text;
 using System.Runtime.Serialization;
-using Talrelor.FileBased.HDDALToolKit;
 
 namespace Talrelor.Uep.MSDataAccess.MZML
 {

@@ -8,9 +8,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Xml;
-    using Talrelor.Uep.Common.ExceptionHandling;
     using Talrelor.Uep.MSDataAccess.Utils;
-    using ExceptionHandling;
 
     /// <summary>
     /// This is the superclass for xml parsers for processed mass spectra data files having either a '.pep3d.xml' or a '.polypep3d.xml' extension.

@@ -202,14 +202,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append(" COMBINE METHOD\" value=\"");
             switch (parameters.CombineMethod)
             {
-                case CombineParameters.CombineMethods.ALL_DATA_POINTS:
+                case CombineParameters.COMBINE_ALL:
                     sb.Append("All");
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
                 // AUTO_SELECT is the only method that writes the three intensity and mass
                 // thresholds; other methods omit them entirely.
-                case CombineParameters.CombineMethods.AUTO_SELECT:
+                case CombineParameters.COMBINE_AUTO:
                     sb.Append("Auto-select");
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
@@ -233,14 +233,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
-                case CombineParameters.CombineMethods.CENTERED:
+                case CombineParameters.COMBINE_CENTERED:
                     sb.Append("Centered");
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
                 // USER_INPUT writes the first and last scan numbers as separate lines after the
                 // method line.
-                case CombineParameters.CombineMethods.USER_INPUT:
+                case CombineParameters.COMBINE_USER_SELECT:
                     sb.Append("User-input");
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
@@ -408,13 +408,13 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // Percentage. These two elements end in " />" with a space, unlike the other lines.
             switch (parameters.ThresholdType)
             {
-                case CalibrateParameters.ThresholdTypes.COUNTS:
+                case CalibrateParameters.THRESHOLD_TYPE_COUNTS:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" CALIBRATE THRESHOLD_TYPE\" value=\"Counts\" />");
                     sb.Append(Tag.LINE_RETURN);
                     break;
-                case CalibrateParameters.ThresholdTypes.INTENSITY_PERCENT:
+                case CalibrateParameters.THRESHOLD_TYPE_PERCENTAGE:
                 default:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
@@ -561,33 +561,33 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // unknown method writes no METHOD line.
             switch (deisotopingMethod)
             {
-                case DeisotopeParameters.DeisotopingType.NONE:
+                case ProcessingParameters.DEISO_NONE:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" DEISOTOPE METHOD\" value=\"None\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
-                case DeisotopeParameters.DeisotopingType.TRANSFORM:
+                case ProcessingParameters.DEISO_TRANSFORM:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" DEISOTOPE METHOD\" value=\"Transform\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
-                case DeisotopeParameters.DeisotopingType.MAXENT3:
+                case ProcessingParameters.DEISO_MAXENT3:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" DEISOTOPE METHOD\" value=\"MaxEnt3\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     sb.Append(Convert(level, maxEnt3Params));
                     break;
-                case DeisotopeParameters.DeisotopingType.BayesSpray:
+                case ProcessingParameters.DEISO_BAYESSPRAY:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" DEISOTOPE METHOD\" value=\"BayesSpray\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     sb.Append(Convert(level, bayesSprayParams));
                     break;
-                case DeisotopeParameters.DeisotopingType.MAXENTLITE:
+                case ProcessingParameters.DEISO_MAXENT_LITE:
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" DEISOTOPE METHOD\" value=\"MaxentLite\"/>");

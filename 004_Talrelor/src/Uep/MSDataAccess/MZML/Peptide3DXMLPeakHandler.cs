@@ -7,8 +7,6 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Xml;
-    using Talrelor.Uep.Common.ExceptionHandling;
-    using ExceptionHandling;
 
     /// <summary>
     /// This is the xml parser for processed mass spectra data files having a '.pep3d.xml' extension.

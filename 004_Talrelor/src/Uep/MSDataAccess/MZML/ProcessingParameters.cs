@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
-using Talrelor.MassLynx.MassSpecDataCore;
 
 namespace Talrelor.Uep.MSDataAccess.MZML
 { 

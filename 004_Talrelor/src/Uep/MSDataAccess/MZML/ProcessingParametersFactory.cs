@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Talrelor.Uep.MSDataAccess.Utils;
 
 namespace Talrelor.Uep.MSDataAccess.MZML
 {

@@ -5,8 +5,6 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     using System.Collections.Generic;
     using System.Text;
     using System.Xml;
-    using Talrelor.Uep.Common.ExceptionHandling;
-    using ExceptionHandling;
 
     /// <summary>
     /// This class allows the data contained in an XML document to be accessed in a polling fashion. The starting parse point
@@ -58,6 +56,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             Stack atts = new Stack();
             Locator locator = new Locator();
+            errorHandler = handler;
 
             try
             {
