@@ -1,0 +1,109 @@
+using System.IO;
+using System.Xml;
+using Talrelor.Uep.MSDataAccess.MZML;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Mass-spectrum XML parsing (S5) and processing parameters (S6).
+    /// </summary>
+    public class MzmlTests
+    {
+        private const string SurveyParameters =
+            "<PROCESSING_PARAMETERS INSTRUMENT_MODE=\"Maldi-MS\" TITLE=\"Survey\" PROCESSING_PARAMETERS_TEMPLATE_ID=\"t1\">" +
+            "<LEVEL FRAGMENTATION_LEVEL=\"0\">" +
+            "<CALIBRATE LOCK_MASS_EXT=\"785.8426\" TOLERANCE=\"0.25\" LOCKSPRAY_AVG_SCANS=\"3\"/>" +
+            "<COMBINE METHOD=\"User-input\"><USER_INPUT FIRST=\"5\" LAST=\"9\"/></COMBINE>" +
+            "<DEISOTOPE METHOD=\"MaxentLite\"><MAXENT_LITE MAX_NO_OF_CHARGES=\"4\" MIN_CHARGES_REPORT=\"1\" THRESHOLD=\"2.5\">" +
+            "<BACKGROUND_SUBTRACT TYPE=\"Adaptive\" BELOW_CURVE=\"35\" POLYNOMIAL_ORDER=\"2\"/></MAXENT_LITE></DEISOTOPE>" +
+            "<MASS_MEASURE><PEAK_DETECTION><SMOOTH METHOD=\"Mean\" NUMBER=\"2\" WINDOW=\"3\"/>" +
+            "<CENTROID CENTROID_TOP=\"80\" MIN_PEAK_WIDTH=\"4\"/></PEAK_DETECTION></MASS_MEASURE>" +
+            "</LEVEL></PROCESSING_PARAMETERS>";
+
+        private static Spectra Parse(string xml, System.Func<Spectra, MassSpectrumXMLHandler> handler)
+        {
+            var spectra = new Spectra();
+            new SAXParser().Parse(new XmlTextReader(new StringReader(xml)), handler(spectra));
+            return spectra;
+        }
+
+        [Fact]
+        public void SpectraImpHandlerBuildsPrecursorAndDaughterSpectraWithParameters()
+        {
+            var spectra = Parse(
+                "<MASS_SPECTRUM MS_DATA_NAME=\"run1.raw\" TYPE=\"MSMS\">" + SurveyParameters +
+                "<FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
+                "<FIELD POSITION=\"3\" NAME=\"LE_ID\"/><FIELD POSITION=\"4\" NAME=\"Charge\"/></FORMAT>" +
+                "<FORMAT FRAGMENTATION_LEVEL=\"1\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
+                "<FIELD POSITION=\"3\" NAME=\"HE_ID\"/></FORMAT>" +
+                "<DATA CORRECTED=\"true\">\n500.25 1000 1 2\n600.5 2000 2 1\n</DATA>" +
+                "<FRAGMENTATION PRECURSOR_INDEX=\"2\">\n200.1 50 1\n300.2 70 2\n</FRAGMENTATION></MASS_SPECTRUM>",
+                s => new SpectraImpPeakHandler(s));
+
+            Assert.Equal("run1", spectra.GetFilename());
+            Assert.True(spectra.IsMSMS());
+            Assert.True(spectra.LockMassCorrected);
+            Assert.Equal(2, spectra.PrecursorSpectrum.NumberOfPeaks);
+            Assert.Equal(2.0, spectra.PrecursorSpectrum.GetPeatAtIndex(1).Charge);
+            var daughter = spectra.GetDaughterSpectrum(2);
+            Assert.Equal(600.5, daughter.ParentPeak.Mass);
+            Assert.Equal(new[] { 50.0, 70.0 }, new[] { daughter.GetPeatAtIndex(1).Intensity, daughter.GetPeatAtIndex(2).Intensity });
+            var parameters = Assert.IsType<MSParameters>(spectra.ProcessingParameters);
+            Assert.Equal(9, parameters.CombineParameters.EndScan);
+        }
+
+        [Fact]
+        public void Peptide3DHandlerLinksProductPeaksThroughPrecursorBins()
+        {
+            var spectra = Parse(
+                "<MASS_SPECTRUM TYPE=\"Electrospray-Shotgun\">" +
+                "<FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Z\"/>" +
+                "<FIELD POSITION=\"3\" NAME=\"LE_ID\"/></FORMAT>" +
+                "<FORMAT FRAGMENTATION_LEVEL=\"1\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"HE_ID\"/></FORMAT>" +
+                "<DATA>\n1000.5 2 7\n</DATA><HE_DATA>\n300.1 1\n400.2 2\n500.3 3\n</HE_DATA>" +
+                "<PRECURSOR_PRODUCT_BINS><PRECURSOR_BIN LE_ID=\"7\" HE_ID=\"1,3\"/></PRECURSOR_PRODUCT_BINS></MASS_SPECTRUM>",
+                s => new Peptide3DXMLPeakHandler(s));
+
+            Assert.True(spectra.IsMSe());
+            var daughter = spectra.GetDaughterSpectrum(7);
+            Assert.Equal(2.0, daughter.ParentPeak.Charge);
+            Assert.Equal(new[] { 300.1, 500.3 }, new[] { daughter.GetPeatAtIndex(1).Mass, daughter.GetPeatAtIndex(3).Mass });
+            Assert.Null(daughter.GetPeatAtIndex(2));
+        }
+
+        [Fact]
+        public void MalformedDocumentIsReportedThroughTheHandlerWithItsLine()
+        {
+            var e = Assert.Throws<SAXParseException>(() => Parse(
+                "<MASS_SPECTRUM TYPE=\"MSMS\">\n<FORMAT FRAGMENTATION_LEVEL=\"0\">\n</MASS_SPECTRUM>",
+                s => new SpectraImpPeakHandler(s)));
+            Assert.IsType<XmlException>(e.InnerException);
+            Assert.Equal("3", e.getLineNumber());
+        }
+
+        [Fact]
+        public void ParsedParametersSurviveDataContractRoundTripAndReachMzML()
+        {
+            var parameters = Assert.IsType<MSParameters>(ProcessingParametersFactory.ParseProcXML(SurveyParameters));
+            Assert.Equal("Maldi-MS", parameters.InstrumentMode);
+            Assert.Equal("t1", parameters.Id);
+            Assert.Equal(ProcessingParameters.DEISO_MAXENT_LITE, parameters.DeisoMethod);
+            Assert.Equal(2.5, parameters.MaxEntLiteParameters.Threshold);
+            Assert.Equal(SubtractParameters.SubtractType.ADAPTIVE, parameters.MaxEntLiteParameters.SubtractParameters.SubType);
+            Assert.Equal(785.8426, parameters.CalibrateParameters.ExtLockMass);
+
+            string mzml = parameters.GetSurveyMzML();
+            Assert.Contains("<userParam name=\"Level 0 USER_INPUT FIRST\" value=\"5\"/>", mzml);
+            Assert.Contains("<userParam name=\"Level 0 MAXENT_LITE THRESHOLD\" value=\"2.5\"/>", mzml);
+            Assert.Contains("<userParam name=\"Level 0 BACKGROUND_SUBTRACT TYPE\" value=\"Adaptive\"/>", mzml);
+            Assert.Contains("<userParam name=\"Level 0 SMOOTH METHOD\" value=\"Mean\"/>", mzml);
+            Assert.Contains("<userParam name=\"Level 0 CALIBRATE LOCK_MASS_EXT\" value=\"785.8426\"/>", mzml);
+
+            var copy = MSParameters.FromXml(parameters.ToXml());
+            Assert.Equal("t1", copy.Id);
+            Assert.Equal("Maldi-MS", copy.InstrumentMode);
+            Assert.Equal(mzml, copy.GetSurveyMzML());
+        }
+    }
+}
