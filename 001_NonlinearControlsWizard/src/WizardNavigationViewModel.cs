@@ -1,5 +1,7 @@
 using ReactiveUI;
 using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using Nonlinear.Atlanta.Extensions;
 using System.Reactive.Linq;
@@ -13,32 +15,32 @@ namespace Nonlinear.Controls.Wizard
     public sealed class WizardNavigationViewModel : ReactiveObject
     {
         private IWizardPageViewModel currentPage;
-        private ReactiveCommand<object> finish;
+        private ReactiveCommand<object, object> finish;
         private string finishText = "Finish";
         private string cancelText = "Cancel";
-        private readonly ReactiveCommand<object> cancel;
-        private readonly ReactiveCommand<object> moveToNext;
-        private readonly ReactiveCommand<object> moveBack;
-        private readonly ReactiveList<IWizardPageViewModel> previousPages;
+        private readonly ReactiveCommand<object, object> cancel;
+        private readonly ReactiveCommand<object, object> moveToNext;
+        private readonly ReactiveCommand<object, object> moveBack;
+        private readonly ObservableCollection<IWizardPageViewModel> previousPages;
         private readonly ObservableAsPropertyHelper<bool> isAtLastPage;
 
         public WizardNavigationViewModel(IWizardPageViewModel startingPage)
         {
-            this.previousPages = new ReactiveList<IWizardPageViewModel>();
-            // CountChanged fires only on changes, so StartWith(false) disables Back before the
+            this.previousPages = new ObservableCollection<IWizardPageViewModel>();
+            // CollectionChanged fires only on changes, so StartWith(false) disables Back before the
             // first page is pushed.
-            IObservable<bool> hasValidPreviousPagesHistory = this.previousPages.CountChanged.Select(count => count > 0).StartWith(false);
+            IObservable<bool> hasValidPreviousPagesHistory = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(h => this.previousPages.CollectionChanged += h, h => this.previousPages.CollectionChanged -= h).Select(_ => this.previousPages.Count > 0).StartWith(false);
             this.isAtLastPage = this.WhenAnyValue(me => me.CurrentPage.IsLastPage).StartWith(false).ToProperty(this, me => me.IsAtLastPage);
 
             IObservable<bool> canMoveToNextPage = this.WhenAnyValue(me => me.CurrentPage.CanMoveToNextPage);
 
-            this.cancel =  ReactiveCommand.Create();
+            this.cancel =  ReactiveCommand.Create<object, object>(p => p);
 
             // Finish needs both the last page and that page's own permission to move on; a
             // non-last page always yields false.
-            this.finish = ReactiveCommand.Create(Observable.CombineLatest(this.WhenAnyValue(me => me.IsAtLastPage), canMoveToNextPage, (last, canFinish) => last ? canFinish : false));
+            this.finish = ReactiveCommand.Create<object, object>(p => p, Observable.CombineLatest(this.WhenAnyValue(me => me.IsAtLastPage), canMoveToNextPage, (last, canFinish) => last ? canFinish : false));
 
-            this.moveToNext = ReactiveCommand.Create(canMoveToNextPage);
+            this.moveToNext = ReactiveCommand.Create<object, object>(p => p, canMoveToNextPage);
 
             this.moveToNext.SubscribeChecked(_ =>
             {
@@ -48,7 +50,7 @@ namespace Nonlinear.Controls.Wizard
                 this.CurrentPage = this.CurrentPage.NextPage;
             });
 
-            this.moveBack = ReactiveCommand.Create(hasValidPreviousPagesHistory);
+            this.moveBack = ReactiveCommand.Create<object, object>(p => p, hasValidPreviousPagesHistory);
 
             this.moveBack.SubscribeChecked(_ =>
             {
@@ -76,7 +78,7 @@ namespace Nonlinear.Controls.Wizard
             }
         }
 
-        public ReactiveCommand<object> MoveToNext
+        public ReactiveCommand<object, object> MoveToNext
         {
             get
             {
@@ -84,7 +86,7 @@ namespace Nonlinear.Controls.Wizard
             }
         }
 
-        public ReactiveCommand<object> MoveBack
+        public ReactiveCommand<object, object> MoveBack
         {
             get
             {
@@ -92,7 +94,7 @@ namespace Nonlinear.Controls.Wizard
             }
         }
 
-        public ReactiveCommand<object> Finish
+        public ReactiveCommand<object, object> Finish
         {
             get
             {
@@ -117,7 +119,7 @@ namespace Nonlinear.Controls.Wizard
             }
         }
 
-        public ReactiveCommand<object> Cancel
+        public ReactiveCommand<object, object> Cancel
         {
             get
             {

@@ -30,37 +30,37 @@ namespace UnifiReader
         }
 
         /// <summary>
-        /// True only when a lock-mass MS/MS channel, an unlock-mass or DDA MS/MS channel, and at
-        /// least one peptide intensity or StdE channel are all present.
+        /// True only when a low-energy isotope peak channel, a trap isotope peak channel, and at
+        /// least one MSe binning or MS/MS set-mass channel are all present.
         /// </summary>
         public static bool HasPeptide3dResults(this IResult result)
         {
             IChannel lockMasslJect = null, unlockMasslJect = null, lockLockMassCorrectedPeptide = null, unlockLockMassCorrectedPeptide = null;
             foreach (var channel in result.Channels)
             {
-                // Matched MS/MS channels skip the peptide checks via continue. If several match,
+                // Matched isotope peak channels skip the other checks via continue. If several match,
                 // the last one wins.
-                if ((channel.AcquisitionType == AcquisitionType.MsE) || (channel.AcquisitionType == AcquisitionType.CoMet))
+                if ((channel.AcquisitionType == AcquisitionType.MSE_LOW) || (channel.AcquisitionType == AcquisitionType.MS))
                 {
-                    if (channel.DataType == DataType.MsMsMass)
+                    if (channel.DataType == DataType.ISOTOPE3D_PEAKS)
                     {
                         lockMasslJect = channel;
                         continue;
                     }
                 }
 
-                if ((channel.AcquisitionType == AcquisitionType.UnlockMassMsE) || (channel.AcquisitionType == AcquisitionType.Dda))
+                if ((channel.AcquisitionType == AcquisitionType.UNSPECIFIED) || (channel.AcquisitionType == AcquisitionType.MSMS))
                 {
-                    if (channel.DataType == DataType.MsMsMass)
+                    if (channel.DataType == DataType.ISOTOPE3D_PEAKS)
                     {
                         unlockMasslJect = channel;
                         continue;
                     }
                 }
 
-                if (channel.DataType == DataType.PeptideIntensity)
+                if (channel.DataType == DataType.MSE_BINNING)
                     lockLockMassCorrectedPeptide = channel;
-                else if (channel.DataType == DataType.PeptideStdE)
+                else if (channel.DataType == DataType.MSMS_SETMASSES)
                     unlockLockMassCorrectedPeptide = channel;
             }
 

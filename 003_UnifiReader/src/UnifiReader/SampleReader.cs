@@ -53,7 +53,7 @@ namespace UnifiReader
                 IsMseData = result.IsMSe(),
                 IsDdaData = result.IsDDA(),
                 HasPeptide3DResults = result.HasPeptide3dResults(),
-                HasDriftTime = result.Channels.Any(c => c.DataType == Talrelor.Uep.DataType.IMSData),
+                HasDriftTime = result.Channels.Any(c => c.DataType == Talrelor.Uep.DataType.MS_4D),
                 HasLockMassCorrectionData = result.IsLockMassCorrected(),
                 SampleFields = result.SampleFields
             };

@@ -36,8 +36,8 @@ namespace UnifiReader
         private FileInfo unifiExportPackageFileInfo;
         private readonly IEnumerable<Inline> noLockMassCorrectionDataError;
         private readonly IEnumerable<Inline> partialLockMassCorrectionDataWarning;
-        private readonly ReactiveCommand<object> browseForUnifiExportPackageCommand;
-        private readonly ReactiveCommand<object> reportProblemCommand;
+        private readonly ReactiveCommand<object, object> browseForUnifiExportPackageCommand;
+        private readonly ReactiveCommand<object, object> reportProblemCommand;
         private readonly Func<IResult, bool> hasPeptide3DResults;
         private readonly IAssessIdentificationReadiness idReadinessAssessor;
         private readonly ObservableAsPropertyHelper<int> sampleCount;
@@ -160,13 +160,13 @@ namespace UnifiReader
 
             this.isLastPage = this.WhenAny(me => me.Samples.ShouldImportAllSamples, x => x.Value).ToProperty(this, me => me.IsLastPage);
 
-            this.browseForUnifiExportPackageCommand = ReactiveCommand.Create(
+            this.browseForUnifiExportPackageCommand = ReactiveCommand.Create<object, object>(p => p,
                 Observable.Return(true),
                 Scheduler.Immediate);
 
             this.browseForUnifiExportPackageCommand.SubscribeChecked(_ => BrowseForUnifiExportPackage());
 
-            this.reportProblemCommand = ReactiveCommand.Create(
+            this.reportProblemCommand = ReactiveCommand.Create<object, object>(p => p,
                 Observable.Return(true),
                 Scheduler.Immediate);
 

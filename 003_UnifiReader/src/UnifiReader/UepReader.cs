@@ -87,17 +87,17 @@ namespace UnifiReader
             {
                 var scanDescription = new MSScanDescription
                 {
-                    EnergyLevel = (channel.GetEnergyLevel() == AcquisitionEnergy.NoFunctionDefined || channel.AcquisitionType == AcquisitionType.MS) ? EnergyLevel.Low : EnergyLevel.High,
+                    EnergyLevel = (channel.GetEnergyLevel() == AcquisitionEnergy.LOW || channel.AcquisitionType == AcquisitionType.MS) ? EnergyLevel.Low : EnergyLevel.High,
                     ScanNumber = rtOrderedReader.CurrentIdx,
                     PrecursorMz = rtOrderedReader.SetMass,
-                    IonizationPolarity = channel.MSMode == Talrelor.Uep.AcquisitionMode.ES_POSITIVE ? Polarity.Positive : Polarity.Negative
+                    IonizationPolarity = channel.MSMode == Talrelor.Uep.AcquisitionMode.POS ? Polarity.Positive : Polarity.Negative
                 };
                 // Integer division truncates toward zero, so scan 3 of 7 reports 42; any index
                 // past the last scan is capped at 100 rather than exceeding it.
                 scanDescription.PercentComplete = scanDescription.ScanNumber <= rtOrderedReader.TotalScans - 1 ? (scanDescription.PercentComplete = (scanDescription.ScanNumber * 100 / rtOrderedReader.TotalScans)) : 100;
                 scanDescription.RetentionTime = TimeSpan.FromMinutes(time);
                 // IMS channels are read as 200 drift bins, other channels as a single bin.
-                retval = ReadMsScan(scanDescription, channelReader, scan, channel.DataType == Talrelor.Uep.DataType.IMSData ? DriftTimeBins : TofBins);
+                retval = ReadMsScan(scanDescription, channelReader, scan, channel.DataType == Talrelor.Uep.DataType.MS_4D ? DriftTimeBins : TofBins);
                 // The filter strength is computed from the finished scan, so it has to follow
                 // ReadMsScan.
                 retval.FilterStrengthMultiplier = filterStrengths.ScanFilterStrength(retval);

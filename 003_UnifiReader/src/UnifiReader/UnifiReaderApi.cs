@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Nonlinear.RawDataReader.Interfaces;
 using UnifiRawDataReader;
+using Talrelor.Uep;
 using IFileInfo = Nonlinear.Rothbury.Core.IFileInfo;
 using IWin32Window = System.Windows.Forms.IWin32Window;
 using UnifiReader.Properties;

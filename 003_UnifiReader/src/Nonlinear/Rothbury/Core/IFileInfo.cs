@@ -1,0 +1,11 @@
+namespace Nonlinear.Rothbury.Core
+{
+  using System.IO;
+
+  public interface IFileInfo
+  {
+    string FullName { get; }
+
+    Stream Create();
+  }
+}

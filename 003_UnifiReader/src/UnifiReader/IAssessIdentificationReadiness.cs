@@ -1,0 +1,9 @@
+using UnifiRawDataReader;
+
+namespace UnifiReader
+{
+    public interface IAssessIdentificationReadiness
+    {
+        IdentificationReadiness GetIdentificationReadiness(FragmentationMethod fragmentationMethod, bool hasDataBeenProcessed);
+    }
+}

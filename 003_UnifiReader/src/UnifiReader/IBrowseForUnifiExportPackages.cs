@@ -1,0 +1,9 @@
+namespace UnifiReader
+{
+    public interface IBrowseForUnifiExportPackages
+    {
+        bool? ShowDialog();
+
+        string FileName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace UnifiReader
+{
+    public interface ILaunchUnifiFaqs
+    {
+        void ExplainHowToFixUnprocessedMseData();
+
+        void LearnMoreAboutMissingLockMassCorrectionDataUnifi();
+    }
+}

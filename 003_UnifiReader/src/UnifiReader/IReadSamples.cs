@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace UnifiReader
+{
+    public interface IReadSamples
+    {
+        IEnumerable<ISampleAndResultSet> CreateSamples(string uepFile);
+    }
+}
