@@ -10,7 +10,7 @@ namespace Nonlinear.Atlanta.Extensions
     /// </summary>
     public static void Navigate(this Uri address)
     {
-      Process.Start(new ProcessStartInfo(address.AbsoluteUri) { UseShellExecute = true });
+      Process.Start(address.AbsoluteUri);
     }
   }
 }
