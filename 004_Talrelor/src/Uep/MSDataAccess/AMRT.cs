@@ -67,6 +67,15 @@ namespace Talrelor.Uep.MSDataAccess
         }
 
         /// <summary>
+        /// Names of the experimental functions a fragmentation mode is held under; EF1 is the
+        /// collision induced one.
+        /// </summary>
+        public static class ExperimentalFunction
+        {
+            public const FragmentationModes EF1 = FragmentationModes.CollisionInducedDissociation;
+        }
+
+        /// <summary>
         /// Compares clusters pairwise by position, so the same clusters in a different order are
         /// unequal. The loop runs over the other list's count: this list must be non-null and hold
         /// at least that many entries, or indexing throws. An empty other list always returns true.
@@ -350,5 +359,39 @@ namespace Talrelor.Uep.MSDataAccess
             }
             return true;
         }
+    }
+
+    /// <summary>
+    /// One isotope peak of a charge cluster: the peak itself, with its charge, isotope id and
+    /// number, and its corrected intensity.
+    /// </summary>
+    public class IsotopeWrapper
+    {
+        public MassPeak peakProperties;
+        public int charge;
+        public uint isotopeID;
+        public int isotopeNumber;
+        public double intenCorrected;
+
+        /// <summary>
+        /// Exact comparison of the scalars, then of the peaks; both peaks must be non-null.
+        /// </summary>
+        public bool Compare(IsotopeWrapper other)
+        {
+            return this.charge == other.charge
+                && this.isotopeID == other.isotopeID
+                && this.isotopeNumber == other.isotopeNumber
+                && this.intenCorrected == other.intenCorrected
+                && this.peakProperties.Compare(other.peakProperties);
+        }
+    }
+
+    /// <summary>
+    /// A precursor AMRT with the product AMRTs binned to it.
+    /// </summary>
+    public class PrecursorProducts
+    {
+        public AMRT Precursor;
+        public AMRT[] Products;
     }
 }

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 using Talrelor.Utilities;
 
-using Talrelor.Uep.MSDataAccess.BinaryFormat;
+using static Talrelor.Uep.MSDataAccess.BinaryFormat;
 
 namespace Talrelor.Uep.MSDataAccess
 {

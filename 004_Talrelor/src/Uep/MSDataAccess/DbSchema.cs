@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Talrelor.Uep.MSDataAccess.BinaryFormat;
+using static Talrelor.Uep.MSDataAccess.BinaryFormat;
 using DanGo.Collections;
 
 namespace Talrelor.Uep.MSDataAccess

@@ -35,7 +35,7 @@ namespace Talrelor.Uep.MSDataAccess
                 // Each channel lands in at most one slot; the else-if order matters because an
                 // ISOTOPE3D_PEAKS channel is taken as trap or low before the data type checks
                 // below are tried.
-                if ((r.Channels[i].AcquisitionType == AcquisitionType.UNKNOWN || r.Channels[i].AcquisitionType == AcquisitionType.MSMS) && r.Channels[i].DataType == DataType.ISOTOPE3D_PEAKS)
+                if ((r.Channels[i].AcquisitionType == AcquisitionType.UNSPECIFIED || r.Channels[i].AcquisitionType == AcquisitionType.MSMS) && r.Channels[i].DataType == DataType.ISOTOPE3D_PEAKS)
                 {
                     channelTrap = r.Channels[i];
                 }

@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using BinaryFormat;
+using static Talrelor.Uep.MSDataAccess.BinaryFormat;
 
 namespace Talrelor.Uep.MSDataAccess.Schema
 {
