@@ -213,7 +213,7 @@ namespace Talrelor.Uep.MSDataAccess
                 // Low energy PLG peaks are keyed by MassPeakID so a set mass's precursor ids can
                 // be looked up directly.
                 ionDictionary = GetMassPeaks(lePLGChannel, false, false, true, ref doRTCorrection).Aggregate(ionDictionary,
-                    (dic, p) => dic.AddItem(p.MassPeakID, p));
+                    (dic, p) => dic.AddToDictionary(p.MassPeakID, p));
 
                 var prevAmrts = AMRTHandler.GetAMRTsFromChannel((RecordReader)leAMRTModel.ChannelReader);
                 foreach (var amrt in prevAmrts)
