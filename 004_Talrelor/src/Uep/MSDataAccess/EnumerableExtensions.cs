@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Talrelor.Uep.MSDataAccess.Extensions
+{
+    internal static class EnumerableExtensions
+    {
+        /// <summary>
+        /// Runs the action on each item in turn.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
+    }
+}
