@@ -64,23 +64,26 @@ namespace Tests
             return container.GetExportedValue<ICoMetMultiBinRawSampleReader>();
         }
 
-        Dictionary<string, UnifiRawDataReader.IUepSample> Samples()
-        {
-            return ((UnifiReaderApi)plugin).CreateSamples(Package).ToDictionary(s => s.Sample.Name, s => s.Sample);
-        }
+        /// <summary>P1 is no member of the host contract: the plug-in's own class offers it.</summary>
+        List<ISampleAndResultSet> CreateSamples() { return ((UnifiReaderApi)plugin).CreateSamples(Package).ToList(); }
+
+        Dictionary<string, UnifiRawDataReader.IUepSample> Samples() { return CreateSamples().ToDictionary(s => s.Sample.Name, s => s.Sample); }
 
         [Fact]
         public void P1_CreateSamplesListsEveryRun()
         {
-            var samples = ((UnifiReaderApi)plugin).CreateSamples(Package).ToList();
+            var samples = CreateSamples();
             Assert.Equal(new[] { "Run A [2]", "Run B", "Run C" }, samples.Select(s => s.Sample.Name));
             Assert.All(samples, s => Assert.Equal("Study", s.OriginatingResultSet.Name));
             var a = samples[0].Sample;
-            Assert.Equal(new object[] { "Run A", 2, Path.GetFullPath(Package), 8, "A" },
-                new object[] { a.InjectionName, a.ReplicateNumber, a.FileName, a.FileNameTag.Length, a.SampleFields["sampleName"] });
             var parameters = new SampleParameters(a.Parameters);
             Assert.Equal("Run A [2]", parameters.SampleNameWithReplicateNumber);
             Assert.Equal(a.SampleFields["injectionId"], parameters.SampleId.ToString("N"));
+            // The tag folds the id's 16 bytes into four by XOR, the highest byte first.
+            byte[] id = parameters.SampleId.ToByteArray();
+            string tag = string.Concat(new[] { 3, 2, 1, 0 }.Select(i => (id[i] ^ id[i + 4] ^ id[i + 8] ^ id[i + 12]).ToString("X2")));
+            Assert.Equal(new object[] { "Run A", 2, Path.GetFullPath(Package), tag, "A" },
+                new object[] { a.InjectionName, a.ReplicateNumber, a.FileName, a.FileNameTag, a.SampleFields["sampleName"] });
             Assert.Equal(new[] { "True False False True", "False False True False", "False True False False" },
                 samples.Select(s => string.Join(" ", s.Sample.IsMseData, s.Sample.IsDdaData, s.Sample.HasDriftTime, s.Sample.HasLockMassCorrectionData)));
             Assert.True(samples[1].Sample.IsDataBinned);
@@ -123,6 +126,121 @@ namespace Tests
         {
             Assert.Equal(new[] { "0 0.1 Low Negative NaN 0 1 1 400.5 40", "1 0.15 High Negative 450.5 50 0.8 1 150.5 15" },
                 ReadAll(plugin.CreateReader(Package, Samples()["Run C"].Parameters)).Select(Describe));
+        }
+
+        [Fact]
+        public void P3_StreamsAreTheHeaderStreamsOfMsOrElseImsChannels()
+        {
+            var samples = Samples();
+            // (scan count, bins) at the head of each header stream.
+            Func<string, IEnumerable<string>> heads = name => plugin.Streams(Package, samples[name].Parameters)
+                .Select(s => { var r = new BinaryReader(s); return r.ReadInt32() + "x" + r.ReadInt32(); });
+            Assert.Equal(new[] { "2x1", "1x1" }, heads("Run A [2]"));
+            Assert.Equal(new[] { "2x200" }, heads("Run B"));
+        }
+
+        XElement ConversionDetails(string name)
+        {
+            using (var reader = plugin.CreateReader(Package, Samples()[name].Parameters))
+                return reader.GetConversionDetails();
+        }
+
+        [Fact]
+        public void P4_ConversionDetailsCarryEachChannelsCalibration()
+        {
+            var ms = ConversionDetails("Run A [2]");
+            Assert.Equal(new[] { "LOW {}", "HIGH {}" }, ms.Element("extraParameters").Elements("ccsParameters").Select(e => e.Attribute("channelEnergyLevel").Value + " " + e.Value));
+            Assert.Null(ms.Element("message"));
+            var ims = ConversionDetails("Run B");
+            Assert.Equal("ccsParameters", ims.Element("extraParameters").Attribute("setName").Value);
+            Assert.Equal(new[] { "LOW " + Settings }, ims.Element("extraParameters").Elements("ccsParameters").Select(e => e.Attribute("channelEnergyLevel").Value + " " + e.Value));
+            Assert.Equal("Cross section area calibration exists.", ims.Element("message").Element("text").Value);
+        }
+
+        [Fact]
+        public void P5_IonMobilityCalculatorFollowsTheChannelsCalibration()
+        {
+            var parameters = ConversionDetails("Run B").Elements("extraParameters").ToList();
+            var calculator = plugin.CreateIonMobilityCalculator(parameters, 0);
+            using (var handler = Factory.CreateDriftTimeAndCCSHandler(Settings))
+            {
+                Assert.True(calculator.HasCalibration);
+                Assert.Equal(3 * 0.069, calculator.ConvertBinToDriftTime(3), 9);
+                Assert.Equal(3, calculator.ConvertDriftTimeToBin(3 * 0.069 + 0.001));
+                Assert.Equal(handler.RawDriftBinToAlignedDriftTime(new double[] { 3 }, new double[] { 500 })[0], calculator.ConvertBinToAlignedDriftTime(3, 500));
+                double reduced = handler.RawDriftBinToReducedCCS(new double[] { 3 }, new double[] { 500 }, new double[] { 1 })[0];
+                Assert.Equal(handler.ReducedCCSToCCS(new[] { reduced }, new double[] { 500 }, new[] { 2 })[0], calculator.ConvertBinToCalibratedValue(3, 500, 2, TimeSpan.FromMinutes(1)));
+            }
+            // No calculator without a channel whose a_max is a positive number.
+            Assert.Null(plugin.CreateIonMobilityCalculator(ConversionDetails("Run A [2]").Elements("extraParameters"), 0));
+            parameters.Descendants("ccsParameters").Single().ReplaceNodes(new XCData(Settings.Replace("1.5", "0.0")));
+            Assert.Null(plugin.CreateIonMobilityCalculator(parameters, 0));
+        }
+
+        [Fact]
+        public void P6_BackgroundProcessingAndSingleFileAnswers()
+        {
+            byte[] parameters = Samples()["Run A [2]"].Parameters;
+            var missing = plugin.CanBackgroundProcessingBePerformed(Package + ".moved", parameters);
+            Assert.False(missing.IsAvailable);
+            Assert.StartsWith("The extraction of analysis information is incomplete, but the UEP file is missing", missing.Message);
+            Assert.True(plugin.CanBackgroundProcessingBePerformed(Package, parameters).IsAvailable);
+            Assert.False(plugin.IsBackgroundProcessingRequired(Package, new DirectoryInfo(Path.GetTempPath()), parameters));
+            Assert.Throws<NotSupportedException>(() => plugin.ChooseSample(Package, Polarity.Positive, null));
+            Assert.Equal(new[] { "Talrelor UNIFI data", "78DD6E33-BCD2-458A-A404-349BF436DAAD", "" },
+                new[] { plugin.Name, plugin.MethodIdentifier, plugin.MethodIdentifierOfSingleBinEquivalent });
+            Assert.Empty(plugin.SampleMeta);
+        }
+
+        class Recorder : IRecordPluginUsageData
+        {
+            public readonly List<string> Actions = new List<string>();
+
+            public void RecordAction(IRecordPluginUserAction action)
+            {
+                Actions.Add(action.Name + string.Concat(action.Attributes.Select(a => " " + a.Name + "=" + a.Value)));
+            }
+        }
+
+        [Fact]
+        public void P8_UsageIsRecordedThroughTheHostsRecorder()
+        {
+            var recorder = new Recorder();
+            plugin.SetUsageDataRecorder(recorder);
+            // The wizard's view models (WPF) call these with that recorder; here they are called alike.
+            var samples = CreateSamples();
+            recorder.RecordReadingOfSamples(Package, "Typed filename");
+            recorder.RecordSuccessfulReadingOfSamples(samples, r => r.HasPeptide3dResults());
+            recorder.RecordImportOfSelectedSamples(samples.Take(2).ToList());
+            recorder.RecordFailureToReadSamples("bad");
+            recorder.RecordSelectAllRuns("button");
+            recorder.RecordFaqLaunch("http://faq");
+            recorder.RecordCancellation();
+            string set = samples[0].OriginatingResultSet.Id.ToString();
+            Assert.Equal(new[]
+            {
+                "ListSamples InputSource=Typed filename FileName=" + Package.ToMd5Hash(),
+                "ListSamplesSucceeded RunCount=3 UniqueNameCount=3 UniqueInjectionNameCount=3 ResultSetCount=1 ResultSetNames=" + "Study".ToMd5Hash(),
+                "ListSamplesFromResultSet ResultSetId=" + set + " ResultSetName=" + "Study".ToMd5Hash() + " RunCount=3 UniqueNameCount=3 UniqueInjectionNameCount=3"
+                    + " ReplicateCounts=1,1,1 ReplicateMin=2,-1,-1 ReplicateMax=2,-1,-1 Peptide3dAvailable=0 IonMobilityAvailable=1 DDACount=1 MSeCount=1 LockMassCorrectedCount=1",
+                "ImportSelectedSamples RunCount=2 UniqueNameCount=2 RunNames=" + "Run A [2]".ToMd5Hash() + ", " + "Run B".ToMd5Hash() + " SampleResultSetIds=" + set + ", " + set
+                    + " UniqueResultSetCount=1 Peptide3dAvailable=0 IonMobilityAvailable=1 DDACount=0 MSeCount=1",
+                "ListSamplesFailed Error=bad", "SelectAllRuns ActionSource=button", "WebLink.Open Parameters=http://faq", "Cancel"
+            }, recorder.Actions.Where(a => !a.StartsWith("UepSampleFields")));
+            Assert.Single(recorder.Actions, a => a.StartsWith("UepSampleFields Samples=2 Fields="));
+        }
+
+        [Fact]
+        public void P10_Peptide3DFilesGoUnderTheRunsMseFolder()
+        {
+            var analysis = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+            var files = new Peptide3DFiles("Run A [2]", analysis);
+            files.CreateResultsFile().Dispose();
+            files.CreateDoneFile().Dispose();
+            string folder = Path.Combine(analysis.FullName, "Run A [2].mse");
+            Assert.True(File.Exists(Path.Combine(folder, "Run A [2]_Pep3D_Spectrum.bin")));
+            Assert.True(File.Exists(Path.Combine(folder, "Peptide3D.done")));
+            Assert.Equal(Path.Combine(folder, "Peptide3D.done"), files.DoneFile.FullName);
         }
     }
 }
