@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Input;
 using Nonlinear.Controls.Wizard;
+using Nonlinear.RawDataReader.Interfaces;
 using UnifiReader;
 using Xunit;
 
@@ -57,6 +59,28 @@ namespace Tests
             samples.SelectedSamples.Add(null);
             samples.AllSamples = new List<ISampleViewModel>();
             Assert.Empty(samples.SelectedSamples);
+        }
+
+        // Throws once it has recorded, so the test sees the record and the browser never opens.
+        private class StoppingRecorder : IRecordPluginUsageData
+        {
+            public readonly List<IRecordPluginUserAction> Actions = new List<IRecordPluginUserAction>();
+
+            public void RecordAction(IRecordPluginUserAction action)
+            {
+                Actions.Add(action);
+                throw new OperationCanceledException();
+            }
+        }
+
+        [Fact]
+        public void FaqLaunchIsRecordedBeforeTheAddressOpens()
+        {
+            var recorder = new StoppingRecorder();
+            Assert.Throws<OperationCanceledException>(() => new FaqLauncher(recorder).ExplainHowToFixUnprocessedMseData());
+            var action = Assert.Single(recorder.Actions);
+            Assert.Equal("WebLink.Open", action.Name);
+            Assert.Contains("faq.aspx?page=HowToFixUnprocessedMseDataInUnifiExports&app=UnifiReader&ver=", action.Attributes.Single().Value);
         }
     }
 }

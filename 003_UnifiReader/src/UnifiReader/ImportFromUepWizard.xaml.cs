@@ -1,9 +1,11 @@
 namespace UnifiReader
 {
   using System.Diagnostics.CodeAnalysis;
+  using System.Reactive.Concurrency;
   using System.Windows;
   using Nonlinear.Atlanta.Extensions;
   using Nonlinear.Controls.Wizard;
+  using ReactiveUI;
 
   /// <summary>
   /// A wizardesque UI for importing from UEPs.
@@ -16,6 +18,11 @@ namespace UnifiReader
     public ImportFromUepWizard(IWizardPageViewModel selectExportPackagePage)
     {
       this.InitializeComponent();
+
+      // The wizard's commands hand on their results through RxApp.MainThreadScheduler, which
+      // ReactiveUI 20 without its WPF package leaves on the thread pool; DialogResult and the
+      // bound pages need this window's thread.
+      RxApp.MainThreadScheduler = DispatcherScheduler.Current;
 
       var wizardVm = new WizardNavigationViewModel(selectExportPackagePage)
       {

@@ -1,5 +1,6 @@
 namespace Nonlinear.Atlanta.Program
 {
+  using System.Diagnostics;
   using System.Reflection;
 
   /// <summary>
@@ -13,8 +14,10 @@ namespace Nonlinear.Atlanta.Program
     {
       get
       {
-        var product = ProgramAssembly.GetCustomAttribute<AssemblyProductAttribute>();
-        return product != null ? product.Product : ProgramAssembly.GetName().Name;
+        // Read from the file's version resource: reading the assembly's attributes would load
+        // every attribute type, WPF's ThemeInfo among them where WPF is missing.
+        var product = FileVersionInfo.GetVersionInfo(ProgramAssembly.Location).ProductName;
+        return string.IsNullOrEmpty(product) ? ProgramAssembly.GetName().Name : product;
       }
     }
 
