@@ -122,6 +122,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AScanTheChannelReaderRefusesEndsTheReadWithItsStatus()
+        {
+            // An IMS channel of 10 drift bins: the plug-in asks for 200, and bin 10 is refused.
+            var b = new UepPackageBuilder();
+            b.Result(b.ResultSet("Short"), "Run D", new Dictionary<string, string>(), Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED",
+                b.ScanStreams(new[] { (0.3, 0.0, Enumerable.Repeat(Empty, 10).ToArray()) }), ("ionisationMode", "+")));
+            string file = b.Save(UepReadTests.TempPath());
+            using (var reader = plugin.CreateReader(file, ((UnifiReaderApi)plugin).CreateSamples(file).Single().Sample.Parameters))
+            {
+                var e = Assert.Throws<AccurateMassChannelReaderException>(() => reader.TryReadNext());
+                Assert.Equal(1, e.Status);
+                Assert.Equal("Reading the scan data failed with status 1.", e.Message);
+            }
+        }
+
+        [Fact]
         public void MsmsScansAreHighEnergyWithTheirSetMassAsPrecursor()
         {
             Assert.Equal(new[] { "0 0.1 Low Negative NaN 0 1 1 400.5 40", "1 0.15 High Negative 450.5 50 0.8 1 150.5 15" },

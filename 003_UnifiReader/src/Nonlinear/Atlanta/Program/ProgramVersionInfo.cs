@@ -14,8 +14,8 @@ namespace Nonlinear.Atlanta.Program
     {
       get
       {
-        // Read from the file's version resource: reading the assembly's attributes would load
-        // every attribute type, WPF's ThemeInfo among them where WPF is missing.
+        // The file's version resource carries the product name; a file without one answers with
+        // the assembly's name.
         var product = FileVersionInfo.GetVersionInfo(ProgramAssembly.Location).ProductName;
         return string.IsNullOrEmpty(product) ? ProgramAssembly.GetName().Name : product;
       }
