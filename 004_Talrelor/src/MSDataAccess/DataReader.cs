@@ -69,7 +69,34 @@ namespace Talrelor.MSDataAccess
         public IMSChannelReader OpenFileReader(string rootDir, string channelsFile, string channelId)
         {
             bool getLockTable = false;
-            this._reader = HPReaderImport.CreateFileHPReader(rootDir, string.Empty, channelsFile, channelId, getLockTable);
+            return Open(HPReaderImport.CreateFileHPReader(rootDir, string.Empty, channelsFile, channelId, getLockTable));
+        }
+
+        /// <summary>
+        /// This method opens a reader on a channel in a work area.
+        /// </summary>
+        public IMSChannelReader OpenWorkAreaReader(string workId, string itemId, string sectionId, string channelId)
+        {
+            bool getLockTable = false;
+            // Same setup as OpenFileReader, against the local host.
+            return Open(HPReaderImport.CreateWorkAreaHPReader("LOCALHOST", workId, itemId, sectionId, channelId, getLockTable));
+        }
+
+        /// <summary>
+        /// This method opens a reader on a channel of a content item.
+        /// </summary>
+        public IMSChannelReader OpenContentReader(string itemId, string sectionId, string channelId)
+        {
+            bool getLockTable = false;
+            return Open(HPReaderImport.CreateContentHPReader("LOCALHOST", itemId, sectionId, channelId, getLockTable));
+        }
+
+        /// <summary>
+        /// Takes ownership of a newly opened native reader and sets it up.
+        /// </summary>
+        protected IMSChannelReader Open(IntPtr reader)
+        {
+            this._reader = reader;
             // The handle is kept and this instance returned even on failure, so callers must check
             // Status before reading. Offset reset and drift detection run only on success.
             if (Status == 0)
@@ -82,63 +109,6 @@ namespace Talrelor.MSDataAccess
                 {
                     this.isIMS = true;
                 }
-            }
-            return this;
-        }
-
-        /// <summary>
-        /// This method opens a reader on a channel in a work area.
-        /// </summary>
-        public IMSChannelReader OpenWorkAreaReader(string workId, string itemId, string sectionId, string channelId)
-        {
-            bool getLockTable = false;
-            // Same setup as OpenFileReader, against the local host.
-            this._reader = HPReaderImport.CreateWorkAreaHPReader("LOCALHOST", workId, itemId, sectionId, channelId, getLockTable);
-            if (Status == 0)
-            {
-                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
-                int blockSize = 1;
-                HPReaderImport.GetBlockSize(this._reader, &blockSize);
-                if (blockSize > 1)
-                {
-                    this.isIMS = true;
-                }
-            }
-            return this;
-
-        }
-
-        /// <summary>
-        /// This method opens a reader on a channel of a content item.
-        /// </summary>
-        public IMSChannelReader OpenContentReader(string itemId, string sectionId, string channelId)
-        {
-            bool getLockTable = false;
-            this._reader = HPReaderImport.CreateContentHPReader("LOCALHOST", itemId, sectionId, channelId, getLockTable);
-            if (Status == 0)
-            {
-                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
-                int blockSize = 1;
-                HPReaderImport.GetBlockSize(this._reader, &blockSize);
-                if (blockSize > 1)
-                {
-                    this.isIMS = true;
-                }
-            }
-            return this;
-        }
-        /// <summary>
-        /// Takes ownership of a reader opened elsewhere and sets it up as OpenFileReader does.
-        /// </summary>
-        protected IMSChannelReader Open(IntPtr reader)
-        {
-            this._reader = reader;
-            if (Status == 0)
-            {
-                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
-                int blockSize = 1;
-                HPReaderImport.GetBlockSize(this._reader, &blockSize);
-                this.isIMS = blockSize > 1;
             }
             return this;
         }
