@@ -10,20 +10,18 @@ namespace Tests
     /// <summary>Channel scans and drift/CCS calibration (S2, S3) through the native stand-in.</summary>
     public class ChannelScanTests
     {
-        const string Settings = "{\"DriftCalibration\":{\"a_max\":1.5,\"pusherInterval\":0.069,\"edc\":1.57,\"reducedCollisionCrossSection\":[100.0,120.0,150.0,190.0]}}";
-        static readonly (double, double)[] Empty = new (double, double)[0];
         // Three scans of one bin, the second without points.
         static readonly (double, double, (double, double)[][])[] MsScans =
         {
             (0.5, 0, new[] { new[] { (100.5, 10.0), (200.25, 30.0) } }),
-            (1.0, 0, new[] { Empty }),
+            (1.0, 0, new[] { NoPoints }),
             (1.5, 0, new[] { new[] { (300.75, 5.0) } })
         };
         // Two scans of three drift bins.
         static readonly (double, double, (double, double)[][])[] ImsScans =
         {
-            (0.6, 400.5, new[] { new[] { (101.0, 1.0) }, Empty, new[] { (102.0, 2.0), (103.0, 3.0) } }),
-            (1.2, 500.5, new[] { Empty, new[] { (104.0, 4.0) }, new[] { (105.0, 5.0) } })
+            (0.6, 400.5, new[] { new[] { (101.0, 1.0) }, NoPoints, new[] { (102.0, 2.0), (103.0, 3.0) } }),
+            (1.2, 500.5, new[] { NoPoints, new[] { (104.0, 4.0) }, new[] { (105.0, 5.0) } })
         };
 
         static IReader Build(out IChannel ms, out IChannel ims)
@@ -31,7 +29,7 @@ namespace Tests
             var b = new UepPackageBuilder();
             b.Result(b.ResultSet("Study"), "Run", null,
                 Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", b.ScanStreams(MsScans)),
-                Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED", b.ScanStreams(ImsScans, Settings)));
+                Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED", b.ScanStreams(ImsScans, CalibrationSettings)));
             IReader reader = Factory.CreateUepReader(b.Save(UepReadTests.TempPath()));
             var channels = reader.ReadResultSets()[0].Results[0].Channels;
             ms = channels[0];
@@ -97,7 +95,7 @@ namespace Tests
             {
                 settings = fromChannel.GetDriftAndCCSCalibrationSettings().Trim('\0');
             }
-            Assert.Equal(Settings, settings);
+            Assert.Equal(CalibrationSettings, settings);
 
             using (var h = Factory.CreateDriftTimeAndCCSHandler(settings))
             {

@@ -20,8 +20,6 @@ namespace Tests
     /// </summary>
     public class PluginJobTests
     {
-        const string Settings = "{\"DriftCalibration\":{\"a_max\":1.5,\"pusherInterval\":0.069,\"edc\":1.57,\"reducedCollisionCrossSection\":[100.0,120.0,150.0,190.0]}}";
-        static readonly (double, double)[] Empty = new (double, double)[0];
         static readonly string Package = BuildPackage();
         readonly ICoMetMultiBinRawSampleReader plugin = Compose();
 
@@ -33,7 +31,7 @@ namespace Tests
         /// <summary>An IMS scan: the points in drift bin 5, the other 199 bins empty.</summary>
         static (double, double, (double, double)[][]) ImsScan(double rt, params (double, double)[] points)
         {
-            return (rt, 0, Enumerable.Range(0, 200).Select(bin => bin == 5 ? points : Empty).ToArray());
+            return (rt, 0, Enumerable.Range(0, 200).Select(bin => bin == 5 ? points : NoPoints).ToArray());
         }
 
         static string BuildPackage()
@@ -47,7 +45,7 @@ namespace Tests
                 Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", StreamElement("MSScanningStream", Guid.NewGuid(), DataStream(Guid.NewGuid())),
                     ("channelName", ResultExtensions.LockMassChannelName), ("lockMassData", "true")));
             b.Result(set, "Run B", new Dictionary<string, string>(), Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED",
-                b.ScanStreams(new[] { ImsScan(0.3, (300.5, 30)), ImsScan(0.7) }, Settings), ("ionisationMode", "-"), ("scanningMethod", "ms")));
+                b.ScanStreams(new[] { ImsScan(0.3, (300.5, 30)), ImsScan(0.7) }, CalibrationSettings), ("ionisationMode", "-"), ("scanningMethod", "ms")));
             b.Result(set, "Run C", new Dictionary<string, string>(),
                 Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", b.ScanStreams(new[] { Scan(0.1, 0, (400.5, 40)) }), ("ionisationMode", "-"), ("scanningMethod", "ms")),
                 Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", b.ScanStreams(new[] { Scan(0.15, 450.5, (150.5, 15)) }), ("ionisationMode", "-"), ("scanningMethod", "msms")));
@@ -127,7 +125,7 @@ namespace Tests
             // An IMS channel of 10 drift bins: the plug-in asks for 200, and bin 10 is refused.
             var b = new UepPackageBuilder();
             b.Result(b.ResultSet("Short"), "Run D", new Dictionary<string, string>(), Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED",
-                b.ScanStreams(new[] { (0.3, 0.0, Enumerable.Repeat(Empty, 10).ToArray()) }), ("ionisationMode", "+")));
+                b.ScanStreams(new[] { (0.3, 0.0, Enumerable.Repeat(NoPoints, 10).ToArray()) }), ("ionisationMode", "+")));
             string file = b.Save(UepReadTests.TempPath());
             using (var reader = plugin.CreateReader(file, ((UnifiReaderApi)plugin).CreateSamples(file).Single().Sample.Parameters))
             {
@@ -169,7 +167,7 @@ namespace Tests
             Assert.Null(ms.Element("message"));
             var ims = ConversionDetails("Run B");
             Assert.Equal("ccsParameters", ims.Element("extraParameters").Attribute("setName").Value);
-            Assert.Equal(new[] { "LOW " + Settings }, ims.Element("extraParameters").Elements("ccsParameters").Select(e => e.Attribute("channelEnergyLevel").Value + " " + e.Value));
+            Assert.Equal(new[] { "LOW " + CalibrationSettings }, ims.Element("extraParameters").Elements("ccsParameters").Select(e => e.Attribute("channelEnergyLevel").Value + " " + e.Value));
             Assert.Equal("Cross section area calibration exists.", ims.Element("message").Element("text").Value);
         }
 
@@ -178,7 +176,7 @@ namespace Tests
         {
             var parameters = ConversionDetails("Run B").Elements("extraParameters").ToList();
             var calculator = plugin.CreateIonMobilityCalculator(parameters, 0);
-            using (var handler = Factory.CreateDriftTimeAndCCSHandler(Settings))
+            using (var handler = Factory.CreateDriftTimeAndCCSHandler(CalibrationSettings))
             {
                 Assert.True(calculator.HasCalibration);
                 Assert.Equal(3 * 0.069, calculator.ConvertBinToDriftTime(3), 9);
@@ -189,7 +187,7 @@ namespace Tests
             }
             // No calculator without a channel whose a_max is a positive number.
             Assert.Null(plugin.CreateIonMobilityCalculator(ConversionDetails("Run A [2]").Elements("extraParameters"), 0));
-            parameters.Descendants("ccsParameters").Single().ReplaceNodes(new XCData(Settings.Replace("1.5", "0.0")));
+            parameters.Descendants("ccsParameters").Single().ReplaceNodes(new XCData(CalibrationSettings.Replace("1.5", "0.0")));
             Assert.Null(plugin.CreateIonMobilityCalculator(parameters, 0));
         }
 

@@ -25,6 +25,10 @@ namespace Tests
         // The header's magic word, taken from the reader's own complaint about a file without it.
         static readonly string Magic = ReadMagic();
 
+        /// <summary>Drift/CCS calibration settings for a channel of four drift bins, and a bin without points.</summary>
+        public const string CalibrationSettings = "{\"DriftCalibration\":{\"a_max\":1.5,\"pusherInterval\":0.069,\"edc\":1.57,\"reducedCollisionCrossSection\":[100.0,120.0,150.0,190.0]}}";
+        public static readonly (double, double)[] NoPoints = new (double, double)[0];
+
         readonly List<KeyValuePair<string, byte[]>> entries = new List<KeyValuePair<string, byte[]>>();
         readonly List<KeyValuePair<Guid, XElement>> items = new List<KeyValuePair<Guid, XElement>>();
         readonly List<XElement> contentStreams = new List<XElement>(), streamRefs = new List<XElement>();
