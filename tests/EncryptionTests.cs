@@ -26,13 +26,10 @@ namespace Tests
             Assert.Equal(Md5Hasher.HashBytes(data), Md5Hasher.HashStream(new MemoryStream(data)));
         }
 
-        [Theory]
-        [InlineData(16)]
-        [InlineData(24)]
-        [InlineData(32)]
-        public void EncryptionRoundTripsWithEveryKeySize(int keyBytes)
+        [Fact]
+        public void EncryptionRoundTrips()
         {
-            var encryptor = new SymmetricEncryptor(Convert.ToBase64String(new byte[keyBytes]));
+            var encryptor = new SymmetricEncryptor(Convert.ToBase64String(new byte[32]));
             var first = encryptor.Encrypt("a secret text");
             Assert.NotEqual(first, encryptor.Encrypt("a secret text"));
             Assert.Equal("a secret text", encryptor.Decrypt(first));

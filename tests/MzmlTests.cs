@@ -21,6 +21,8 @@ namespace Tests
             "<CENTROID CENTROID_TOP=\"80\" MIN_PEAK_WIDTH=\"4\"/></PEAK_DETECTION></MASS_MEASURE>" +
             "</LEVEL></PROCESSING_PARAMETERS>";
 
+        private const string Params = "<PARAMS VERSION=\"1\"><PARAM NAME=\"Lock\" VALUE=\"785.8\"></PARAM></PARAMS>";
+
         private static Spectra Parse(string xml, System.Func<Spectra, MassSpectrumXMLHandler> handler)
         {
             var spectra = new Spectra();
@@ -32,7 +34,7 @@ namespace Tests
         public void SpectraImpHandlerBuildsPrecursorAndDaughterSpectraWithParameters()
         {
             var spectra = Parse(
-                "<MASS_SPECTRUM MS_DATA_NAME=\"run1.raw\" TYPE=\"MSMS\">" + SurveyParameters +
+                "<MASS_SPECTRUM MS_DATA_NAME=\"run1.raw\" TYPE=\"MSMS\">" + SurveyParameters + Params +
                 "<FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
                 "<FIELD POSITION=\"3\" NAME=\"LE_ID\"/><FIELD POSITION=\"4\" NAME=\"Charge\"/></FORMAT>" +
                 "<FORMAT FRAGMENTATION_LEVEL=\"1\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
@@ -51,13 +53,14 @@ namespace Tests
             Assert.Equal(new[] { 50.0, 70.0 }, new[] { daughter.GetPeatAtIndex(1).Intensity, daughter.GetPeatAtIndex(2).Intensity });
             var parameters = Assert.IsType<MSParameters>(spectra.ProcessingParameters);
             Assert.Equal(9, parameters.CombineParameters.EndScan);
+            Assert.Equal(Params, spectra.Parameters);
         }
 
         [Fact]
         public void Peptide3DHandlerLinksProductPeaksThroughPrecursorBins()
         {
             var spectra = Parse(
-                "<MASS_SPECTRUM TYPE=\"Electrospray-Shotgun\">" +
+                "<MASS_SPECTRUM TYPE=\"Electrospray-Shotgun\">" + Params +
                 "<FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"Z\"/>" +
                 "<FIELD POSITION=\"3\" NAME=\"LE_ID\"/></FORMAT>" +
                 "<FORMAT FRAGMENTATION_LEVEL=\"1\"><FIELD POSITION=\"1\" NAME=\"Mass\"/><FIELD POSITION=\"2\" NAME=\"HE_ID\"/></FORMAT>" +
@@ -70,6 +73,7 @@ namespace Tests
             Assert.Equal(2.0, daughter.ParentPeak.Charge);
             Assert.Equal(new[] { 300.1, 500.3 }, new[] { daughter.GetPeatAtIndex(1).Mass, daughter.GetPeatAtIndex(3).Mass });
             Assert.Null(daughter.GetPeatAtIndex(2));
+            Assert.Equal(Params, spectra.Parameters);
         }
 
         [Fact]

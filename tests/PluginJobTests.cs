@@ -72,7 +72,8 @@ namespace Tests
         {
             var samples = CreateSamples();
             Assert.Equal(new[] { "Run A [2]", "Run B", "Run C" }, samples.Select(s => s.Sample.Name));
-            Assert.All(samples, s => Assert.Equal("Study", s.OriginatingResultSet.Name));
+            // The wizard's result-set group header shows the result set's text: its name.
+            Assert.All(samples, s => Assert.Equal("Study", s.OriginatingResultSet.ToString()));
             var a = samples[0].Sample;
             var parameters = new SampleParameters(a.Parameters);
             Assert.Equal("Run A [2]", parameters.SampleNameWithReplicateNumber);
@@ -220,8 +221,7 @@ namespace Tests
         public void P8_UsageIsRecordedThroughTheHostsRecorder()
         {
             var recorder = new Recorder();
-            plugin.SetUsageDataRecorder(recorder);
-            // The wizard's view models (WPF) call these with that recorder; here they are called alike.
+            // The wizard's view models (WPF) call these with the host's recorder; here they are called alike.
             var samples = CreateSamples();
             recorder.RecordReadingOfSamples(Package, "Typed filename");
             recorder.RecordSuccessfulReadingOfSamples(samples, r => r.HasPeptide3dResults());

@@ -69,7 +69,21 @@ namespace Talrelor.MSDataAccess
         public IMSChannelReader OpenFileReader(string rootDir, string channelsFile, string channelId)
         {
             bool getLockTable = false;
-            return Open(HPReaderImport.CreateFileHPReader(rootDir, string.Empty, channelsFile, channelId, getLockTable));
+            this._reader = HPReaderImport.CreateFileHPReader(rootDir, string.Empty, channelsFile, channelId, getLockTable);
+            // The handle is kept and this instance returned even on failure, so callers must check
+            // Status before reading. Offset reset and drift detection run only on success.
+            if (Status == 0)
+            {
+                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
+                // Starts at 1, so if the call writes nothing the reader stays in non-drift mode.
+                int blockSize = 1;
+                HPReaderImport.GetBlockSize(this._reader, &blockSize);
+                if (blockSize > 1)
+                {
+                    this.isIMS = true;
+                }
+            }
+            return this;
         }
 
         /// <summary>
@@ -79,7 +93,19 @@ namespace Talrelor.MSDataAccess
         {
             bool getLockTable = false;
             // Same setup as OpenFileReader, against the local host.
-            return Open(HPReaderImport.CreateWorkAreaHPReader("LOCALHOST", workId, itemId, sectionId, channelId, getLockTable));
+            this._reader = HPReaderImport.CreateWorkAreaHPReader("LOCALHOST", workId, itemId, sectionId, channelId, getLockTable);
+            if (Status == 0)
+            {
+                HPReaderImport.SetMassIndexOffsetToZero(this._reader);
+                int blockSize = 1;
+                HPReaderImport.GetBlockSize(this._reader, &blockSize);
+                if (blockSize > 1)
+                {
+                    this.isIMS = true;
+                }
+            }
+            return this;
+
         }
 
         /// <summary>
@@ -97,12 +123,9 @@ namespace Talrelor.MSDataAccess
         protected IMSChannelReader Open(IntPtr reader)
         {
             this._reader = reader;
-            // The handle is kept and this instance returned even on failure, so callers must check
-            // Status before reading. Offset reset and drift detection run only on success.
             if (Status == 0)
             {
                 HPReaderImport.SetMassIndexOffsetToZero(this._reader);
-                // Starts at 1, so if the call writes nothing the reader stays in non-drift mode.
                 int blockSize = 1;
                 HPReaderImport.GetBlockSize(this._reader, &blockSize);
                 if (blockSize > 1)
@@ -112,7 +135,6 @@ namespace Talrelor.MSDataAccess
             }
             return this;
         }
-
         /// <summary>
         /// This method returns the scan size.
         /// </summary>        

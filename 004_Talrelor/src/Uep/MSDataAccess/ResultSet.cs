@@ -13,5 +13,13 @@ namespace Talrelor.Uep.MSDataAccess
         public Guid Id { get; set; }
 
         public List<IResult> Results { get; set; }
+
+        /// <summary>
+        /// The name, which views that show a result set (the import wizard's group headers) display.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

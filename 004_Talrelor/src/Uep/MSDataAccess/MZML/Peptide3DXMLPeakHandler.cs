@@ -200,6 +200,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             {
                 completeProcessingParameters(name);
             }
+            else if ("PARAMS".Equals(name))
+            {
+                completeParamsNode(name);
+            }
+            else if (_getParams)
+            {
+                completeParams(name);
+            }
             else if (name.Equals("DATA"))
             {
                 try

@@ -146,8 +146,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
             catch (Exception e)
             {
-                // The error handler receives the wrapped exception with the reader's line number,
-                // while the original exception is what propagates.
+                // The error handler receives the wrapped exception with the reader's line number;
+                // a handler that rethrows it (both mass-spectrum handlers do) ends the parse with
+                // it, otherwise the original exception propagates.
                 SAXParseException se = new SAXParseException(e.Message, e);
                 se.LineNumber = reader.LineNumber.ToString();
                 se.SystemID = "";

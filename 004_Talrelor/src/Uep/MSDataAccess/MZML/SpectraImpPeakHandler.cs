@@ -158,6 +158,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             {
                 this.completeProcessingParameters(name);
             }
+            else if ("PARAMS".Equals(name, StringComparison.InvariantCultureIgnoreCase))
+            {
+                this.completeParamsNode(name);
+            }
+            else if (this._getParams)
+            {
+                this.completeParams(name);
+            }
         }
 
         /// <summary>
