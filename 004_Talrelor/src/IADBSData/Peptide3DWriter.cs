@@ -65,8 +65,8 @@ namespace IADBSData
 						version = "2.96.0.0",
 						cmdline = "UNIFI",
 						overrideCmdline = "",
-						compileTimeStamp = now.ToUniversalTime(),
-						processDateTime = DateTime.FromBinary(1234567890),
+						compileTimeStamp = DateTime.FromBinary(1234567890),
+						processDateTime = now.ToUniversalTime(),
 						ProcessorID = processID
 					});
 				// ProcessingProgram rows are encoded to bytes before they are handed to the
@@ -99,7 +99,7 @@ namespace IADBSData
 				var csoffVariable = (chargeOffsets.Length == 0)
 						? new List<CSOffset>()
 						: (from a in
-								(from i in Enumerable.Range(0, chargeOffsets.Length - 1)
+								(from i in Enumerable.Range(0, chargeOffsets.Length)
 									select new { i, offset = chargeOffsets[i] })
 							where a.offset != 0
 							select new CSOffset

@@ -459,8 +459,8 @@ namespace Talrelor.Utilities
         /// </summary>
         public static bool HasElements<T>(this IEnumerable<T> collection)
         {
-            var iCollection = collection.GetEnumerator();
-            return iCollection.MoveNext();
+            using (var iCollection = collection.GetEnumerator())
+                return iCollection.MoveNext();
         }
 
         /// <summary>
@@ -468,8 +468,8 @@ namespace Talrelor.Utilities
         /// </summary>
         public static bool HasMoreThanOneElement<T>(this IEnumerable<T> collection)
         {
-            var iCollection = collection.GetEnumerator();
-            return iCollection.MoveNext() && iCollection.MoveNext();
+            using (var iCollection = collection.GetEnumerator())
+                return iCollection.MoveNext() && iCollection.MoveNext();
         }
 
         /// <summary>
@@ -490,12 +490,11 @@ namespace Talrelor.Utilities
                     list[swapPosition] = swap;
                     --swapPosition;
 
-                    // When the next comparison would reach list[first], the element at first has
-                    // already been moved up one slot. The extra decrement lets current land on
-                    // first.
-                    if (first == swapPosition - 1)
+                    // Once the element at first has been moved up one slot, current lands on
+                    // first and nothing lies before it to compare.
+                    if (first == swapPosition)
                     {
-                        swapPosition--; break;
+                        break;
                     }
 
                     swap = list[swapPosition - 1];

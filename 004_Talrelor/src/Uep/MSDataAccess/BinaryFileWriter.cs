@@ -509,8 +509,8 @@ namespace Talrelor.Uep.MSDataAccess
             Byte[] arr = new Byte[size];
 
             IntPtr ptr = Marshal.AllocHGlobal(size); //allocate the unmanaged memory.. 
-            // fDeleteOld is true on freshly allocated memory, which holds no structure to free.
-            Marshal.StructureToPtr(str, ptr, true); //copy it to the unmanaged memory..
+            // fDeleteOld is false because the freshly allocated memory holds no structure to free.
+            Marshal.StructureToPtr(str, ptr, false); //copy it to the unmanaged memory..
             Marshal.Copy(ptr, arr, 0, size);    //copy the un-managed memory to the managed memory.. 
             // The memory is not freed if the copy throws, since there is no try/finally here.
             Marshal.FreeHGlobal(ptr);   //delete the memory.. 
@@ -847,6 +847,10 @@ namespace Talrelor.Uep.MSDataAccess
                 {
                     if (haveRecords)
                     {
+                        // New records go over the index an earlier append wrote; a fresh, complete
+                        // index is written after them.
+                        if (_currentTableHeader.indexTableOffset != -1)
+                            _outFile.Seek(_currentTableHeader.indexTableOffset, SeekOrigin.Begin);
                         foreach (var rec in records)
                         {
                             _currentIndexTable.Add(_outFile.Position);
@@ -854,13 +858,11 @@ namespace Talrelor.Uep.MSDataAccess
                             ++numWritten;
                         }
 
-                        // The data offset is the end of the records, so the next append writes
-                        // over the old index and a fresh, complete index is written after the new
-                        // records.
-                        _currentDataOffset = _outFile.Position;
-
                         //write the index table to the file using the helper method WriteIndexTable
                         long indexTableOffset = WriteIndexTable(_currentIndexTable.ToArray());
+                        // The data offset is the end of the index, so a later table starts after
+                        // it and not over it.
+                        _currentDataOffset = _outFile.Position;
 
                         //Go back and update the index table offset in the table header
                         _currentTableHeader.indexTableOffset = indexTableOffset;
@@ -870,8 +872,8 @@ namespace Talrelor.Uep.MSDataAccess
                     }
                     else
                     {
-                        // With no new records, any index already written stays after the data
-                        // offset, and a later table is written over it.
+                        // With no new records, the data offset stays at the end of any index
+                        // already written.
                         _currentDataOffset = _outFile.Position;
                     }
                 }

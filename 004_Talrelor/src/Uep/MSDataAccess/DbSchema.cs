@@ -273,8 +273,8 @@ namespace Talrelor.Uep.MSDataAccess
                     continue;
 
                 // An array column stores its element type and makes the whole record variable
-                // length.
-                if (memberType.IsArray)
+                // length. char[] and byte[] are mapped whole, as strings.
+                if (memberType.IsArray && !_storageMap.ContainsKey(memberType))
                 {
                     columnDesc.columnBitFlags |= FieldProperties.fpARRAY;
                     memberType = memberType.GetElementType();

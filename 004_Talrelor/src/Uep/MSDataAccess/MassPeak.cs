@@ -93,6 +93,10 @@ namespace Talrelor.Uep.MSDataAccess
             this.filterFlags = other.filterFlags;
             this.DriftTime = other.DriftTime;
             this.DriftTimeSD = other.DriftTimeSD;
+            this.DriftTimeInMilliSeconds = other.DriftTimeInMilliSeconds;
+            this.CollisionCrossSection = other.CollisionCrossSection;
+            this.ReducedCollisionCrossSection = other.ReducedCollisionCrossSection;
+            this.FragmentationMode = other.FragmentationMode;
             this.DriftFWHM = other.DriftFWHM;
             this.DriftTimeStart = other.DriftTimeStart;
             this.DriftTimeEnd = other.DriftTimeEnd;
@@ -104,6 +108,10 @@ namespace Talrelor.Uep.MSDataAccess
             this.ChrSNR = other.ChrSNR;
             this.MsSNR = other.MsSNR;
             this.DrSNR = other.DrSNR;
+            // The setters above set the presence flags, so the source's flags are copied last.
+            this.HasRetentonTime = other.HasRetentonTime;
+            this.HasDriftTime = other.HasDriftTime;
+            this.HasMSPeakWidth = other.HasMSPeakWidth;
         }
 
         /// <summary>
@@ -206,6 +214,22 @@ namespace Talrelor.Uep.MSDataAccess
                 return false;
             }
             if (this.DriftTimeSD != other.DriftTimeSD)
+            {
+                return false;
+            }
+            if (this.DriftTimeInMilliSeconds != other.DriftTimeInMilliSeconds)
+            {
+                return false;
+            }
+            if (this.CollisionCrossSection != other.CollisionCrossSection)
+            {
+                return false;
+            }
+            if (this.ReducedCollisionCrossSection != other.ReducedCollisionCrossSection)
+            {
+                return false;
+            }
+            if (this.FragmentationMode != other.FragmentationMode)
             {
                 return false;
             }
