@@ -77,11 +77,14 @@ namespace Talrelor.Uep.MSDataAccess
 
         /// <summary>
         /// Compares clusters pairwise by position, so the same clusters in a different order are
-        /// unequal. The loop runs over the other list's count: this list must be non-null and hold
-        /// at least that many entries, or indexing throws. An empty other list always returns true.
+        /// unequal. Lists of different lengths are unequal; both lists must be non-null.
         /// </summary>
         public bool Compare(List<ChargeCluster> other)
         {
+            if (this.chargeClusters.Count != other.Count)
+            {
+                return false;
+            }
             for (int a = 0; a < other.Count; a++)
             {
                 if (this.chargeClusters[a].Compare(other[a]) == false)
@@ -95,9 +98,8 @@ namespace Talrelor.Uep.MSDataAccess
 
         /// <summary>
         /// Returns at the first mismatch. Float and double fields use exact ==, so NaN never
-        /// matches. The cluster lists are compared third, before the remaining scalar fields, so a
-        /// list-length problem throws before those fields are checked. The other record must not be
-        /// null.
+        /// matches. The cluster lists are compared third, before the remaining scalar fields. The
+        /// other record must not be null.
         /// </summary>
         public bool Compare(AMRT other)
         {
@@ -245,12 +247,15 @@ namespace Talrelor.Uep.MSDataAccess
         public List<IsotopeWrapper> isotopes;
 
         /// <summary>
-        /// Pairs isotopes by position. The loop runs over this list's count, so the other list must
-        /// be non-null and hold at least that many entries, or indexing throws. An empty isotope
-        /// list on this side returns true without reading the other list's entries.
+        /// Pairs isotopes by position. Lists of different lengths are unequal; the other list must
+        /// be non-null.
         /// </summary>
         public bool Compare(List<IsotopeWrapper> other)
         {
+            if (this.isotopes.Count != other.Count)
+            {
+                return false;
+            }
             for (int a = 0; a < this.isotopes.Count; a++)
             {
                 if (this.isotopes[a].Compare(other[a]) == false)
@@ -263,9 +268,8 @@ namespace Talrelor.Uep.MSDataAccess
 
         /// <summary>
         /// Returns at the first mismatch, using exact == on doubles, so NaN never matches. The
-        /// isotope lists are compared in the middle of the scalar checks, so a short or null
-        /// isotope list on the other side throws rather than returning false. The other cluster
-        /// must not be null.
+        /// isotope lists are compared in the middle of the scalar checks, so a null isotope list on
+        /// the other side throws rather than returning false. The other cluster must not be null.
         /// </summary>
         public bool Compare(ChargeCluster other)
         {

@@ -47,22 +47,21 @@ namespace Talrelor.Uep.MSDataAccess
         }
 
         /// <summary>
-        /// The set-mass reader is initialised but never read, so the low-energy slot stays null.
+        /// The set-mass channel is read as the low-energy AMRT list; a channel without AMRT fields
+        /// gives an empty list.
         /// </summary>
         public static Stream ConvertDDAToBinary12(string resultName, IChannel setMassChannel, IChannel highE, IChannel binning, Stream outputStream, Func<Guid, Stream> getStream)
         {
             RecordReader lowReader = (RecordReader)setMassChannel.ChannelReader;
             lowReader.Initialise(getStream);
 
-            List<AMRT> lowEnergyAmrts = null;
+            List<AMRT> lowEnergyAmrts = GetAMRTsFromChannel(lowReader).ToList();
 
             RecordReader highReader = (RecordReader)highE.ChannelReader;
             highReader.Initialise(getStream);
 
             List<AMRT> highEnergyAmrts = GetAMRTsFromChannel(highReader).ToList();
 
-            // GetPreProds reads lowEnergyAmrts.Count, so a null low-energy list throws here once
-            // any precursor id has been loaded.
             List<PrecursorProducts> ppMappings = GetPreProds(lowEnergyAmrts, highEnergyAmrts, ((RecordReader)binning.ChannelReader).Initialise(getStream));
 
             var energySpectra = new List<AMRT>[2] { lowEnergyAmrts, highEnergyAmrts };
@@ -84,8 +83,8 @@ namespace Talrelor.Uep.MSDataAccess
         internal static List<PrecursorProducts> GetPreProds(List<AMRT> lowEnergyAmrts, List<AMRT> highEnergyAmrts, RecordReader reader)
         {
             // Keeps only high-energy AMRTs whose first charge cluster has more than one isotope.
-            // An AMRT with no clusters throws here.
-            AMRT[] highEnergyAmrtsFiltered = highEnergyAmrts.Where(a => a.chargeClusters[0].isotopes.Count > 1).ToArray();
+            // An AMRT with no clusters is left out.
+            AMRT[] highEnergyAmrtsFiltered = highEnergyAmrts.Where(a => a.chargeClusters.Count > 0 && a.chargeClusters[0].isotopes.Count > 1).ToArray();
 
             //Load the precursor/product mappings into
             var midProducts = new Dictionary<uint, List<uint>>();
@@ -191,9 +190,10 @@ namespace Talrelor.Uep.MSDataAccess
                 amrt.errorIntensity = intensitySDV[i];
                 amrt.errorMHPlus = errorMHPlusV[i];
                 // m/z is worked out as (MH+ − 1.00782) / average charge. For example, MH+
-                // 1001.00782 at charge 2 gives 500.0. A zero average charge gives infinity or NaN
-                // rather than an exception.
-                amrt.errorMOverZ = (amrt.errorMHPlus - HYDROGEN) / averageChargeV[i];
+                // 1001.00782 at charge 2 gives 500.0. Its error is the MH+ error / average charge,
+                // with no hydrogen shift. A zero average charge gives infinity or NaN rather than an
+                // exception.
+                amrt.errorMOverZ = amrt.errorMHPlus / averageChargeV[i];
                 amrt.errorRetTime = retTimeSDV[i];
                 amrt.fwhm = rtFWHMV[i];
                 amrt.infDownRT = infDownRTV[i];
@@ -274,9 +274,9 @@ namespace Talrelor.Uep.MSDataAccess
                     amrt.chargeClusters[j].errorIntensity = clusterIntensitySDV[j];
                     amrt.chargeClusters[j].errorMHPlus = clusterMHPlusError[j];
                     amrt.chargeClusters[j].errorMobility = (clusterDriftTimeSD != null && j < clusterDriftTimeSD.Length) ? clusterDriftTimeSD[j] : 0;
-                    // Uses the same shift-and-divide as the m/z below it, but applied to the error
-                    // term. A cluster with charge 0 gives infinity or NaN.
-                    amrt.chargeClusters[j].errorMOverZ = (amrt.chargeClusters[j].errorMHPlus - HYDROGEN) / amrt.chargeClusters[j].charge;
+                    // The error is divided by the charge only; the hydrogen shift applies to the m/z
+                    // below it. A cluster with charge 0 gives infinity or NaN.
+                    amrt.chargeClusters[j].errorMOverZ = amrt.chargeClusters[j].errorMHPlus / amrt.chargeClusters[j].charge;
                     amrt.chargeClusters[j].errorRetTime = clusterRetTimeSDV[j];
                     amrt.chargeClusters[j].fwhm = clusterRetTimeFWHMV[j];
                     amrt.chargeClusters[j].infDownRT = clusterInflectionDownRTV[j];
@@ -308,6 +308,8 @@ namespace Talrelor.Uep.MSDataAccess
                         amrt.chargeClusters[j].isotopes.Add(new IsotopeWrapper());
                         amrt.chargeClusters[j].isotopes[k].peakProperties = new MassPeak();
                         amrt.chargeClusters[j].isotopes[k].charge = peakCharges[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].isotopeID = isotopeIds[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].isotopeNumber = isotopeNumbers[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.ChrSNR = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.Counts = countV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.CountsSD = peakCountsSDV[peakIndex2];
@@ -331,9 +333,9 @@ namespace Talrelor.Uep.MSDataAccess
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IntensitySD = intSDV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsAccurate = true;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsLockMassCorrected = true;
-                        // Every peak is flagged monoisotopic, accurate and lock-mass corrected,
-                        // whatever its isotope number.
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.IsMonoisotopic = true;
+                        // Every peak is flagged accurate and lock-mass corrected; only isotope
+                        // number 0 is flagged monoisotopic.
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.IsMonoisotopic = isotopeNumbers[peakIndex2] == 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsSaturated = false;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.Mass = massV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.MassIndexSD = massSDV[peakIndex2];
@@ -343,11 +345,10 @@ namespace Talrelor.Uep.MSDataAccess
                         amrt.chargeClusters[j].isotopes[k].peakProperties.MSPeakWidth = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.MsSNR = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTime = rtimeV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterEnd = peakTouchDownRTV[peakIndex2];
-                        // The cluster start and end take the peak's own lift-off and touch-down
-                        // times. The separate cluster lift-off and touch-down vectors are read but
-                        // not used.
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterStart = peakLiftOffRTV[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterEnd = peakClusterTouchDownRTV[peakIndex2];
+                        // The cluster start and end come from the peak's cluster lift-off and
+                        // touch-down vectors; its own start and end from its own times.
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterStart = peakClusterLiftOffRTV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeEnd = peakTouchDownRTV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeFWHM = retTimeFWHMV[peakIndex2];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeInflectionDown = peakInflectionDownRTV[peakIndex2];

@@ -306,11 +306,11 @@ namespace Talrelor.Uep.MSDataAccess
                 results.Add(candidate);
             }
 
-            // Only the MH+ mass type returns a list. Any other mass type returns null, even though
-            // candidates were built.
+            // Only the MH+ mass type keeps just the strongest candidate per AMRT. Any other mass
+            // type returns every candidate built.
             if (massType != MassType.MHPlus)
             {
-                return null;
+                return results;
             }
 
             // keep only the most intense candidate for each matched AMRT
@@ -460,8 +460,8 @@ namespace Talrelor.Uep.MSDataAccess
             var flagsVector = rdr.ReadFieldUInt32("flagsVector");
             var peakIds = rdr.ReadFieldUInt32("peakIdVector").ToList();
             var fragmentationModes = rdr.ReadFieldBool("fragmentationModeVector");
-            // Handle lack of ids
-            if (null == peakIds)
+            // Handle lack of ids: a missing vector reads as empty
+            if (peakIds.Count == 0)
             {
                 if (mass != null && mass.Length > 1)
                 {                    
@@ -577,7 +577,7 @@ namespace Talrelor.Uep.MSDataAccess
                 {
                     p.filterFlags = flagsVector[i];
                 }
-                if (peakIds != null)
+                if (peakIds.Count > 0)
                 {
                     p.MassPeakID = peakIds[i];
                 }
