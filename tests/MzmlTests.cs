@@ -87,6 +87,47 @@ namespace Tests
         }
 
         [Fact]
+        public void PeaksReadTheSameUnderAnyCultureWithFieldsListedOutOfOrder()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                foreach (var name in new[] { "de-DE", "tr-TR" })
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+                    var spectra = Parse(
+                        "<MASS_SPECTRUM TYPE=\"MSMS\"><FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
+                        "<FIELD POSITION=\"1\" NAME=\"Mass\"/></FORMAT><DATA>\n500.25 1000.5\n</DATA></MASS_SPECTRUM>",
+                        s => new SpectraImpPeakHandler(s));
+                    var peak = spectra.PrecursorSpectrum.GetPeatAtIndex(1);
+                    Assert.Equal(new[] { 500.25, 1000.5 }, new[] { peak.Mass, peak.Intensity });
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        private class TextHandler : DefaultHandler
+        {
+            public readonly System.Text.StringBuilder Text = new System.Text.StringBuilder();
+
+            public override void Characters(char[] ch, int start, int length)
+            {
+                Text.Append(ch, start, length);
+            }
+        }
+
+        [Fact]
+        public void CDataReachesAHandlerThatIsNotLexicalAsCharacters()
+        {
+            var handler = new TextHandler();
+            new SAXParser().Parse(new XmlTextReader(new StringReader("<A>x<![CDATA[<b>&]]></A>")), handler);
+            Assert.Equal("x<b>&", handler.Text.ToString());
+        }
+
+        [Fact]
         public void ParsedParametersSurviveDataContractRoundTripAndReachMzML()
         {
             var parameters = Assert.IsType<MSParameters>(ProcessingParametersFactory.ParseProcXML(SurveyParameters));

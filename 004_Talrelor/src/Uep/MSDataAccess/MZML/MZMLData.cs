@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Security;
 using System.IO;
 using System.Globalization;
 using Talrelor.Uep.MSDataAccess.Extensions;
@@ -471,8 +472,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             outStream.WriteLine("<sampleList count=\"1\">");
             outStream.Write("<sample id=\"SMP1\" name=\"");
-            // The raw file name is written unescaped into an XML attribute.
-            outStream.Write(spectra.GetRawFilename());
+            // The raw file name is escaped for the XML attribute.
+            outStream.Write(SecurityElement.Escape(spectra.GetRawFilename()));
             outStream.WriteLine("\"/>");
             outStream.WriteLine("</sampleList>");
         }
@@ -501,6 +502,12 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// <param name="outStream"></param>
         private static void WriteMSNSpectrumList(Spectra spectra, TextWriter outStream)
         {
+            // As in the MS1 writer, no precursor spectrum means no spectrumList is written.
+            if (null == spectra.PrecursorSpectrum)
+            {
+                return;
+            }
+
             bool hasDriftTimeValues = spectra.PrecursorSpectrum.HasDriftTimeValues();
             // spectrumList, with count
             Spectrum spectrum = spectra.PrecursorSpectrum;

@@ -3,6 +3,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Text;
@@ -362,16 +363,16 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // Requires a FORMAT element to have been read first, so _formatFragLevel is a valid
             // slot with a list.
             List<string> fields = _formatInfo[_formatFragLevel];
-            // Raising Capacity does not add elements; Insert still needs position to be no greater
-            // than Count, so fields must arrive in order or inserts fail.
+            // The list is padded up to the position, so fields may arrive in any order; each
+            // name is stored at its own position.
             if (fields.Count <= position)
             {
-                fields.Capacity = position + 1;
+                fields.AddRange(new string[position + 1 - fields.Count]);
             }
             // Names are upper-cased and trimmed, so later comparisons see, for example, "MASS"
             // whatever the case in the file.
-            string name = atts.getValue("NAME").ToUpper().Trim();
-            fields.Insert(position, name);
+            string name = atts.getValue("NAME").ToUpperInvariant().Trim();
+            fields[position] = name;
         }
 
         /// <summary>
@@ -645,21 +646,20 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // unknown names, are ignored.
             if (name.Equals("MASS", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                // Double.Parse uses the current culture, so a comma-decimal culture reads "1.5"
-                // differently from the file.
-                peak.Mass = Double.Parse(value);
+                // Values are parsed with the invariant culture, as the file always uses a decimal point.
+                peak.Mass = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("INTENSITY", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.Intensity = Double.Parse(value);
+                peak.Intensity = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("MASSSD", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.MassSD = Double.Parse(value);
+                peak.MassSD = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("INTENSITYSD", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.IntensitySD = Double.Parse(value);
+                peak.IntensitySD = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("LE_ID", System.StringComparison.InvariantCultureIgnoreCase) || name.Equals("HE_ID", System.StringComparison.InvariantCultureIgnoreCase))
             {
@@ -667,23 +667,23 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
             else if (name.Equals("AVERAGECHARGE", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.AverageCharge = Double.Parse(value);
+                peak.AverageCharge = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("CHARGE", System.StringComparison.InvariantCultureIgnoreCase) || name.Equals("Z", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.Charge = Double.Parse(value);
+                peak.Charge = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("RT", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.RetentionTime = Double.Parse(value);
+                peak.RetentionTime = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("RTSD", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.RetentionTimeSD = Double.Parse(value);
+                peak.RetentionTimeSD = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("PROBABILITY", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.Probability = Double.Parse(value);
+                peak.Probability = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("ETD", System.StringComparison.InvariantCultureIgnoreCase))
             {
@@ -691,23 +691,23 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
             else if (name.Equals("FUNCTION", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.FunctionNumber = Double.Parse(value);
+                peak.FunctionNumber = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("STARTSCAN", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.StartScan = Double.Parse(value);
+                peak.StartScan = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("STOPSCAN", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.StopScan = Double.Parse(value);
+                peak.StopScan = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("Mobility", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.Mobility = Double.Parse(value);
+                peak.Mobility = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("MobilitySD", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                peak.MobilitySD = Double.Parse(value);
+                peak.MobilitySD = Double.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (name.Equals("ADCResponse", System.StringComparison.InvariantCultureIgnoreCase))
             {

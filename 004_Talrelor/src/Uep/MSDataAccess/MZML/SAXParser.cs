@@ -74,7 +74,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     {
                         case XmlNodeType.Element:
                             // A null marker separates this element's prefix declarations on the
-                            // stack; the stack is never popped here.
+                            // stack; they are popped down to it when the element ends.
                             atts.Push(null);
 
                             Attributes _atts = new Attributes();
@@ -102,11 +102,12 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                             if (reader.IsEmptyElement)
                             {
                                 handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
-
+                                while (atts.Pop() != null) { }
                             }
                             break;
                         case XmlNodeType.EndElement:
                             handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
+                            while (atts.Pop() != null) { }
                             break;
 
                         case XmlNodeType.Text:
@@ -119,8 +120,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                             break;
 
                         case XmlNodeType.Whitespace:
-                            // Only the first character of the whitespace is reported.
-                            handler.IgnorableWhitespace(reader.Value.ToCharArray(), 0, 1);
+                            handler.IgnorableWhitespace(reader.Value.ToCharArray(), 0, reader.Value.Length);
                             break;
 
                         case XmlNodeType.Entity:
@@ -128,14 +128,18 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                             break;
 
                         case XmlNodeType.CDATA:
-                            // CDATA content is passed on only to lexical handlers, wrapped in
-                            // start and end calls so the handler can rebuild the section.
+                            // CDATA content reaches every handler as characters; a lexical handler
+                            // gets it wrapped in start and end calls so it can rebuild the section.
                             if (handler is ILexicalHandler)
                             {
                                 ILexicalHandler h = (ILexicalHandler)handler;
                                 h.StartCDATA();
                                 handler.Characters(reader.Value.ToCharArray(), 0, reader.Value.Length);
                                 h.EndCDATA();
+                            }
+                            else
+                            {
+                                handler.Characters(reader.Value.ToCharArray(), 0, reader.Value.Length);
                             }
                             break;
                     }

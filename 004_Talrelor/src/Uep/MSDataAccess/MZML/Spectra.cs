@@ -215,8 +215,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // Only a lowercase ".raw" suffix is removed; "run1.RAW" comes back unchanged.
             if (result.EndsWith(".raw"))
             {
-                // IndexOf finds the first ".raw", so "a.raw.raw" becomes "a" rather than "a.raw".
-                result = result.Substring(0, result.IndexOf(".raw", StringComparison.Ordinal));
+                // Only the final ".raw" is cut, so "a.raw.raw" becomes "a.raw".
+                result = result.Substring(0, result.LastIndexOf(".raw", StringComparison.Ordinal));
             }
             return result;
         }
