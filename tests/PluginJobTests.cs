@@ -190,6 +190,11 @@ namespace Tests
             Assert.Null(plugin.CreateIonMobilityCalculator(ConversionDetails("Run A [2]").Elements("extraParameters"), 0));
             parameters.Descendants("ccsParameters").Single().ReplaceNodes(new XCData(CalibrationSettings.Replace("1.5", "0.0")));
             Assert.Null(plugin.CreateIonMobilityCalculator(parameters, 0));
+            // A calculator whose constructor failed before it had a handler is finalized without an
+            // exception (outside the test host, one on the finalizer thread ends the process).
+            var unfinished = (IonMobilityCalculator)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(IonMobilityCalculator));
+            GC.SuppressFinalize(unfinished);
+            typeof(IonMobilityCalculator).GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(unfinished, null);
         }
 
         [Fact]

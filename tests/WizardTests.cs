@@ -36,6 +36,7 @@ namespace Tests
             Assert.Same(last, wizard.CurrentPage);
             Assert.True(wizard.IsAtLastPage);
             Assert.True(finish.CanExecute(null));
+            Assert.False(next.CanExecute(null));
             last.CanMoveToNextPage = false;
             Assert.False(finish.CanExecute(null));
 

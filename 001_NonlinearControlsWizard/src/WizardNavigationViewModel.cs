@@ -40,7 +40,8 @@ namespace Nonlinear.Controls.Wizard
             // non-last page always yields false.
             this.finish = ReactiveCommand.Create<object, object>(p => p, Observable.CombineLatest(this.WhenAnyValue(me => me.IsAtLastPage), canMoveToNextPage, (last, canFinish) => last ? canFinish : false));
 
-            this.moveToNext = ReactiveCommand.Create<object, object>(p => p, canMoveToNextPage);
+            // The last page has no next page to move to, whatever its own permission says.
+            this.moveToNext = ReactiveCommand.Create<object, object>(p => p, Observable.CombineLatest(this.WhenAnyValue(me => me.IsAtLastPage), canMoveToNextPage, (last, canMove) => !last && canMove));
 
             this.moveToNext.SubscribeChecked(_ =>
             {

@@ -78,11 +78,12 @@ namespace UnifiReader
         }
 
         /// <summary>
-        /// Finalizer, in case client doesn't dispose it.
+        /// Finalizer, in case client doesn't dispose it. The handler frees its native calibrator
+        /// through its own finalizer, and may be missing when the constructor failed.
         /// </summary>
         ~IonMobilityCalculator()
         {
-            handler.Dispose();
+            Dispose(false);
         }
 
         #endregion
