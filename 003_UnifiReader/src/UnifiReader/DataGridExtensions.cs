@@ -198,6 +198,7 @@ namespace UnifiReader
           // Single mode accepts at most one item. More than one throws.
           if (observableCollection.Count > 1)
           {
+            dataGrid.SetValue(IsResynchingPropertyKey, false);
             throw new InvalidOperationException("DataGrid is in Single selection mode, but was given more than one selected value.");
           }
 

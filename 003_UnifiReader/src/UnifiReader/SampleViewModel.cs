@@ -21,7 +21,8 @@ namespace UnifiReader
 
 		public string NameAndReplicate
 		{
-			// Returns the sample's Name alone; ReplicateNumber is kept as a separate property.
+			// The sample's Name already carries the replicate, as "A [2]" (SampleReader builds it
+			// with NameWithReplicateNumber).
 			get { return sampleAndResultSet.Sample.Name; }
 		}
 

@@ -98,9 +98,10 @@ namespace UnifiReader
                 });
 
             // when the file is read in the samples vm, we don't want to
-            // display that file to the user
+            // display that file to the user. ToString gives the path the file was read from as it
+            // was typed, which FullName is not for a relative path.
             this.WhenAny(me => me.UnifiExportPackagePath, me => me.UnifiExportPackageFileInfo, (name, info) => new { TypedFile = name.Value, LoadedFile = info.Value })
-                .Where(x => x.LoadedFile != null && x.LoadedFile.FullName == x.TypedFile)
+                .Where(x => x.LoadedFile != null && x.LoadedFile.ToString() == x.TypedFile)
                 .SubscribeChecked(_ => userIsTyping.OnNext(false)); // end user typing when file is loaded
 
             // An error replaces the sample list with an empty one. The counts and flags below then
@@ -331,9 +332,10 @@ namespace UnifiReader
         /// </summary>
         private void PreviewSamplesInUnifiExportPackage(string filePath, string inputSource)
         {
-            // The same file as the one already loaded is skipped, compared case-insensitively.
-            // This avoids a second read when the browse path and the typed path refer to one file.
-            if (this.UnifiExportPackageFileInfo != null && string.Compare(filePath, this.UnifiExportPackageFileInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0)
+            // The same file as the one already loaded is skipped, compared case-insensitively,
+            // unless reading it failed. This avoids a second read when the browse path and the
+            // typed path refer to one file, and still rereads a file once its problem is fixed.
+            if (this.UnifiExportPackageFileInfo != null && this.UnifiExportPackagePathError.IsNullOrEmpty() && string.Compare(filePath, this.UnifiExportPackageFileInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return;
             }

@@ -66,10 +66,10 @@ namespace UnifiReader
         /// <summary>
         /// Prevents the right-click context menu from unselecting the selected rows
         /// </summary>
-        private void DataGrid_OnPreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void DataGrid_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Marking the preview event handled stops the grid from changing selection on
-            // right-click.
+            // right-click; the button-up event, which opens the context menu, is left alone.
             e.Handled = true;
         }
 
@@ -85,12 +85,16 @@ namespace UnifiReader
                 if(sample != null && !sample.HasLockMassCorrectionData)
                 {
                     // Rows are deselected through their container; ContainerFromItem returns null
-                    // for rows not realized (virtualized or in a collapsed group), so those stay
-                    // selected.
+                    // for rows not realized (virtualized or in a collapsed group), so those are
+                    // removed from the grid's selected items instead.
                     var dataGridRow = dataGrid.ItemContainerGenerator.ContainerFromItem(sample) as DataGridRow;
                     if(dataGridRow != null)
                     {
                         dataGridRow.IsSelected = false;
+                    }
+                    else
+                    {
+                        dataGrid.SelectedItems.Remove(sample);
                     }
                 }
             }
