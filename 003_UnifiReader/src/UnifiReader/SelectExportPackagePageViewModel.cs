@@ -310,7 +310,8 @@ namespace UnifiReader
 
         /// <summary>
         /// The dialog result is nullable. Only an explicit true loads the file, so cancel and null
-        /// both leave the current path alone. The preview runs before the path is set. When the
+        /// both leave the current path alone. After a failed read the same file is read again.
+        /// The preview runs before the path is set. When the
         /// throttled pipeline later sees the new path, the preview returns early because FileInfo
         /// already matches.
         /// </summary>
@@ -320,6 +321,11 @@ namespace UnifiReader
             if (shouldChangeFile.GetValueOrDefault() == true)
             {
                 var fileName = this.fileBrowser.FileName;
+                // A file that failed to read is read again when it is chosen again.
+                if (!this.UnifiExportPackagePathError.IsNullOrEmpty())
+                {
+                    this.UnifiExportPackageFileInfo = null;
+                }
                 this.PreviewSamplesInUnifiExportPackage(fileName, "File dialog");
                 this.UnifiExportPackagePath = fileName;
             }
@@ -332,10 +338,9 @@ namespace UnifiReader
         /// </summary>
         private void PreviewSamplesInUnifiExportPackage(string filePath, string inputSource)
         {
-            // The same file as the one already loaded is skipped, compared case-insensitively,
-            // unless reading it failed. This avoids a second read when the browse path and the
-            // typed path refer to one file, and still rereads a file once its problem is fixed.
-            if (this.UnifiExportPackageFileInfo != null && this.UnifiExportPackagePathError.IsNullOrEmpty() && string.Compare(filePath, this.UnifiExportPackageFileInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0)
+            // The same file as the one already loaded is skipped, compared case-insensitively.
+            // This avoids a second read when the browse path and the typed path refer to one file.
+            if (this.UnifiExportPackageFileInfo != null && string.Compare(filePath, this.UnifiExportPackageFileInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return;
             }
