@@ -98,9 +98,10 @@ namespace UnifiReader
                 });
 
             // when the file is read in the samples vm, we don't want to
-            // display that file to the user
+            // display that file to the user. ToString gives the path the file was read from as it
+            // was typed, which FullName is not for a relative path.
             this.WhenAny(me => me.UnifiExportPackagePath, me => me.UnifiExportPackageFileInfo, (name, info) => new { TypedFile = name.Value, LoadedFile = info.Value })
-                .Where(x => x.LoadedFile != null && x.LoadedFile.FullName == x.TypedFile)
+                .Where(x => x.LoadedFile != null && x.LoadedFile.ToString() == x.TypedFile)
                 .SubscribeChecked(_ => userIsTyping.OnNext(false)); // end user typing when file is loaded
 
             // An error replaces the sample list with an empty one. The counts and flags below then
@@ -309,7 +310,8 @@ namespace UnifiReader
 
         /// <summary>
         /// The dialog result is nullable. Only an explicit true loads the file, so cancel and null
-        /// both leave the current path alone. The preview runs before the path is set. When the
+        /// both leave the current path alone. After a failed read the same file is read again.
+        /// The preview runs before the path is set. When the
         /// throttled pipeline later sees the new path, the preview returns early because FileInfo
         /// already matches.
         /// </summary>
@@ -319,6 +321,11 @@ namespace UnifiReader
             if (shouldChangeFile.GetValueOrDefault() == true)
             {
                 var fileName = this.fileBrowser.FileName;
+                // A file that failed to read is read again when it is chosen again.
+                if (!this.UnifiExportPackagePathError.IsNullOrEmpty())
+                {
+                    this.UnifiExportPackageFileInfo = null;
+                }
                 this.PreviewSamplesInUnifiExportPackage(fileName, "File dialog");
                 this.UnifiExportPackagePath = fileName;
             }
