@@ -109,5 +109,68 @@ namespace Tests
             Assert.Equal("Maldi-MS", copy.InstrumentMode);
             Assert.Equal(mzml, copy.GetSurveyMzML());
         }
+
+        private const string DaughterLevel =
+            "<LEVEL FRAGMENTATION_LEVEL=\"1\"><SPECTRUM_SELECT SPECTRUM_FILTER=\"12.5\"/><DEISOTOPE METHOD=\"BayesSpray\">" +
+            "<EXCLUDE_MASS_RANGE START_MASS=\"100.5\" END_MASS=\"200.25\"><CENTROID CENTROID_TOP=\"80\" MIN_PEAK_WIDTH=\"4\"/></EXCLUDE_MASS_RANGE>" +
+            "<BAYESSPRAY MIN_NO_OF_CHARGES=\"1\" MAX_NO_OF_CHARGES=\"3\" MAX_FEATURES=\"5\" OBJECTS=\"2\" XPLORE=\"1\" INSTRUMENT=\"1\">" +
+            "<PEAK_SHAPE MASS=\"1000.5\" WIDTH1=\"0.25\"/></BAYESSPRAY></DEISOTOPE></LEVEL>";
+
+        [Fact]
+        public void DaughterParametersReadAndWriteDotDecimalsUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string twoLevels = SurveyParameters.Replace("</LEVEL>", "</LEVEL>" + DaughterLevel);
+                var mqtof = Assert.IsType<MQTOFParameters>(ProcessingParametersFactory.ParseProcXML(twoLevels.Replace("Maldi-MS", "Maldi-QTOF-MSMS")));
+                Assert.Equal(1000.5, mqtof.DaughterBayesSprayParameters.LowMass);
+                Assert.Equal(0.25, mqtof.DaughterBayesSprayParameters.LowWidth);
+                Assert.Contains("<userParam name=\"Peptide Filter\" value=\"12.5\"/>", mqtof.GetDaughterMzDataXML(""));
+
+                var msms = Assert.IsType<MSMSParameters>(ProcessingParametersFactory.ParseProcXML(twoLevels.Replace("Maldi-MS", "QTOF-MSMS")));
+                Assert.Equal(12.5, msms.FilterPercentage);
+                Assert.Contains("<userParam name=\"Peptide Filter\" value=\"12.5\"/>", msms.GetDaughterMzDataXML(""));
+                string mzml = msms.GetDaughterMzML();
+                Assert.Contains("<userParam name=\"Level 1 EXCLUDE_MASS_RANGE START_MASS\" value=\"100.5\"/>", mzml);
+                Assert.Contains("<userParam name=\"Level 1 SPECTRUM_SELECT SPECTRUM_FILTER\" value=\"12.5\"/>", mzml);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ElectrosprayFallbackWithoutDeisotopingWritesMzDataAndSerializesAsItsBase()
+        {
+            var parameters = Assert.IsType<ESMSParameters>(ProcessingParametersFactory.ParseProcXML(
+                "<PROCESSING_PARAMETERS INSTRUMENT_MODE=\"Electrospray-MS\" TITLE=\"ES\">" +
+                "<CHROMATOGRAM MIN_PEAK_WIDTH=\"1\" MAX_PEAK_WIDTH=\"5\" EXPECTED_PEAK_WIDTH=\"2\" THRESHOLD=\"10\"/>" +
+                "<LEVEL FRAGMENTATION_LEVEL=\"0\"/></PROCESSING_PARAMETERS>"));
+            Assert.Contains("<userParam name=\"Deisotope Method\" value=\"None\"/>", parameters.GetSurveyMzDataXML(""));
+
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(ProcessingParameters));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, parameters);
+            stream.Position = 0;
+            Assert.IsType<ESMSParameters>(serializer.ReadObject(stream));
+        }
+
+        [Fact]
+        public void CalibrationFileContentsStayOneAttributeInThePsdMzML()
+        {
+            const string contents = "Name=\"a & <b>\"";
+            var psd = ProcessingParametersFactory.ParseProcXML(SurveyParameters.Replace("Maldi-MS", "Maldi-PSD").Replace("</LEVEL>",
+                "</LEVEL><LEVEL FRAGMENTATION_LEVEL=\"1\"><MASS_MEASURE><PEAK_DETECTION><CENTROID CENTROID_TOP=\"80\" MIN_PEAK_WIDTH=\"4\"/></PEAK_DETECTION></MASS_MEASURE>" +
+                "<PSD_PEAK_MATCHING FRAGMENT_INTENSITY_THRESHOLD=\"5\" FRAGMENT_MATCH_WINDOW=\"1\" NUM_PRECURSORS=\"2\" PRECURSOR_MATCH_WINDOW=\"3\" REPORT_MONOISO_FRAGMENT_MASSES=\"true\">" +
+                "<CAL_INI_FILE PATH=\"cal.ini\">" + System.Security.SecurityElement.Escape(contents) + "</CAL_INI_FILE></PSD_PEAK_MATCHING></LEVEL>"));
+
+            var mzml = new XmlDocument();
+            mzml.LoadXml("<p>" + psd.GetDaughterMzML() + "</p>");
+            var param = (XmlElement)mzml.SelectSingleNode("//userParam[@name='Level 1 CAL_INI_FILE CONTENTS']");
+            Assert.Equal(contents, param.GetAttribute("value"));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using System.Runtime.Serialization;
 
@@ -110,31 +111,31 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 // A single peak shape fills only the low pair and clears the high pair.
                 case 1:
                     var peakElt = (XmlElement)peakShapes.Item(0);
-                    lowMass = double.Parse(peakElt.GetAttribute("MASS").Trim());
-                    lowWidth = double.Parse(peakElt.GetAttribute("WIDTH1").Trim());
+                    lowMass = double.Parse(peakElt.GetAttribute("MASS").Trim(), CultureInfo.InvariantCulture);
+                    lowWidth = double.Parse(peakElt.GetAttribute("WIDTH1").Trim(), CultureInfo.InvariantCulture);
                     highMass = 0;
                     highWidth = 0;
                     break;
                 case 2:
                     var peakElt1 = (XmlElement)peakShapes.Item(0);
                     var peakElt2 = (XmlElement)peakShapes.Item(1);
-                    var first = double.Parse(peakElt1.GetAttribute("MASS").Trim());
-                    var second = double.Parse(peakElt2.GetAttribute("MASS").Trim());
+                    var first = double.Parse(peakElt1.GetAttribute("MASS").Trim(), CultureInfo.InvariantCulture);
+                    var second = double.Parse(peakElt2.GetAttribute("MASS").Trim(), CultureInfo.InvariantCulture);
                     // The two shapes are sorted by mass, e.g. masses 2000 and 500 give lowMass 500
                     // with that element's width; equal masses take the else path.
                     if (first < second)
                     {
                         lowMass = first;
-                        lowWidth = double.Parse(peakElt1.GetAttribute("WIDTH1").Trim());
+                        lowWidth = double.Parse(peakElt1.GetAttribute("WIDTH1").Trim(), CultureInfo.InvariantCulture);
                         highMass = second;
-                        highWidth = double.Parse(peakElt2.GetAttribute("WIDTH1").Trim());
+                        highWidth = double.Parse(peakElt2.GetAttribute("WIDTH1").Trim(), CultureInfo.InvariantCulture);
                     }
                     else
                     {
                         lowMass = second;
-                        lowWidth = double.Parse(peakElt2.GetAttribute("WIDTH1").Trim());
+                        lowWidth = double.Parse(peakElt2.GetAttribute("WIDTH1").Trim(), CultureInfo.InvariantCulture);
                         highMass = first;
-                        highWidth = double.Parse(peakElt1.GetAttribute("WIDTH1").Trim());
+                        highWidth = double.Parse(peakElt1.GetAttribute("WIDTH1").Trim(), CultureInfo.InvariantCulture);
                     }
                     break;
                 default:

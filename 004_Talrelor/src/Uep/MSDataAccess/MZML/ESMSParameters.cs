@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using System.Runtime.Serialization;
@@ -165,8 +166,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         }
 
         /// <summary>
-        /// Assumes a MaxentLite step was parsed: MaxEntLiteParameters is dereferenced, and the
-        /// method line always says MaxentLite, even when DeisoMethod is 0.
+        /// The MaxentLite threshold and subtraction lines follow only when a MaxentLite step was
+        /// parsed; with DeisoMethod 0 the method line says None.
         /// </summary>
         public override String GetSurveyMzDataXML(String strIndent)
         {
@@ -175,10 +176,13 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
 
             xmlSb.Append(MzParameterConverter.Convert(this.CalibrateParameters, strIndent, MzParameterConverter.TOF));
-            xmlSb.Append(strIndent + MzDataConverter.getUserParam("Deisotope Method", "MaxentLite") + Tag.LINE_RETURN);
-            xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold",
-                                                        Convert.ToString(this.MaxEntLiteParameters.Threshold)) + Tag.LINE_RETURN);
-			xmlSb.Append(MzParameterConverter.Convert(this.MaxEntLiteParameters.SubtractParameters, strIndent));
+            xmlSb.Append(strIndent + MzDataConverter.getUserParam("Deisotope Method", DeisoMethod == DEISO_MAXENT_LITE ? "MaxentLite" : "None") + Tag.LINE_RETURN);
+            if (DeisoMethod == DEISO_MAXENT_LITE)
+            {
+                xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold",
+                                                            Convert.ToString(this.MaxEntLiteParameters.Threshold, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
+                xmlSb.Append(MzParameterConverter.Convert(this.MaxEntLiteParameters.SubtractParameters, strIndent));
+            }
             return xmlSb.ToString();
         }
 

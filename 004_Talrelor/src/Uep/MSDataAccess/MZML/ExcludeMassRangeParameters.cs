@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using System.Runtime.Serialization;
 
@@ -28,8 +29,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// </summary>
         internal ExcludeMassRangeParameters(XmlElement element)
         {
-            this.startMass = double.Parse(element.GetAttribute("START_MASS").Trim());
-            this.endMass = double.Parse(element.GetAttribute("END_MASS").Trim());
+            this.startMass = double.Parse(element.GetAttribute("START_MASS").Trim(), CultureInfo.InvariantCulture);
+            this.endMass = double.Parse(element.GetAttribute("END_MASS").Trim(), CultureInfo.InvariantCulture);
             var centroidNodes = element.GetElementsByTagName("CENTROID");
             if (centroidNodes.Count != 1)
             {

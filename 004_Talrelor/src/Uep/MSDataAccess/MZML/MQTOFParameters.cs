@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Text;
 using System.Runtime.Serialization;
@@ -382,8 +383,6 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     #region Spectrum Select
 
                     // A SPECTRUM_FILTER that is empty or missing leaves _filterPercentage at 0.
-                    // Double.Parse follows the current culture, so "12.5" can fail or be read
-                    // differently where a comma is the decimal separator.
                     nlist = daughterElement.GetElementsByTagName("SPECTRUM_SELECT");
                     if (nlist.Count == 1)
                     {
@@ -393,7 +392,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                             string filterPer = spectrumElt.GetAttribute("SPECTRUM_FILTER").ToString().Trim();
                             if (!filterPer.Equals(""))
                             {
-                                this._filterPercentage = Double.Parse(filterPer);
+                                this._filterPercentage = Double.Parse(filterPer, CultureInfo.InvariantCulture);
                             }
                         }
                     }
@@ -517,9 +516,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             stringBuilder.Append(MzParameterConverter.Convert(this.DaughterCalibrateParameters, strIndent, MzParameterConverter.TOF));
             stringBuilder.Append(MzParameterConverter.Convert(this.DaughterMaxEntLiteParameters, this.DaughterMaxEnt3Parameters, this.DaughterBayesSprayParameters, this._daughterDeisoMethod, strIndent));
             stringBuilder.Append(MzParameterConverter.Convert(this.DaughterMassMeasureParameters, strIndent));
-            // Convert.ToString uses the current culture, so the filter value's decimal separator
-            // depends on the machine's settings.
-            stringBuilder.Append(strIndent + MzDataConverter.getUserParam("Peptide Filter", Convert.ToString(this._filterPercentage)) + Tag.LINE_RETURN);
+            stringBuilder.Append(strIndent + MzDataConverter.getUserParam("Peptide Filter", Convert.ToString(this._filterPercentage, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
             return stringBuilder.ToString();
         }
         /// <summary>

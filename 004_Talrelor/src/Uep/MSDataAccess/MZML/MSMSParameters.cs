@@ -210,10 +210,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                             string filterPercentageString = selectElem.GetAttribute("SPECTRUM_FILTER").Trim();
                             if (!filterPercentageString.Equals(""))
                             {
-                                // double.Parse uses the current culture, so "12.5" can fail or
-                                // misread where the decimal separator is a comma, and non-numeric
-                                // text throws FormatException.
-                                _filterPercentage = double.Parse(filterPercentageString);
+                                // Non-numeric text throws FormatException.
+                                _filterPercentage = double.Parse(filterPercentageString, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                     }
@@ -385,7 +383,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             outString.Append( MzParameterConverter.Convert( this.DaughterMassMeasureParameters, strIndent ) );
             outString.Append( MzParameterConverter.Convert( this.DaughterExcludeMassRangeParameters, strIndent ) );
             // The filter percentage is always written as a user parameter, even when it is 0.
-            outString.Append( strIndent + MzDataConverter.getUserParam( "Peptide Filter", System.Convert.ToString( _filterPercentage ) ) + Tag.LINE_RETURN );
+            outString.Append( strIndent + MzDataConverter.getUserParam( "Peptide Filter", System.Convert.ToString( _filterPercentage, System.Globalization.CultureInfo.InvariantCulture ) ) + Tag.LINE_RETURN );
             return outString.ToString();
         }
 

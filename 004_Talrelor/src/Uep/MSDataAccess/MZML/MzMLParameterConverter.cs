@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Security;
 using System.Text;
 using Talrelor.Uep.MSDataAccess.MZML;
 namespace Talrelor.Uep.MSDataAccess.MZML
@@ -44,13 +46,10 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 {
                     case SubtractParameters.SubtractType.NORMAL:
                     case SubtractParameters.SubtractType.ADAPTIVE:
-                        // Doubles are appended with the current culture's formatting, so a culture
-                        // using a comma decimal separator writes, for example, 40,5 instead of
-                        // 40.5 into the value attribute.
                         sb.Append("<userParam name=\"Level ");
                         sb.Append(level);
                         sb.Append(" BACKGROUND_SUBTRACT BELOW_CURVE\" value=\"");
-                        sb.Append(percentBelow);
+                        sb.Append(percentBelow.ToString(CultureInfo.InvariantCulture));
                         sb.Append("\"/>");
                         sb.Append(Tag.LINE_RETURN);
                         sb.Append("<userParam name=\"Level ");
@@ -217,19 +216,19 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" AUTO_SELECT HIGH_INTENSITY_THRESHOLD\" value=\"");
-                    sb.Append(parameters.HighIntensityThreshold);
+                    sb.Append(parameters.HighIntensityThreshold.ToString(CultureInfo.InvariantCulture));
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" AUTO_SELECT LOW_INTENSITY_THRESHOLD\" value=\"");
-                    sb.Append(parameters.LowIntensityThreshold);
+                    sb.Append(parameters.LowIntensityThreshold.ToString(CultureInfo.InvariantCulture));
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     sb.Append("<userParam name=\"Level ");
                     sb.Append(level);
                     sb.Append(" AUTO_SELECT LOW_MASS_THRESHOLD\" value=\"");
-                    sb.Append(parameters.LowMassThreshold);
+                    sb.Append(parameters.LowMassThreshold.ToString(CultureInfo.InvariantCulture));
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
@@ -258,10 +257,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     sb.Append("\"/>");
                     sb.Append(Tag.LINE_RETURN);
                     break;
-                // For an unknown method this appends "All" without the closing quote, element end
-                // or line return, so the METHOD element is left unterminated in the returned text.
+                // An unknown method is written as "All".
                 default:
                     sb.Append("All");
+                    sb.Append("\"/>");
+                    sb.Append(Tag.LINE_RETURN);
                     break;
             }
 
@@ -319,7 +319,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_EXT\" value=\"");
-                sb.Append(parameters.ExtLockMass);
+                sb.Append(parameters.ExtLockMass.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -328,7 +328,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_INT_1\" value=\"");
-                sb.Append(parameters.IntLockMass1);
+                sb.Append(parameters.IntLockMass1.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -337,7 +337,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_INT_2\" value=\"");
-                sb.Append(parameters.IntLockMass2);
+                sb.Append(parameters.IntLockMass2.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -345,7 +345,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" CALIBRATE TOLERANCE\" value=\"");
-            sb.Append(parameters.MassWindow);
+            sb.Append(parameters.MassWindow.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -372,7 +372,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_EXT\" value=\"");
-                sb.Append(parameters.ExtLockMass);
+                sb.Append(parameters.ExtLockMass.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -381,7 +381,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_INT_1\" value=\"");
-                sb.Append(parameters.IntLockMass1);
+                sb.Append(parameters.IntLockMass1.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -390,7 +390,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" CALIBRATE LOCK_MASS_INT_2\" value=\"");
-                sb.Append(parameters.IntLockMass2);
+                sb.Append(parameters.IntLockMass2.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }
@@ -426,7 +426,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" CALIBRATE TOLERANCE\" value=\"");
-            sb.Append(parameters.MassWindow);
+            sb.Append(parameters.MassWindow.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -462,13 +462,13 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" EXCLUDE_MASS_RANGE START_MASS\" value=\"");
-                sb.Append(parameters.StartMass);
+                sb.Append(parameters.StartMass.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" EXCLUDE_MASS_RANGE END_MASS\" value=\"");
-                sb.Append(parameters.EndMass);
+                sb.Append(parameters.EndMass.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
                 // The exclusion's own centroid settings follow its mass bounds and reuse the
@@ -492,14 +492,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" PSD_PEAK_MATCHING FRAGMENT_INTENSITY_THRESHOLD\" value=\"");
-            sb.Append(parameters.FragIntenThreshold);
+            sb.Append(parameters.FragIntenThreshold.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" PSD_PEAK_MATCHING FRAGMENT_MATCH_WINDOW\" value=\"");
-            sb.Append(parameters.FragMatchWindow);
+            sb.Append(parameters.FragMatchWindow.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -513,7 +513,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" PSD_PEAK_MATCHING PRECURSOR_MATCH_WINDOW\" value=\"");
-            sb.Append(parameters.PrecursorMatchWindow);
+            sb.Append(parameters.PrecursorMatchWindow.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -527,16 +527,14 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" CAL_INI_FILE PATH\" value=\"");
-            sb.Append(parameters.CalIniPath);
+            sb.Append(SecurityElement.Escape(parameters.CalIniPath));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" CAL_INI_FILE CONTENTS\" value=\"");
-            // The contents are inserted into the attribute unescaped, so a quote, ampersand, angle
-            // bracket or line break in them changes the surrounding markup.
-            sb.Append(parameters.CalIniContents);
+            sb.Append(SecurityElement.Escape(parameters.CalIniContents));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -642,7 +640,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             sb.Append("<userParam name=\"Level ");
             sb.Append(level);
             sb.Append(" MAXENT_LITE THRESHOLD\" value=\"");
-            sb.Append(parameters.Threshold);
+            sb.Append(parameters.Threshold.ToString(CultureInfo.InvariantCulture));
             sb.Append("\"/>");
             sb.Append(Tag.LINE_RETURN);
 
@@ -756,7 +754,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 sb.Append("<userParam name=\"Level ");
                 sb.Append(level);
                 sb.Append(" SPECTRUM_SELECT SPECTRUM_FILTER\" value=\"");
-                sb.Append(value);
+                sb.Append(value.ToString(CultureInfo.InvariantCulture));
                 sb.Append("\"/>");
                 sb.Append(Tag.LINE_RETURN);
             }

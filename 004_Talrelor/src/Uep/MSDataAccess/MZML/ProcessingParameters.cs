@@ -14,6 +14,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 	[KnownType(typeof(MaldiPSDParameters))]
 	[KnownType(typeof(MQTOFParameters))]
 	[KnownType(typeof(MSMSParameters))]
+	[KnownType(typeof(ESMSParameters))]
 	public abstract class ProcessingParameters
 	{
         /// <summary>
