@@ -53,6 +53,11 @@ namespace Tests
                     Assert.Equal(MsScans[scan].Item3[0], Points(masses, intensities));
                 }
                 Assert.Equal(new[] { 40.0, 0, 5 }, r.GetScanStatsField("TIC"));
+                // Raw arrays reused from an earlier scan come back empty for the empty scan.
+                int[] indices = { 1, 2 }, counts = { 10, 30 };
+                byte[] flags = { 0, 0 };
+                r.GetRawScan(1, ref indices, ref counts, ref flags);
+                Assert.Equal(new[] { 0, 0, 0 }, new[] { indices.Length, counts.Length, flags.Length });
             }
             using (var r = reader.CreateAccurateMassChannelReader(ims))
             {
@@ -93,7 +98,7 @@ namespace Tests
             using (var r = reader.CreateAccurateMassChannelReader(ims))
             using (var fromChannel = r.CreateDriftTimeAndCCSHandler())
             {
-                settings = fromChannel.GetDriftAndCCSCalibrationSettings().Trim('\0');
+                settings = fromChannel.GetDriftAndCCSCalibrationSettings();
             }
             Assert.Equal(CalibrationSettings, settings);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using Talrelor.MSDataAccess;
@@ -49,7 +50,11 @@ namespace Tests
         [Fact]
         public void ReaderGivesResultSetsResultsChannelsAndStreams()
         {
-            IReader reader = Factory.CreateUepReader(BuildRun(out var msHeader, out var msData).Save(TempPath()));
+            var builder = BuildRun(out var msHeader, out var msData);
+            builder.Entry(@"\StreamMetaData\" + N(msHeader) + "_StreamMetaData.xml", new XElement(Ei + "stream", new XAttribute("streamID", msHeader),
+                new XAttribute("itemID", Guid.NewGuid()), new XElement(Ei + "digest", new XElement(Ei + "value", "x"))));
+            string path = builder.Save(TempPath());
+            IReader reader = Factory.CreateUepReader(path);
 
             var set = reader.ReadResultSets().Single();
             Assert.Equal("Study", set.Name);
@@ -72,6 +77,14 @@ namespace Tests
             Assert.Equal(N(msData), ms.FileNameData);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, ((MemoryStream)reader.GetDataStream(msHeader)).ToArray());
             Assert.Equal(new byte[] { 9, 8, 7 }, ((MemoryStream)reader.GetDataStream(new Guid(ms.FileNameData))).ToArray());
+            // The header stream's data is stored under its path id.
+            Assert.Equal(Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(new byte[] { 1, 2, 3, 4, 5 })),
+                reader.GetType().GetMethod("RecalculateDigest").Invoke(reader, new object[] { msHeader }));
+
+            // Every file read has closed its handle: with the package closed, the file opens for writing alone.
+            var package = reader.GetType().GetField("_packageFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+            package.GetType().GetMethod("Close").Invoke(package, null);
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]

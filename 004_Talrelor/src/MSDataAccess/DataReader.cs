@@ -369,10 +369,12 @@ namespace Talrelor.MSDataAccess
             {
                 HPReaderImport.GetScanSize(this._reader, &size, whichScan, 0, zeroPad);
             }
-            // Unlike the double overload, this one returns with the caller's arrays untouched when
-            // the status is nonzero or the size is 0.
+            // As in the double overload, failure or an empty scan gives three empty arrays.
             if (Status != 0 || size == 0)
             {
+                masses = new int[0];
+                intensities = new int[0];
+                flags = new byte[0];
                 return this;
             }
 

@@ -39,8 +39,9 @@ namespace Talrelor.MSDataAccess
             int bufferSize = 25000;
             byte[] data = GetDriftAndCCSCalibrationSettings(bufferSize);
             // ASCII decoding maps any byte above 127 to '?', so settings text should stay 7-bit to
-            // survive a round trip through Open(string).
-            return Encoding.ASCII.GetString(data, 0, data.Length);
+            // survive a round trip through Open(string). The text ends at the native side's NUL.
+            int length = Array.IndexOf(data, (byte)0);
+            return Encoding.ASCII.GetString(data, 0, length < 0 ? data.Length : length);
         }
 
         public double[] RawDriftBinToAlignedDriftTime(double[] rawDriftBins, double[] mzVals)

@@ -23,6 +23,7 @@ namespace Talrelor.MSDataAccess
             using(DataReader r=(DataReader)Factory.CreateDataReader(hpImp))
             {
                 int nPoints = r.GetRTs().Length;
+                int status = 0;
                 times = new double[nPoints];
                 intensities = new double[nPoints];
                 // Skipped for zero scans because taking &times[0] on an empty array throws; both
@@ -36,10 +37,16 @@ namespace Talrelor.MSDataAccess
                             fixed (double* pIntensities = &intensities[0])
                             {
                                 // nPoints goes in as the capacity of both buffers.
-                                HPXicReaderImport.GetSingleXic(_reader, mass, window, pTimes, pIntensities, &nPoints);
+                                status = HPXicReaderImport.GetSingleXic(_reader, mass, window, pTimes, pIntensities, &nPoints);
                             }
                         }
                     }
+                }
+                // A failed extraction gives empty arrays, not zero-filled ones.
+                if (status != 0)
+                {
+                    times = new double[0];
+                    intensities = new double[0];
                 }
                 return this;
             }

@@ -178,7 +178,11 @@ namespace Talrelor.Uep.MSDataAccess
             var contentMetaInfo = PackageMetaInfo.Where(a => a.Value.StreamMap.Count > 0).SelectMany(b => b.Value.StreamMap).ToArray();
 
             //Read from PackageContent.xml - This will give StreamInfo (StreamSetType)
-            var internalIdToPathId = uepParser.ParseInternalStreamIds(_packageFile.ReadFile(@"\PackageContent.xml"));
+            Dictionary<Guid, Guid> internalIdToPathId;
+            using (var contentStream = _packageFile.ReadFile(@"\PackageContent.xml"))
+            {
+                internalIdToPathId = uepParser.ParseInternalStreamIds(contentStream);
+            }
             // Links each external stream id to its path id through the internal id; streams with
             // no entry in PackageContent.xml are dropped, and duplicates keep the first path.
             _externalStreamIdToPathId = contentMetaInfo.Aggregate(new Dictionary<Guid, Guid>(), (dic, a) =>
@@ -263,9 +267,13 @@ namespace Talrelor.Uep.MSDataAccess
             if (_streamMetaInfo != null && _streamMetaInfo.ContainsKey(streamId))
             {
                 // Matches any entry whose name contains the id, excluding metadata; the first
-                // match is hashed. The digest is SHA-1, Base64-encoded (28 characters for 20
-                // bytes).
+                // match is hashed. As in SaveFileDetails, data not stored under the external id
+                // is looked up under its path id. The digest is SHA-1, Base64-encoded (28
+                // characters for 20 bytes).
+                Guid pathId;
                 var list = _packageFile.GetAllFileEntries().Where(a => !a.FileName.Contains("StreamMetaData") && a.FileName.Contains(streamId.ToString("N").ToUpper())).ToList();
+                if (list.Count == 0 && _externalStreamIdToPathId.TryGetValue(streamId, out pathId))
+                    list = _packageFile.GetAllFileEntries().Where(a => !a.FileName.Contains("StreamMetaData") && a.FileName.Contains(pathId.ToString("N").ToUpper())).ToList();
                 //Ideally has to be 1. But may be more in case there are multiple stream sets, starting with the same guid. in that case, pick the first one
                 using (var sourceStream = _packageFile.ReadFile(list[0].FileName))
                 {

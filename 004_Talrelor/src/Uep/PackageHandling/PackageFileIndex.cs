@@ -99,6 +99,7 @@ namespace Talrelor.Uep.PackageHandling
             }
 
             this.filesLookup[fileEntry.FileName] = fileEntry;
+            this.TotalFilesLengthSum += fileEntry.Size;
         }
 
         /// <summary>

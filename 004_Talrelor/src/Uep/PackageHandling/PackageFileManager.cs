@@ -279,28 +279,33 @@ namespace Talrelor.Uep.PackageHandling
             this.isVerifying = true;
             byte[] buffer = new byte[4 * 1024 * 1024]; // 4MB reads to verify the data
             long bytesVerified = 0;
-            foreach (string fileName in this.GetAllFileNames())
+            try
             {
-                if (this.isVerificationCancelled)
+                foreach (string fileName in this.GetAllFileNames())
                 {
-                    break;
-                }
-
-                using (Stream stream = this.ReadFile(fileName))
-                {
-                    int bytesRead = 0;
-                    while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0 && !this.isVerificationCancelled)
+                    if (this.isVerificationCancelled)
                     {
-                        bytesVerified += bytesRead;
-                        if (progressCallback != null)
+                        break;
+                    }
+
+                    using (Stream stream = this.ReadFile(fileName))
+                    {
+                        int bytesRead = 0;
+                        while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0 && !this.isVerificationCancelled)
                         {
-                            progressCallback(bytesVerified);
+                            bytesVerified += bytesRead;
+                            if (progressCallback != null)
+                            {
+                                progressCallback(bytesVerified);
+                            }
                         }
                     }
                 }
             }
-
-            this.isVerifying = false;
+            finally
+            {
+                this.isVerifying = false;
+            }
         }
 
         /// <summary>

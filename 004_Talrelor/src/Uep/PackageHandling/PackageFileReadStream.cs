@@ -131,6 +131,7 @@ namespace Talrelor.Uep.PackageHandling
             hashAlgorithm.TransformFinalBlock(new byte[0], 0, 0);
             string hash = Convert.ToBase64String(hashAlgorithm.Hash, Base64FormattingOptions.None);
             hashAlgorithm.Dispose();
+            this.mainStream.Close();
 
             if (this.totalReadBytes == this.fileEntry.Size)
             {
