@@ -173,6 +173,9 @@ namespace Tests
                 var msms = Assert.IsType<MSMSParameters>(ProcessingParametersFactory.ParseProcXML(twoLevels.Replace("Maldi-MS", "QTOF-MSMS")));
                 Assert.Equal(12.5, msms.FilterPercentage);
                 Assert.Contains("<userParam name=\"Peptide Filter\" value=\"12.5\"/>", msms.GetDaughterMzDataXML(""));
+                var survey = Assert.IsType<MSParameters>(ProcessingParametersFactory.ParseProcXML(SurveyParameters));
+                Assert.Equal(new[] { 785.8426, 0.25, 2.5 }, new[] { survey.CalibrateParameters.ExtLockMass, survey.CalibrateParameters.MassWindow, survey.MaxEntLiteParameters.Threshold });
+                Assert.Contains("value=\"785.8426\"", survey.GetSurveyMzDataXML(""));
                 string mzml = msms.GetDaughterMzML();
                 Assert.Contains("<userParam name=\"Level 1 EXCLUDE_MASS_RANGE START_MASS\" value=\"100.5\"/>", mzml);
                 Assert.Contains("<userParam name=\"Level 1 SPECTRUM_SELECT SPECTRUM_FILTER\" value=\"12.5\"/>", mzml);

@@ -38,7 +38,7 @@ namespace Tests
             Guid set = b.ResultSet("Study");
             b.Result(set, "Run A", new Dictionary<string, string> { { "replicateNumber", "2" } },
                 Channel(Guid.NewGuid(), "MS_SCANNING_BLOCKED", StreamElement("MSScanningStream", msHeader, DataStream(msData)),
-                    ("channelName", "MS"), ("ionisationMode", "+"), ("scanningMethod", "ms")),
+                    ("channelName", "MS"), ("ionisationMode", "+"), ("scanningMethod", "ms"), ("setMass", "500.25")),
                 Channel(Guid.NewGuid(), "IMS_SCANNING_BLOCKED", StreamElement("MSScanningStream", Guid.NewGuid(), new XAttribute("blockRecordCount", 200), DataStream(Guid.NewGuid())),
                     ("ionisationMode", "-"), ("mseLevel", "low"), ("lockMassData", "true")),
                 Channel(Guid.NewGuid(), "MS_SCANNING", StreamElement("MSeBinningStream", binning, Field("lowIndex", "int"), Field("mass", "double"),
@@ -56,7 +56,18 @@ namespace Tests
             string path = builder.Save(TempPath());
             IReader reader = Factory.CreateUepReader(path);
 
-            var set = reader.ReadResultSets().Single();
+            // The package's numbers have a decimal point whatever the machine's culture.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            IResultSet set;
+            try
+            {
+                set = reader.ReadResultSets().Single();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal("Study", set.Name);
             var runA = set.Results.Single(r => r.Name == "Run A");
             var runB = set.Results.Single(r => r.Name == "Run B");
@@ -72,6 +83,7 @@ namespace Tests
                 new object[] { ms.ChannelName, ms.DataType, ms.AcquisitionType, ms.MSMode, ms.ReferenceData });
             Assert.Equal(new object[] { DataType.MS_4D, AcquisitionType.MSE_LOW, AcquisitionMode.NEG, true },
                 new object[] { ims.DataType, ims.AcquisitionType, ims.MSMode, ims.ReferenceData });
+            Assert.Equal(500.25, ms.SetMass);
             Assert.Equal(runA.SectionId, ms.SectionId);
             Assert.Equal(N(msHeader), ms.FileNameHeader);
             Assert.Equal(N(msData), ms.FileNameData);

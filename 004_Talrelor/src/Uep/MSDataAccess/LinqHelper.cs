@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Principal;
 using System.Windows;
 using System.Xml.Schema;
@@ -86,15 +87,14 @@ namespace Talrelor.Uep.MSDataAccess {
         if (typeof(T) == typeof(Double))
         {
             double dVal;
-            // Parsing uses the current culture, so "1.5" may fail under a comma-decimal locale and
-            // yield defaultVal.
-            if (Double.TryParse(val, out dVal))
+            // XML values use a decimal point, so they are parsed with the invariant culture.
+            if (Double.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dVal))
                 return (T)(Object)dVal;
         }
         else if (typeof(T) == typeof(float))
         {
             float fVal;
-            if (float.TryParse(val, out fVal))
+            if (float.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
                 return (T)(Object)fVal;
         }
         else if (typeof(T) == typeof(int))

@@ -4,6 +4,7 @@ namespace Talrelor.Uep.MSDataAccess
 
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -408,7 +409,7 @@ namespace Talrelor.Uep.MSDataAccess
                         double setMass = double.NaN;
                         if (msProperties.ContainsKey("setMass"))
                         {
-                            if (double.TryParse(msProperties["setMass"], out setMass))
+                            if (double.TryParse(msProperties["setMass"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out setMass))
                             {
                                 ((Channel)channel).SetMass = setMass;
                             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -54,37 +55,37 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // attribute; only the empty test matters.
             if (data != null && (!"".Equals(data)))
             {
-                tofResolution = double.Parse(data);
+                tofResolution = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("NP_MULTIPLIER").Trim();
             if (data != null && (!"".Equals(data)))
             {
-                npMultiplier = double.Parse(data);
+                npMultiplier = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("LOCK_MASS_EXT").Trim();
             if (data != null && (!"".Equals(data)))
             {
-                extLockMass = double.Parse(data);
+                extLockMass = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("LOCK_MASS_INT_1").Trim();
             if (data != null && (!"".Equals(data)))
             {
-                intLockMass1 = double.Parse(data);
+                intLockMass1 = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("LOCK_MASS_INT_2").Trim();
             if (data != null && (!"".Equals(data)))
             {
-                intLockMass2 = double.Parse(data);
+                intLockMass2 = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("TOLERANCE").Trim();
             if (data != null && (!"".Equals(data)))
             {
-                massWindow = double.Parse(data);
+                massWindow = double.Parse(data, CultureInfo.InvariantCulture);
             }
 
             data = calElt.GetAttribute("LOCKSPRAY_AVG_SCANS").Trim();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using System.Runtime.Serialization;
 
@@ -68,21 +69,21 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         public ChromatogramParameters(XmlElement chromElt)
         {
             // A missing one of these four attributes makes Parse throw.
-            minPeakWidth = double.Parse(chromElt.GetAttribute("MIN_PEAK_WIDTH").Trim());
-            maxPeakWidth = double.Parse(chromElt.GetAttribute("MAX_PEAK_WIDTH").Trim());
-            expectedPeakWidth = double.Parse(chromElt.GetAttribute("EXPECTED_PEAK_WIDTH").Trim());
+            minPeakWidth = double.Parse(chromElt.GetAttribute("MIN_PEAK_WIDTH").Trim(), CultureInfo.InvariantCulture);
+            maxPeakWidth = double.Parse(chromElt.GetAttribute("MAX_PEAK_WIDTH").Trim(), CultureInfo.InvariantCulture);
+            expectedPeakWidth = double.Parse(chromElt.GetAttribute("EXPECTED_PEAK_WIDTH").Trim(), CultureInfo.InvariantCulture);
             threshold = int.Parse(chromElt.GetAttribute("THRESHOLD").Trim());
 
             buff = chromElt.GetAttribute("START").Trim();
             if (!string.IsNullOrEmpty(buff))
             {
-                start = double.Parse(buff.Trim());
+                start = double.Parse(buff.Trim(), CultureInfo.InvariantCulture);
             }
 
             buff = chromElt.GetAttribute("STOP").Trim();
             if (!string.IsNullOrEmpty(buff))
             {
-                stop = double.Parse(buff.Trim());
+                stop = double.Parse(buff.Trim(), CultureInfo.InvariantCulture);
             }
 
             buff = chromElt.GetAttribute("PEAK_WIDTH_UNIT").Trim();

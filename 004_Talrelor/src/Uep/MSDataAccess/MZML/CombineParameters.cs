@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -106,9 +107,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     }
                     var autoElt = (XmlElement)autoSelectNodes.Item(0);
 
-                    lowMassThreshold = double.Parse(autoElt.GetAttribute("LOW_MASS_THRESHOLD").Trim());
-                    lowIntensityThreshold = double.Parse(autoElt.GetAttribute("LOW_INTENSITY_THRESHOLD").Trim());
-                    highIntensityThreshold = double.Parse(autoElt.GetAttribute("HIGH_INTENSITY_THRESHOLD").Trim());
+                    lowMassThreshold = double.Parse(autoElt.GetAttribute("LOW_MASS_THRESHOLD").Trim(), CultureInfo.InvariantCulture);
+                    lowIntensityThreshold = double.Parse(autoElt.GetAttribute("LOW_INTENSITY_THRESHOLD").Trim(), CultureInfo.InvariantCulture);
+                    highIntensityThreshold = double.Parse(autoElt.GetAttribute("HIGH_INTENSITY_THRESHOLD").Trim(), CultureInfo.InvariantCulture);
                     break;
                 case COMBINE_CENTERED:
                     var centeredNodes = combineElt.GetElementsByTagName("CENTERED");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using System.Runtime.Serialization;
@@ -130,7 +131,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("Deisotope Method",
                                                     "MaxentLite") + Tag.LINE_RETURN);
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold",
-                                                        Convert.ToString(this.mMaxEntLiteHEParameters.Threshold)) + Tag.LINE_RETURN);
+                                                        Convert.ToString(this.mMaxEntLiteHEParameters.Threshold, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Maximum Charges",
                                                         Convert.ToString(this.mMaxEntLiteHEParameters.MaximumCharges)) + Tag.LINE_RETURN);
 			xmlSb.Append(MzParameterConverter.Convert(this.mMaxEntLiteHEParameters.SubtractParameters, strIndent));
@@ -157,7 +158,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("Deisotope Method",
                                                                   "MaxentLite") + Tag.LINE_RETURN);
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold",
-                                                                  Convert.ToString(this.mMaxEntLiteSurveyParameters.Threshold)) + Tag.LINE_RETURN);
+                                                                  Convert.ToString(this.mMaxEntLiteSurveyParameters.Threshold, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Minimum Charges",
                                                         Convert.ToString(this.mMaxEntLiteSurveyParameters.MinimumCharges)) + Tag.LINE_RETURN);
             xmlSb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Maximum Charges",

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -215,9 +216,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // The deisotope method is written as a fixed value because parsing already rejects any
             // method other than MaxentLite.
             sb.Append(strIndent + MzDataConverter.getUserParam("Deisotope Method", "MaxentLite") + Tag.LINE_RETURN);
-            // Converted with the current culture, so the decimal separator of the threshold
-            // depends on the machine's locale.
-            sb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold", Convert.ToString(SurveyMaxEntLiteParameters.Threshold)) + Tag.LINE_RETURN);
+            // Converted with the invariant culture, so the threshold has a decimal point on any
+            // machine.
+            sb.Append(strIndent + MzDataConverter.getUserParam("MaxentLite Threshold", Convert.ToString(SurveyMaxEntLiteParameters.Threshold, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
             sb.Append(MzParameterConverter.Convert(SurveyMaxEntLiteParameters.SubtractParameters, strIndent));
             return sb.ToString();
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -38,7 +39,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             subtractParameters = SubtractParameters.ReadOptional(maxEntElt);
             maximumCharges = int.Parse(maxEntElt.GetAttribute("MAX_NO_OF_CHARGES").Trim());
             minimumCharges = int.Parse(maxEntElt.GetAttribute("MIN_CHARGES_REPORT").Trim());
-            threshold = double.Parse(maxEntElt.GetAttribute("THRESHOLD").Trim());
+            threshold = double.Parse(maxEntElt.GetAttribute("THRESHOLD").Trim(), CultureInfo.InvariantCulture);
             string auto = maxEntElt.GetAttribute("AUTOMATIC_THRESHOLDS").Trim();
             if (auto.Length > 0)
             {

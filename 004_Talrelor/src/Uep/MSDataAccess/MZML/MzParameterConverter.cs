@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace Talrelor.Uep.MSDataAccess.MZML
@@ -17,7 +18,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
         private static void Param(StringBuilder sb, string indent, string name, object value)
         {
-            sb.Append(indent + MzDataConverter.getUserParam(name, System.Convert.ToString(value)) + Tag.LINE_RETURN);
+            sb.Append(indent + MzDataConverter.getUserParam(name, System.Convert.ToString(value, CultureInfo.InvariantCulture)) + Tag.LINE_RETURN);
         }
 
         internal static string Convert(SubtractParameters parameters, string indent)

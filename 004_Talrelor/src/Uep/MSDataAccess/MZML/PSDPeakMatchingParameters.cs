@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -41,10 +42,10 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// </summary>
         public PSDPeakMatchingParameters(XmlElement matchElt)
         {
-            fragIntenThreshold = double.Parse(matchElt.GetAttribute("FRAGMENT_INTENSITY_THRESHOLD").Trim());
-            fragMatchWindow = double.Parse(matchElt.GetAttribute("FRAGMENT_MATCH_WINDOW").Trim());
+            fragIntenThreshold = double.Parse(matchElt.GetAttribute("FRAGMENT_INTENSITY_THRESHOLD").Trim(), CultureInfo.InvariantCulture);
+            fragMatchWindow = double.Parse(matchElt.GetAttribute("FRAGMENT_MATCH_WINDOW").Trim(), CultureInfo.InvariantCulture);
             numberOfPrecursors = int.Parse(matchElt.GetAttribute("NUM_PRECURSORS").Trim());
-            precursorMatchWindow = double.Parse(matchElt.GetAttribute("PRECURSOR_MATCH_WINDOW").Trim());
+            precursorMatchWindow = double.Parse(matchElt.GetAttribute("PRECURSOR_MATCH_WINDOW").Trim(), CultureInfo.InvariantCulture);
             monoisoFragMass = bool.Parse(matchElt.GetAttribute("REPORT_MONOISO_FRAGMENT_MASSES").Trim());
 
             var iniNodes = matchElt.GetElementsByTagName("CAL_INI_FILE");

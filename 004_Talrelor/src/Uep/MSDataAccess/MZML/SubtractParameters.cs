@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -54,7 +55,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
             if (subType != SubtractType.NONE)
             {
-                percentBelow = double.Parse(subtractElt.GetAttribute("BELOW_CURVE").Trim());
+                percentBelow = double.Parse(subtractElt.GetAttribute("BELOW_CURVE").Trim(), CultureInfo.InvariantCulture);
                 order = int.Parse(subtractElt.GetAttribute("POLYNOMIAL_ORDER").Trim());
             }
         }
