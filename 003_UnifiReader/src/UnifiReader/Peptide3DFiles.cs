@@ -14,7 +14,7 @@ namespace UnifiReader
         private readonly IFileInfo resultsFile;
         private const string pep3DSpectrumBin = "_Pep3D_Spectrum.bin";
         private const string peptide3DDone = "Peptide3D.done";
-        private const string mseExtention = ".mse";
+        private const string mseExtension = ".mse";
 
         public Peptide3DFiles(string sampleNameWithReplicateNumber, DirectoryInfo analysisFolder)
         {
@@ -23,7 +23,7 @@ namespace UnifiReader
             sampleNameWithReplicateNumber = ValidFileNameGenerator.GenerateValidFileName(sampleNameWithReplicateNumber);
             // The folder is "<name>.mse"; the results file is "<name>_Pep3D_Spectrum.bin" inside
             // it, beside "Peptide3D.done".
-            resultsFolder = new DirectoryInfo(BuildPath(analysisFolder, sampleNameWithReplicateNumber, mseExtention));
+            resultsFolder = new DirectoryInfo(BuildPath(analysisFolder, sampleNameWithReplicateNumber, mseExtension));
             doneFile = new DiskFileInfo(BuildPath(resultsFolder, peptide3DDone));
             resultsFile = new DiskFileInfo(BuildPath(resultsFolder, sampleNameWithReplicateNumber, pep3DSpectrumBin));
         }

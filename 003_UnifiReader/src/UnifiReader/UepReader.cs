@@ -112,7 +112,7 @@ namespace UnifiReader
         static MSScan ReadMsScan(IScanDescription sd, IAccurateMassChannelReader accMassReader, int scan, int binCount)
         {
             var massesPerBin = new float[binCount][];
-            var intensitesPerBin = new float[binCount][];
+            var intensitiesPerBin = new float[binCount][];
             for (var bin = 0; bin < binCount; bin++)
             {
                 var massList = new double[0];
@@ -132,14 +132,14 @@ namespace UnifiReader
                 // its length is never checked.
                 int size = massList.Length;
                 var massesForBin = massesPerBin[bin] = new float[size];
-                var intensitiesForBin = intensitesPerBin[bin] = new float[size];
+                var intensitiesForBin = intensitiesPerBin[bin] = new float[size];
                 for (var point = 0; point < size; ++point)
                 {
                     massesForBin[point] = (float) massList[point];
                     intensitiesForBin[point] = (float) intensityList[point];
                 }
             }
-            var retval = new MSScan { Intensities = intensitesPerBin, Masses = massesPerBin, ScanDescription = sd };
+            var retval = new MSScan { Intensities = intensitiesPerBin, Masses = massesPerBin, ScanDescription = sd };
 
             return retval;
         }
