@@ -35,7 +35,7 @@ namespace UnifiReader
         /// </summary>
         public static bool HasPeptide3dResults(this IResult result)
         {
-            IChannel lockMasslJect = null, unlockMasslJect = null, lockLockMassCorrectedPeptide = null, unlockLockMassCorrectedPeptide = null;
+            IChannel lowEnergyIsotopePeaksChannel = null, trapIsotopePeaksChannel = null, mseBinningChannel = null, msmsSetMassesChannel = null;
             foreach (var channel in result.Channels)
             {
                 // Matched isotope peak channels skip the other checks via continue. If several match,
@@ -44,7 +44,7 @@ namespace UnifiReader
                 {
                     if (channel.DataType == DataType.ISOTOPE3D_PEAKS)
                     {
-                        lockMasslJect = channel;
+                        lowEnergyIsotopePeaksChannel = channel;
                         continue;
                     }
                 }
@@ -53,18 +53,18 @@ namespace UnifiReader
                 {
                     if (channel.DataType == DataType.ISOTOPE3D_PEAKS)
                     {
-                        unlockMasslJect = channel;
+                        trapIsotopePeaksChannel = channel;
                         continue;
                     }
                 }
 
                 if (channel.DataType == DataType.MSE_BINNING)
-                    lockLockMassCorrectedPeptide = channel;
+                    mseBinningChannel = channel;
                 else if (channel.DataType == DataType.MSMS_SETMASSES)
-                    unlockLockMassCorrectedPeptide = channel;
+                    msmsSetMassesChannel = channel;
             }
 
-            return unlockMasslJect != null && lockMasslJect != null && (unlockLockMassCorrectedPeptide != null || lockLockMassCorrectedPeptide != null);
+            return trapIsotopePeaksChannel != null && lowEnergyIsotopePeaksChannel != null && (msmsSetMassesChannel != null || mseBinningChannel != null);
         }
 
         public static bool IsLockMassCorrected(this IResult result)
