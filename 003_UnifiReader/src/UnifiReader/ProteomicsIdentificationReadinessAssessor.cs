@@ -21,8 +21,8 @@ namespace UnifiReader
                 // Any method other than MS/MS or Unknown is treated as MSᴱ, so readiness follows
                 // the processed flag.
                 default:
-                    var isReadyString = hasDataBeenProcessed ? "Peptide ions can be identified using the built-in MSᴱ Search method." : "The processing required to identify peptide ions from MSᴱ data was not performed before export from UNIFI.";
-                    return new IdentificationReadiness(hasDataBeenProcessed, isReadyString);
+                    var explanation = hasDataBeenProcessed ? "Peptide ions can be identified using the built-in MSᴱ Search method." : "The processing required to identify peptide ions from MSᴱ data was not performed before export from UNIFI.";
+                    return new IdentificationReadiness(hasDataBeenProcessed, explanation);
             }
         }
     }

@@ -119,9 +119,9 @@ namespace UnifiReader
             this.hasPartialLockMassCorrectionData = allSamples.Select(x =>
                 {
                     var countOfAllSamples = x.Count();
-                    var countOfTheUsefulSamples = x.Count(sampleVm => !sampleVm.HasLockMassCorrectionData);
+                    var countOfSamplesWithoutLockMassCorrectionData = x.Count(sampleVm => !sampleVm.HasLockMassCorrectionData);
 
-                    return countOfTheUsefulSamples > 0 && countOfTheUsefulSamples < countOfAllSamples;
+                    return countOfSamplesWithoutLockMassCorrectionData > 0 && countOfSamplesWithoutLockMassCorrectionData < countOfAllSamples;
                 })
                 .ToProperty(this, me => me.HasPartialLockMassCorrectionData);
             // All() is true for an empty list, so this also reads true before any samples are
@@ -578,7 +578,7 @@ namespace UnifiReader
         private List<Inline> BuildMissingLockMassCorrectionDataError(string message)
         {
             // Each list gets its own command that opens the lock-mass correction FAQ.
-            var commandText = new RelayCommand(_ => this.faqLauncher.LearnMoreAboutMissingLockMassCorrectionDataUnifi());
+            var learnMoreCommand = new RelayCommand(_ => this.faqLauncher.LearnMoreAboutMissingLockMassCorrectionDataUnifi());
 
             return new List<Inline>
             {
@@ -586,7 +586,7 @@ namespace UnifiReader
                 new Run(" "),
                 new Hyperlink(new Run(@"Learn more about this"))
                 {
-                    Command = commandText
+                    Command = learnMoreCommand
                 },
                 new Run("."),
             };

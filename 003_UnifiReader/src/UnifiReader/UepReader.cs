@@ -44,7 +44,7 @@ namespace UnifiReader
         public XElement GetConversionDetails()
         {
             var retval = new XElement("conversionDetails");
-            var doc = new XElement("extraParameters", new XAttribute("setName", "ccsParameters"),
+            var extraParameters = new XElement("extraParameters", new XAttribute("setName", "ccsParameters"),
                 rtOrderedReader.AccurateMassReaders.Select(r =>
                 {
                     // Only ion-mobility channels get a drift and CCS handler; other channels emit
@@ -56,7 +56,7 @@ namespace UnifiReader
                             new XCData(handler == null ? "{}" : handler.GetDriftAndCCSCalibrationSettings().Trim(new[] { '\0' })));
                     }
                 }));
-            retval.Add(doc);
+            retval.Add(extraParameters);
             // The info message is added only when every channel is IMS data with a non-null
             // reduced cross-section array; a single non-IMS channel suppresses it, and with no
             // channels All returns true so the message is added.

@@ -56,8 +56,8 @@ namespace UnifiReader
             var vm = new SamplesViewModel { ShouldImportAllSamples = settings.ImportAllSamples };
             var faqLauncher = new FaqLauncher(usageRecorder);
             var selectSamplesPageViewModel = new SelectSamplesPageViewModel(vm, faqLauncher, usageRecorder);
-            var openFileDialog = new SampleReader(readers);
-            var selectExportPackagePageViewModel = new SelectExportPackagePageViewModel(vm, openFileDialog, usageRecorder, exceptionReporter, new UnifiExportPackageBrowser(),
+            var sampleReader = new SampleReader(readers);
+            var selectExportPackagePageViewModel = new SelectExportPackagePageViewModel(vm, sampleReader, usageRecorder, exceptionReporter, new UnifiExportPackageBrowser(),
                 new BusyCursor(), DispatcherScheduler.Current, selectSamplesPageViewModel, 
                 r => r.HasPeptide3dResults(), IdentificationReadinessAssessor, faqLauncher);
             // Requires a running WPF application because the wizard is owned by the main window.
@@ -83,8 +83,8 @@ namespace UnifiReader
         }
         public IEnumerable<ISampleAndResultSet> CreateSamples(string file)
         {
-            var openFileDialog = new SampleReader(readers);
-            return openFileDialog.CreateSamples(file);
+            var sampleReader = new SampleReader(readers);
+            return sampleReader.CreateSamples(file);
         }
 
         static Settings GetSettings()
