@@ -115,10 +115,9 @@ namespace UnifiRawDataReader
 
     public void Dispose()
     {
-      // Every reader is cast, so each one must implement IDisposable.
       foreach (var key in accurateMassReaders.Keys)
       {
-        ((IDisposable)accurateMassReaders[key]).Dispose();
+        accurateMassReaders[key].Dispose();
       }
     }
 

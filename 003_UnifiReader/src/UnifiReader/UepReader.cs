@@ -94,7 +94,7 @@ namespace UnifiReader
                 };
                 // Integer division truncates toward zero, so scan 3 of 7 reports 42; any index
                 // past the last scan is capped at 100 rather than exceeding it.
-                scanDescription.PercentComplete = scanDescription.ScanNumber <= rtOrderedReader.TotalScans - 1 ? (scanDescription.PercentComplete = (scanDescription.ScanNumber * 100 / rtOrderedReader.TotalScans)) : 100;
+                scanDescription.PercentComplete = scanDescription.ScanNumber <= rtOrderedReader.TotalScans - 1 ? (scanDescription.ScanNumber * 100 / rtOrderedReader.TotalScans) : 100;
                 scanDescription.RetentionTime = TimeSpan.FromMinutes(time);
                 // IMS channels are read as 200 drift bins, other channels as a single bin.
                 retval = ReadMsScan(scanDescription, channelReader, scan, channel.DataType == Talrelor.Uep.DataType.MS_4D ? DriftTimeBins : TofBins);
