@@ -44,7 +44,7 @@ namespace UnifiReader
         public XElement GetConversionDetails()
         {
             var retval = new XElement("conversionDetails");
-            var doc = new XElement("extraParameters", new XAttribute("setName", "ccsParameters"),
+            var extraParameters = new XElement("extraParameters", new XAttribute("setName", "ccsParameters"),
                 rtOrderedReader.AccurateMassReaders.Select(r =>
                 {
                     // Only ion-mobility channels get a drift and CCS handler; other channels emit
@@ -56,7 +56,7 @@ namespace UnifiReader
                             new XCData(handler == null ? "{}" : handler.GetDriftAndCCSCalibrationSettings().Trim(new[] { '\0' })));
                     }
                 }));
-            retval.Add(doc);
+            retval.Add(extraParameters);
             // The info message is added only when every channel is IMS data with a non-null
             // reduced cross-section array; a single non-IMS channel suppresses it, and with no
             // channels All returns true so the message is added.
@@ -94,7 +94,7 @@ namespace UnifiReader
                 };
                 // Integer division truncates toward zero, so scan 3 of 7 reports 42; any index
                 // past the last scan is capped at 100 rather than exceeding it.
-                scanDescription.PercentComplete = scanDescription.ScanNumber <= rtOrderedReader.TotalScans - 1 ? (scanDescription.PercentComplete = (scanDescription.ScanNumber * 100 / rtOrderedReader.TotalScans)) : 100;
+                scanDescription.PercentComplete = scanDescription.ScanNumber <= rtOrderedReader.TotalScans - 1 ? (scanDescription.ScanNumber * 100 / rtOrderedReader.TotalScans) : 100;
                 scanDescription.RetentionTime = TimeSpan.FromMinutes(time);
                 // IMS channels are read as 200 drift bins, other channels as a single bin.
                 retval = ReadMsScan(scanDescription, channelReader, scan, channel.DataType == Talrelor.Uep.DataType.MS_4D ? DriftTimeBins : TofBins);
@@ -112,7 +112,7 @@ namespace UnifiReader
         static MSScan ReadMsScan(IScanDescription sd, IAccurateMassChannelReader accMassReader, int scan, int binCount)
         {
             var massesPerBin = new float[binCount][];
-            var intensitesPerBin = new float[binCount][];
+            var intensitiesPerBin = new float[binCount][];
             for (var bin = 0; bin < binCount; bin++)
             {
                 var massList = new double[0];
@@ -132,14 +132,14 @@ namespace UnifiReader
                 // its length is never checked.
                 int size = massList.Length;
                 var massesForBin = massesPerBin[bin] = new float[size];
-                var intensitiesForBin = intensitesPerBin[bin] = new float[size];
+                var intensitiesForBin = intensitiesPerBin[bin] = new float[size];
                 for (var point = 0; point < size; ++point)
                 {
                     massesForBin[point] = (float) massList[point];
                     intensitiesForBin[point] = (float) intensityList[point];
                 }
             }
-            var retval = new MSScan { Intensities = intensitesPerBin, Masses = massesPerBin, ScanDescription = sd };
+            var retval = new MSScan { Intensities = intensitiesPerBin, Masses = massesPerBin, ScanDescription = sd };
 
             return retval;
         }
