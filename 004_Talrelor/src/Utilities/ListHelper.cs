@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Talrelor.Utilities
 {
-    internal static class ListHelper1
+    internal static class ListHelper
     {
         public class KeyEqualityComparer<T> : IEqualityComparer<T>
         {
