@@ -198,28 +198,28 @@ namespace Talrelor.Utilities
         /// </summary>
         public static int BinarySearch<T, M>(this IList<T> array, int index, int length, M value, Func<T, M> mapper, IComparer<M> comparer)
         {
-            int num = index;
-            int num2 = index + length - 1;
-            while (num <= num2)
+            int low = index;
+            int high = index + length - 1;
+            while (low <= high)
             {
-                // Subtraction binds tighter than the shift, so this is num + (num2 - num) / 2.
+                // Subtraction binds tighter than the shift, so this is low + (high - low) / 2.
                 // Working from the difference keeps the sum of both bounds from overflowing int.
-                int num3 = num + (num2 - num >> 1);
-                int num4 = comparer.Compare(mapper(array[num3]), value);
-                if (num4 == 0)
+                int middle = low + (high - low >> 1);
+                int order = comparer.Compare(mapper(array[middle]), value);
+                if (order == 0)
                 {
-                    return num3;
+                    return middle;
                 }
-                if (num4 < 0)
+                if (order < 0)
                 {
-                    num = num3 + 1;
+                    low = middle + 1;
                 }
                 else
                 {
-                    num2 = num3 - 1;
+                    high = middle - 1;
                 }
             }
-            return ~num;
+            return ~low;
         }
         /// <summary>
         /// Lower bound means the first position in [index, index + length) whose key is not less
