@@ -271,7 +271,7 @@ namespace Talrelor.MSDataAccess
          
             // Holds the native return code, not a retention time. Starting at -1 makes zero scans
             // yield an empty array.
-            int rt=-1;
+            int returnCode=-1;
             double[] fieldValues = new double[scanCount];
             if (scanCount > 0)
             {
@@ -279,13 +279,13 @@ namespace Talrelor.MSDataAccess
                 {
                     fixed (double* pFieldValues = &fieldValues[0])
                     {
-                        rt=HPReaderImport.GetScanStatsField(this._reader, fieldName,pFieldValues);
+                        returnCode=HPReaderImport.GetScanStatsField(this._reader, fieldName,pFieldValues);
                     }
                 }
               
             }
             // Any nonzero code gives an empty array, never partially filled values.
-            if (rt==0)
+            if (returnCode==0)
             {
                 return fieldValues;
             }
