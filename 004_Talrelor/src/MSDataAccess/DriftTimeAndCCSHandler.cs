@@ -70,14 +70,14 @@ namespace Talrelor.MSDataAccess
             return alignedDriftTime; 
         }
 
-        public double[] AlignedDriftTimeToRawDriftBin(double[] aligneDriftTime, double[] mzVals)
+        public double[] AlignedDriftTimeToRawDriftBin(double[] alignedDriftTime, double[] mzVals)
         {
             // Same contract as RawDriftBinToAlignedDriftTime: the length comes from
-            // aligneDriftTime, and mzVals must have at least that many entries.
-            double[] rawDriftBin = new double[aligneDriftTime.Length];
+            // alignedDriftTime, and mzVals must have at least that many entries.
+            double[] rawDriftBin = new double[alignedDriftTime.Length];
             unsafe
             {
-                fixed (double* pAlignedDriftTime = &aligneDriftTime[0])
+                fixed (double* pAlignedDriftTime = &alignedDriftTime[0])
                 {
                     fixed (double* pMzVal = &mzVals[0])
                     {
@@ -86,7 +86,7 @@ namespace Talrelor.MSDataAccess
                             DriftAndCCSCalibratorImport.AlignedDriftTimeToRawDriftBin((void*)_calibrator,
                                                                                     pAlignedDriftTime,
                                                                                     pMzVal,
-                                                                                    aligneDriftTime.Length,
+                                                                                    alignedDriftTime.Length,
                                                                                     pRawDriftBin);
                         }
                     }
@@ -135,23 +135,23 @@ namespace Talrelor.MSDataAccess
             return rawDriftTime;
         }
 
-        public double[] AlignedDriftTimeToRawDriftTime(double[] allignedTime, double[] mzVals)
+        public double[] AlignedDriftTimeToRawDriftTime(double[] alignedTime, double[] mzVals)
         {
-            // mzVals must be at least as long as allignedTime, because the native side reads
-            // allignedTime.Length values from each.
-            double[] rawTime = new double[allignedTime.Length];
+            // mzVals must be at least as long as alignedTime, because the native side reads
+            // alignedTime.Length values from each.
+            double[] rawTime = new double[alignedTime.Length];
             unsafe
             {
-                fixed (double* pAllignedTime = &allignedTime[0])
+                fixed (double* pAlignedTime = &alignedTime[0])
                 {
                     fixed (double* pMzVals = &mzVals[0])
                     {
                         fixed (double* pRawTime = &rawTime[0])
                         {
                             DriftAndCCSCalibratorImport.AlignedDriftTimeToRawDriftTime((void*)_calibrator,
-                                                                               pAllignedTime,
+                                                                               pAlignedTime,
                                                                                pMzVals,
-                                                                               allignedTime.Length,
+                                                                               alignedTime.Length,
                                                                                pRawTime);
                         }
                     }
@@ -220,7 +220,7 @@ namespace Talrelor.MSDataAccess
             double[] rawDriftBin = new double[reducedCCS.Length];
             unsafe
             {
-                fixed (double* pReducedCSS = &reducedCCS[0])
+                fixed (double* pReducedCCS = &reducedCCS[0])
                 {
                     fixed (double* pMzVal = &mzVals[0])
                     {
@@ -229,7 +229,7 @@ namespace Talrelor.MSDataAccess
                             fixed (double* pRawDriftBin = &rawDriftBin[0])
                             {
                                 DriftAndCCSCalibratorImport.ReducedCCSToRawDriftBin((void*)_calibrator,
-                                                                                    pReducedCSS,
+                                                                                    pReducedCCS,
                                                                                     pMzVal,
                                                                                     pRts,
                                                                                     reducedCCS.Length,
@@ -388,7 +388,7 @@ namespace Talrelor.MSDataAccess
             public static extern unsafe int GetDriftAndCCSCalibrationSettings(nint ccsCal, byte* data, int bufferSize);
 
             [System.Runtime.InteropServices.DllImport("Talrelor.MSDataAccess.HPReader.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-            public static extern unsafe void RawDriftBinToAlignedDriftTime(void* pCal, double* driftBins, double* mzVals, int size, double* allignedDrift);
+            public static extern unsafe void RawDriftBinToAlignedDriftTime(void* pCal, double* driftBins, double* mzVals, int size, double* alignedDrift);
 
             [System.Runtime.InteropServices.DllImport("Talrelor.MSDataAccess.HPReader.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
             public static extern unsafe void AlignedDriftTimeToRawDriftBin(void* pCal, double* alignedDriftTime, double* mzVals, int size, double* rawDriftBin);

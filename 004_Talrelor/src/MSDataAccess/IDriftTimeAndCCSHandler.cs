@@ -15,9 +15,9 @@ namespace Talrelor.MSDataAccess {
 
         double[] RawDriftBinToAlignedDriftTime(double[] rawDriftBins, double[] mzVals);
 
-        double[] AlignedDriftTimeToRawDriftBin(double[] aligneDriftTime, double[] mzVals);
+        double[] AlignedDriftTimeToRawDriftBin(double[] alignedDriftTime, double[] mzVals);
 
-        double[] AlignedDriftTimeToRawDriftTime(double[] allignedTime, double[] mzVals);
+        double[] AlignedDriftTimeToRawDriftTime(double[] alignedTime, double[] mzVals);
 
         double[] RawDriftTimeAlignedDriftTime(double[] rawDriftTime, double[] mzVals);
 
