@@ -422,7 +422,7 @@ namespace Talrelor.MSDataAccess
             public static extern unsafe void ReducedCCSToCCS(void* pCal, double* reducedCCS, double* mzVals, int* charge, int size, double* ccs);
 
             [System.Runtime.InteropServices.DllImport("Talrelor.MSDataAccess.HPReader.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-            public static extern void DeleteDriftAndCCSCalibrator(nint hpReader);
+            public static extern void DeleteDriftAndCCSCalibrator(nint ccsCal);
         }
         #endregion
     }
