@@ -20,7 +20,7 @@ namespace Talrelor.MSDataAccess
             // The embedded reader's retention times size the output, giving one chromatogram point
             // per scan.
             IntPtr hpImp=HPXicReaderImport.GetXicHPDataReader(_reader);
-            using(DataReader r=(DataReader)Factory.CreateDataReader(hpImp))
+            using(IMSChannelReader r=Factory.CreateDataReader(hpImp))
             {
                 int nPoints = r.GetRTs().Length;
                 int status = 0;
@@ -59,7 +59,7 @@ namespace Talrelor.MSDataAccess
         {
             get 
             {
-                using (DataReader r = (DataReader)Factory.CreateDataReader(HPXicReaderImport.GetXicHPDataReader(_reader)))
+                using (IMSChannelReader r = Factory.CreateDataReader(HPXicReaderImport.GetXicHPDataReader(_reader)))
                 {
                     return r.Status;
                 }
@@ -69,7 +69,7 @@ namespace Talrelor.MSDataAccess
         public double[] GetRTs()
         {
             IntPtr hpImp = HPXicReaderImport.GetXicHPDataReader(_reader);
-            using(DataReader r=(DataReader)Factory.CreateDataReader(hpImp))
+            using(IMSChannelReader r=Factory.CreateDataReader(hpImp))
             {
                 return r.GetRTs();
             }
@@ -80,7 +80,7 @@ namespace Talrelor.MSDataAccess
             int dataLocation = 3;
             this._reader=HPXicReaderImport.CreateFileXicReader(rootDir, string.Empty, channelsFileName, channelId,dataLocation);
             IntPtr hpImp=HPXicReaderImport.GetXicHPDataReader(_reader);
-            using (DataReader r = (DataReader)Factory.CreateDataReader(hpImp))
+            using (IMSChannelReader r = Factory.CreateDataReader(hpImp))
             {
                 
             }
@@ -92,7 +92,7 @@ namespace Talrelor.MSDataAccess
             // Format "N" writes each Guid as 32 hex digits without hyphens, and the result is then
             // upper-cased before it reaches the native call.
             this._reader = HPXicReaderImport.CreateWorkAreaXicReader("LOCALHOST", workId.ToString("N").ToUpper(), itemId.ToString("N").ToUpper(), sectionId.ToString("N").ToUpper(), channelId.ToString("N").ToUpper());
-            IntPtr hpImp = HPXicReaderImport.GetXicHPDataReader(_reader);
+            HPXicReaderImport.GetXicHPDataReader(_reader);
 
             return this;
         }
