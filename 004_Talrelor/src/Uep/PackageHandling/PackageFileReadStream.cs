@@ -67,11 +67,11 @@ namespace Talrelor.Uep.PackageHandling
         /// <summary>
         /// Creates an instance that reads from the given file
         /// </summary>
-        /// <param name="mainFileStream">Name of the package file that is to be read</param>
+        /// <param name="mainFileName">Name of the package file that is to be read</param>
         /// <param name="fileEntry">Information about the file to be read</param>
-        public PackageFileReadStream(string mainFileStream, FileEntry fileEntry)
+        public PackageFileReadStream(string mainFileName, FileEntry fileEntry)
         {
-            this.mainStream = File.Open(mainFileStream, FileMode.Open, FileAccess.Read, FileShare.Read);
+            this.mainStream = File.Open(mainFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             this.fileEntry = fileEntry;
             this.endPosition = fileEntry.StartPosition + fileEntry.Size - 1;
             if (mainStream.Position != fileEntry.StartPosition)
