@@ -15,7 +15,7 @@ namespace Talrelor.Uep.PackageHandling
         #region Private members
         string _sha1Hash;
         string _encryptedSha1Hash;
-        long _indexBufferLength;
+        long _validationInfoBufferLength;
         #endregion /// Private members
 
         #region Public properties
@@ -39,8 +39,8 @@ namespace Talrelor.Uep.PackageHandling
         [XmlIgnore]
         internal long ValidationInfoBufferLength
         {
-            get { return _indexBufferLength; }
-            set { _indexBufferLength = value; }
+            get { return _validationInfoBufferLength; }
+            set { _validationInfoBufferLength = value; }
         } 
         #endregion /// Public properties
 
