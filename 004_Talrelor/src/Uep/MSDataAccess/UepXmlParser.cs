@@ -397,12 +397,12 @@ namespace Talrelor.Uep.MSDataAccess
                         Guid parent;
                         if (chEl.Attribute("parentChannelId") != null && Guid.TryParse(chEl.Attribute("parentChannelId").Value, out parent))
                         {
-                            ((Channel)channel).ParentChannelId = parent;
+                            channel.ParentChannelId = parent;
                         }
                         channel.SectionId = sectionId;
                         if (msProperties.ContainsKey("channelName"))
                         {
-                            ((Channel)channel).ChannelName = msProperties["channelName"];
+                            channel.ChannelName = msProperties["channelName"];
                         }
                         // An unparseable setMass leaves the channel's SetMass unassigned rather
                         // than storing NaN.
@@ -411,7 +411,7 @@ namespace Talrelor.Uep.MSDataAccess
                         {
                             if (double.TryParse(msProperties["setMass"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out setMass))
                             {
-                                ((Channel)channel).SetMass = setMass;
+                                channel.SetMass = setMass;
                             }
                         }
                         if (msProperties.ContainsKey("massType"))
@@ -421,21 +421,21 @@ namespace Talrelor.Uep.MSDataAccess
                             // at its default.
                             if (s == "MHPlus")
                             {
-                                ((Channel)channel).MassType = MassType.MHPlus;
+                                channel.MassType = MassType.MHPlus;
                             }
                             else if (s == "MOverZ")
                             {
-                                ((Channel)channel).MassType = MassType.MOverZ;
+                                channel.MassType = MassType.MOverZ;
                             }
                             else if (s == "MSMSSetMass")
                             {
-                                ((Channel)channel).MassType = MassType.MSMSSetMass;
+                                channel.MassType = MassType.MSMSSetMass;
                             }
                         }
                         if (msProperties.ContainsKey("lockMassData"))
                         {
                             bool lock_;
-                            if (bool.TryParse((string)msProperties["lockMassData"], out lock_))
+                            if (bool.TryParse(msProperties["lockMassData"], out lock_))
                             {
                                 channel.ReferenceData = lock_;
                             }
@@ -445,7 +445,7 @@ namespace Talrelor.Uep.MSDataAccess
                         if (msProperties.ContainsKey("mz"))
                         {
                             double mass;
-                            if (double.TryParse((string)msProperties["mz"], out mass))
+                            if (double.TryParse(msProperties["mz"], out mass))
                             {
                                 channel.ReferenceData = true;
                             }
@@ -453,25 +453,25 @@ namespace Talrelor.Uep.MSDataAccess
                         if (msProperties.ContainsKey("mseBinningChannelId"))
                         {
                             Guid binningChannelId = Guid.Empty;
-                            if (Guid.TryParse((string)msProperties["mseBinningChannelId"], out binningChannelId))
+                            if (Guid.TryParse(msProperties["mseBinningChannelId"], out binningChannelId))
                             {
-                                ((Channel)channel).BinningChannelId = binningChannelId;
+                                channel.BinningChannelId = binningChannelId;
                             }
                         }
                         if (msProperties.ContainsKey("highEnergyAMRTChannelId"))
                         {
                             Guid highChannelId = Guid.Empty;
-                            if (Guid.TryParse((string)msProperties["highEnergyAMRTChannelId"], out highChannelId))
+                            if (Guid.TryParse(msProperties["highEnergyAMRTChannelId"], out highChannelId))
                             {
-                                ((Channel)channel).MSeHighEnergyIso3DChannelId = highChannelId;
+                                channel.MSeHighEnergyIso3DChannelId = highChannelId;
                             }
                         }
                         if (msProperties.ContainsKey("lowEnergyAMRTChannelId"))
                         {
                             Guid lowChannelId = Guid.Empty;
-                            if (Guid.TryParse((string)msProperties["lowEnergyAMRTChannelId"], out lowChannelId))
+                            if (Guid.TryParse(msProperties["lowEnergyAMRTChannelId"], out lowChannelId))
                             {
-                                ((Channel)channel).MSeLowEnergyIso3DChannelId = lowChannelId;
+                                channel.MSeLowEnergyIso3DChannelId = lowChannelId;
                             }
                         }
                         channel.Id = new Guid(chEl.Attribute("id").Value);
@@ -502,22 +502,22 @@ namespace Talrelor.Uep.MSDataAccess
                         // no ChannelReader.
                         if (type == "MSPeakListStream")
                         {
-                            ((Channel)channel).DataType = DataType.PLG_PEAKS;
+                            channel.DataType = DataType.PLG_PEAKS;
                             channel.ChannelReader = this.CreateStreamReader(streamEl);
                         }
                         else if (type == "MSeBinningStream")
                         {
-                            ((Channel)channel).DataType = DataType.MSE_BINNING;
+                            channel.DataType = DataType.MSE_BINNING;
                             channel.ChannelReader = this.CreateStreamReader(streamEl);
                         }
                         else if (type == "AMRTStream")
                         {
-                            ((Channel)channel).DataType = DataType.ISOTOPE3D_PEAKS;
+                            channel.DataType = DataType.ISOTOPE3D_PEAKS;
                             channel.ChannelReader = this.CreateStreamReader(streamEl);
                         }
                         else if (type == "MSMSSetMassStream")
                         {
-                            ((Channel)channel).DataType = DataType.MSMS_SETMASSES;
+                            channel.DataType = DataType.MSMS_SETMASSES;
                             channel.ChannelReader = this.CreateStreamReader(streamEl);
                         }
                         // Child streams are compared with the header stream by Guid value, so
@@ -525,11 +525,11 @@ namespace Talrelor.Uep.MSDataAccess
                         // remaining child becomes the data file.
                         var streams = streamEl.Elements(FromLocalUdf("stream")).Where(a => new Guid(a.Attribute("location").Value) != new Guid(file)).ToList();
 
-                        ((Channel)channel).FileNameHeader = file.ToUpper();
+                        channel.FileNameHeader = file.ToUpper();
 
                         if (streams.Count > 0)
                         {
-                            ((Channel)channel).FileNameData = streams[0].Attribute("location").Value.ToUpper();
+                            channel.FileNameData = streams[0].Attribute("location").Value.ToUpper();
                         }
 
                         channels.Add(channel);
