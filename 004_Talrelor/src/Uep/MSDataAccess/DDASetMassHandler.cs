@@ -74,11 +74,10 @@ namespace Talrelor.Uep.MSDataAccess
             // Starts at -1 so the first precursor gets id 0 after the increment.
             int counter = -1;
 
-            foreach (var interim in candidates)
+            foreach (var candidate in candidates)
             {
                 var precursorProduct = new PrecursorProducts();
                 counter++;
-                var candidate = interim;
                 var amrt = new AMRT();
                 amrt.chargeClusters = new List<ChargeCluster>();
                 var cluster = new Talrelor.Uep.MSDataAccess.ChargeCluster();
@@ -168,10 +167,9 @@ namespace Talrelor.Uep.MSDataAccess
                 var id = ids[setmassindex];
                 if (precursorProducts.ContainsKey(id))
                 {
-                    var temp = precursorProducts[id];
                     // Each set mass id may appear only once among the candidates, or Add throws.
                     // The stored array is a copy of the binning row.
-                    spectra.Add(id, temp.ToArray());
+                    spectra.Add(id, precursorProducts[id].ToArray());
                 }
             }
             return spectra;
@@ -218,14 +216,13 @@ namespace Talrelor.Uep.MSDataAccess
                 var prevAmrts = AMRTHandler.GetAMRTsFromChannel((RecordReader)leAMRTModel.ChannelReader);
                 foreach (var amrt in prevAmrts)
                 {
-                    var tempAmrt = amrt;
-                    var ids = tempAmrt.chargeClusters.SelectMany(cluster => cluster.isotopes).Select(i => i.peakProperties.MassPeakID).ToArray();
+                    var ids = amrt.chargeClusters.SelectMany(cluster => cluster.isotopes).Select(i => i.peakProperties.MassPeakID).ToArray();
                     foreach (var id in ids)
                     {
                         // A peak shared by several AMRTs maps to the first AMRT that lists it.
                         if (!prevIonDictionary.ContainsKey(id))
                         {
-                            prevIonDictionary.Add(id,tempAmrt);
+                            prevIonDictionary.Add(id,amrt);
                         }
                     }
                 }

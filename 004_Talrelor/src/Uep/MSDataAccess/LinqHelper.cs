@@ -31,7 +31,6 @@ namespace Talrelor.Uep.MSDataAccess {
       // unlike the KeyValuePair overload below.
       if (d.ContainsKey(key))
       {
-        TValue v = d[key];
         return d;
       }
       d.Add(key, value);

@@ -49,8 +49,8 @@ namespace Talrelor.Uep.MSDataAccess
         {
             // Result sets come only from top-level items (SubItem false); each read re-parses
             // results and channels from the package.
-            var r1 = _resultSetMetaInfo.Select(a => new ResultSet{Name = a.Value.Name, Id = a.Value.Id}).ToList<IResultSet>();
-            foreach (var rs in r1)
+            var resultSets = _resultSetMetaInfo.Select(a => new ResultSet{Name = a.Value.Name, Id = a.Value.Id}).ToList<IResultSet>();
+            foreach (var rs in resultSets)
             {
                 UpdateResultEntries(rs);
                 foreach (var r in rs.Results)
@@ -58,8 +58,7 @@ namespace Talrelor.Uep.MSDataAccess
                     UpdateChannels(r);
                 }
             }
-            var r2 = r1;
-            return r2;
+            return resultSets;
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace Talrelor.Uep.MSDataAccess
             _streamMetaInfo = contents.Where(a => a.FileName.Contains(@"StreamMetaData.xml"))
                                     .Aggregate(new DictionaryWithDup(), (a, b) =>
             {
-                var key = uepParser.Parse(_packageFile.ReadFile(b.FileName), a, f => { f.Close(); return f; });
+                uepParser.Parse(_packageFile.ReadFile(b.FileName), a, f => { f.Close(); return f; });
                 return a;
             });
 

@@ -29,7 +29,6 @@ namespace Talrelor.Uep.MSDataAccess
 
             // Channels are classified in list order, so when two channels match the same rule the
             // later one wins.
-            string[] names = r.Channels.Select(a => a.ChannelName).ToArray();
             for (int i = 0; i < r.Channels.Count; i++)
             {
                 // Each channel lands in at most one slot; the else-if order matters because an

@@ -263,7 +263,7 @@ namespace Talrelor.Uep.MSDataAccess
             // ToArray forces the lazy Select to run. Without it no stream would be enumerated and
             // guidMap would come back empty. A repeated internalStreamItemId throws from
             // guidMap.Add.
-            XElement[] els = element
+            element
                 .Descendants(XName.Get("stream", xmlns))
                 .Select(e =>
                 {
@@ -336,7 +336,7 @@ namespace Talrelor.Uep.MSDataAccess
                 XElement propertyGroupsEl = sampleEls[0].Element(FromLocalUdf("propertyGroups"));
                 // Every descendant of propertyGroups is folded in by local name, including
                 // container elements, whose Value is the concatenated text of their children.
-                Dictionary<string, string> overridedSampleFields = propertyGroupsEl.Descendants().Aggregate(sampleFields, (a, b) => a.UpdateDictionary(b.Name.LocalName, b.Value));
+                propertyGroupsEl.Descendants().Aggregate(sampleFields, (a, b) => a.UpdateDictionary(b.Name.LocalName, b.Value));
                 // This runs after the property groups, so these two keys end up with the result's
                 // own name and its id in "N" form (32 hex digits, no dashes), whatever the file
                 // held.
