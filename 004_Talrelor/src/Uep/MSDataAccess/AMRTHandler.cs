@@ -296,30 +296,30 @@ namespace Talrelor.Uep.MSDataAccess
 
                     // Collects the positions of peaks tagged with this cluster id. Peaks whose ids
                     // match no cluster are never attached to any cluster.
-                    int[] peakIndices2 = peakClusterIds.Select((a, b) => (a == currentClusterId) ? b : -1).Where(c => c != -1).ToArray();
+                    int[] clusterPeakIndices = peakClusterIds.Select((a, b) => (a == currentClusterId) ? b : -1).Where(c => c != -1).ToArray();
                     // A cluster with no matching peaks gets an empty isotope list, which
                     // GetPreProds then filters out.
-                    amrt.chargeClusters[j].isotopes = new List<IsotopeWrapper>(peakIndices2.Length);
+                    amrt.chargeClusters[j].isotopes = new List<IsotopeWrapper>(clusterPeakIndices.Length);
 
-                    for (int k = 0; k < peakIndices2.Length; k++)
+                    for (int k = 0; k < clusterPeakIndices.Length; k++)
                     {
-                        int peakIndex2 = peakIndices2[k];
+                        int peakIndex = clusterPeakIndices[k];
 
                         amrt.chargeClusters[j].isotopes.Add(new IsotopeWrapper());
                         amrt.chargeClusters[j].isotopes[k].peakProperties = new MassPeak();
-                        amrt.chargeClusters[j].isotopes[k].charge = peakCharges[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].isotopeID = isotopeIds[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].isotopeNumber = isotopeNumbers[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].charge = peakCharges[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].isotopeID = isotopeIds[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].isotopeNumber = isotopeNumbers[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.ChrSNR = 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.Counts = countV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.CountsSD = peakCountsSDV[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.Counts = countV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.CountsSD = peakCountsSDV[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.DriftFWHM = 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTime = (peakDriftTimeV != null && peakIndex2 < peakDriftTimeV.Length) ? peakDriftTimeV[peakIndex2] : 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeInMilliSeconds = (driftTimeMSV != null && peakIndex2 < driftTimeMSV.Length) ? driftTimeMSV[peakIndex2] : 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.CollisionCrossSection = (ccsV != null && peakIndex2 < ccsV.Length) ? ccsV[peakIndex2] : 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.ReducedCollisionCrossSection = (reducedCCSV != null && peakIndex2 < reducedCCSV.Length) ? reducedCCSV[peakIndex2] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTime = (peakDriftTimeV != null && peakIndex < peakDriftTimeV.Length) ? peakDriftTimeV[peakIndex] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeInMilliSeconds = (driftTimeMSV != null && peakIndex < driftTimeMSV.Length) ? driftTimeMSV[peakIndex] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.CollisionCrossSection = (ccsV != null && peakIndex < ccsV.Length) ? ccsV[peakIndex] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.ReducedCollisionCrossSection = (reducedCCSV != null && peakIndex < reducedCCSV.Length) ? reducedCCSV[peakIndex] : 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeEnd = 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeSD = (driftTimeSDV != null && peakIndex2 < driftTimeSDV.Length) ? driftTimeSDV[peakIndex2] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeSD = (driftTimeSDV != null && peakIndex < driftTimeSDV.Length) ? driftTimeSDV[peakIndex] : 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.DriftTimeStart = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.DrSNR = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.filterFlags = 0;
@@ -329,32 +329,32 @@ namespace Talrelor.Uep.MSDataAccess
                         amrt.chargeClusters[j].isotopes[k].peakProperties.HasDriftTime = peakDriftTimeV != null && peakDriftTimeV.Length > 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.HasMSPeakWidth = true;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.HasRetentonTime = true;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.Intensity = intV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.IntensitySD = intSDV[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.Intensity = intV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.IntensitySD = intSDV[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsAccurate = true;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsLockMassCorrected = true;
                         // Every peak is flagged accurate and lock-mass corrected; only isotope
                         // number 0 is flagged monoisotopic.
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.IsMonoisotopic = isotopeNumbers[peakIndex2] == 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.IsMonoisotopic = isotopeNumbers[peakIndex] == 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsSaturated = false;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.Mass = massV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassIndexSD = massSDV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassPeakID = massPeakId[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassSD = massSDV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.Mobility = (peakDriftTimeV != null && peakIndex2 < peakDriftTimeV.Length) ? peakDriftTimeV[peakIndex2] : 0;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.Mass = massV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassIndexSD = massSDV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassPeakID = massPeakId[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.MassSD = massSDV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.Mobility = (peakDriftTimeV != null && peakIndex < peakDriftTimeV.Length) ? peakDriftTimeV[peakIndex] : 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.MSPeakWidth = 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.MsSNR = 0;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTime = rtimeV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterEnd = peakClusterTouchDownRTV[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTime = rtimeV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterEnd = peakClusterTouchDownRTV[peakIndex];
                         // The cluster start and end come from the peak's cluster lift-off and
                         // touch-down vectors; its own start and end from its own times.
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterStart = peakClusterLiftOffRTV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeEnd = peakTouchDownRTV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeFWHM = retTimeFWHMV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeInflectionDown = peakInflectionDownRTV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeInflectionUp = peakInflectionUpRTV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeSD = rtimeSDV[peakIndex2];
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeStart = peakLiftOffRTV[peakIndex2];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeClusterStart = peakClusterLiftOffRTV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeEnd = peakTouchDownRTV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeFWHM = retTimeFWHMV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeInflectionDown = peakInflectionDownRTV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeInflectionUp = peakInflectionUpRTV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeSD = rtimeSDV[peakIndex];
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.RetentionTimeStart = peakLiftOffRTV[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.uncalibratedM_z = 0;
                     }
                 }

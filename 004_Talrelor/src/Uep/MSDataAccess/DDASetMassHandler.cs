@@ -21,7 +21,7 @@ namespace Talrelor.Uep.MSDataAccess
         /// </summary>
         /// <param name="resultName">Name of result directory</param>
         /// <param name="setMassChannel">SetMass Channel data</param>
-        /// <param name="binningChannel1">Binning Channel data</param>
+        /// <param name="binningChannel">Binning Channel data</param>
         /// <param name="heAMRTChannel">He AMRT Channel</param>
         /// <param name="leAMRTChannel">Le AMRT channel</param>
         /// <param name="outputStream">Output stream to write mzml data to</param>
@@ -29,7 +29,7 @@ namespace Talrelor.Uep.MSDataAccess
         /// <param name="hePlGChannel">High Energy PLG Channel</param>
         /// <param name="getStream">Function to retrieve data streams from their Guid</param>
         /// <returns>The output stream holding the mzml data</returns>
-        public static Stream ConvertDDAToBinary(string resultName , IChannel setMassChannel, IChannel leAMRTChannel, IChannel heAMRTChannel, IChannel lePlGChannel, IChannel hePlGChannel, IChannel binningChannel1, Stream outputStream, Func<Guid, Stream> getStream)
+        public static Stream ConvertDDAToBinary(string resultName , IChannel setMassChannel, IChannel leAMRTChannel, IChannel heAMRTChannel, IChannel lePlGChannel, IChannel hePlGChannel, IChannel binningChannel, Stream outputStream, Func<Guid, Stream> getStream)
         {   
             // Every channel reader is initialised before any field is read, because all reads go
             // through getStream.
@@ -39,10 +39,10 @@ namespace Talrelor.Uep.MSDataAccess
             ((RecordReader)hePlGChannel.ChannelReader).Initialise(getStream);
             ((RecordReader)leAMRTChannel.ChannelReader).Initialise(getStream);
             ((RecordReader)heAMRTChannel.ChannelReader).Initialise(getStream);
-            ((RecordReader)binningChannel1.ChannelReader).Initialise(getStream);
+            ((RecordReader)binningChannel.ChannelReader).Initialise(getStream);
             // Product ions are resolved from the high energy AMRT channel using ids from the
             // binning channel.
-            var allData = GetPrecursorProducts(setMassChannel, leAMRTChannel, heAMRTChannel, lePlGChannel, hePlGChannel, binningChannel1);
+            var allData = GetPrecursorProducts(setMassChannel, leAMRTChannel, heAMRTChannel, lePlGChannel, hePlGChannel, binningChannel);
             var mzmlData = new MZMLData();
             mzmlData.AddPrecursorProducts(allData);
             // The mzML is written to the caller's stream, which is returned without being closed
@@ -54,14 +54,14 @@ namespace Talrelor.Uep.MSDataAccess
         /// <summary>
         /// Get List of Precursors product pairs
         /// </summary>        
-        /// <param name="binningChannel1">Binning Channel containing precursor product ids</param>
+        /// <param name="binningChannel">Binning Channel containing precursor product ids</param>
         /// <param name="msmsModel">The MS/MS model Setmass model data</param>
         /// <param name="leAMRTModel">The low energy AMRT model data</param>
         /// <param name="heAMRTModel">The High energy AMRT model data</param>
         /// <param name="lePLGChannel">The Low energy PLG model data</param>
         /// <param name="hePLGChannel">The High energy PLG model data</param>
         /// <returns>List of Precursor product pair without any further information</returns>
-        static List<PrecursorProducts> GetPrecursorProducts(IChannel msmsModel, IChannel leAMRTModel, IChannel heAMRTModel, IChannel lePLGChannel, IChannel hePLGChannel, IChannel binningChannel1)
+        static List<PrecursorProducts> GetPrecursorProducts(IChannel msmsModel, IChannel leAMRTModel, IChannel heAMRTModel, IChannel lePLGChannel, IChannel hePLGChannel, IChannel binningChannel)
         {
             var outputs = new List<PrecursorProducts>();
             var setMasses = GetSetMasses((RecordReader)msmsModel.ChannelReader);
@@ -69,7 +69,7 @@ namespace Talrelor.Uep.MSDataAccess
             var candidates = GetCandidates(lePLGChannel, leAMRTModel, msmsModel, setMasses);
             var heAmrts = AMRTHandler.GetAMRTsFromChannel((RecordReader)heAMRTModel.ChannelReader);
 
-            var binning2 = GetSetMassIdsToProductIdsMap(binningChannel1, setMasses,candidates);
+            var setMassProductIds = GetSetMassIdsToProductIdsMap(binningChannel, setMasses,candidates);
 
             // Starts at -1 so the first precursor gets id 0 after the increment.
             int counter = -1;
@@ -100,10 +100,10 @@ namespace Talrelor.Uep.MSDataAccess
                 // PeakIndex holds the set mass's position in setMasses, not its Id. GetCandidates
                 // sets it from the loop counter.
                 var setMass = setMasses[(int)peakIndex];
-                // Every set mass reached here must have an entry in binning2, or the indexer
+                // Every set mass reached here must have an entry in setMassProductIds, or the indexer
                 // throws. GetSetMassIdsToProductIdsMap only adds ids that had a row in the binning
                 // channel.
-                var productIds = binning2[setMass.Id];
+                var productIds = setMassProductIds[setMass.Id];
                 precursorProduct.Precursor = amrt;
                 // Product ids from the binning channel are treated as 1-based: id 1 reads
                 // heAmrts[0]. An id of 0 or one past the list end throws.

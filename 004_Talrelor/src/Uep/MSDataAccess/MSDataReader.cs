@@ -70,16 +70,16 @@ namespace Talrelor.Uep.MSDataAccess
         {
             // The channel reader receives the serialized offset table in _fileInfoStream rather
             // than the package index.
-            Talrelor.MSDataAccess.IAccurateMassChannelReader args = Talrelor.MSDataAccess.Factory.CreateAccurateMassChannelReader(_uepFile, _fileInfoStream, Guid.Empty, c.SectionId, c.Id);
+            Talrelor.MSDataAccess.IAccurateMassChannelReader channelReader = Talrelor.MSDataAccess.Factory.CreateAccurateMassChannelReader(_uepFile, _fileInfoStream, Guid.Empty, c.SectionId, c.Id);
             // Status 0 means success; any other code is turned into a typed exception, so the
             // trailing return null is never reached.
-            if (args.Status == 0)
+            if (channelReader.Status == 0)
             {
-                return args;
+                return channelReader;
             }
             else
             {
-                ThrowReaderStatusError(args.Status, c);
+                ThrowReaderStatusError(channelReader.Status, c);
             }
 
             return null;
@@ -354,7 +354,7 @@ namespace Talrelor.Uep.MSDataAccess
                     return a;
                 });
 
-                externalToPathId.Aggregate(dict, (xAndb, idToPath) =>
+                externalToPathId.Aggregate(dict, (dic, idToPath) =>
                 {
                     var xmlId = idToPath.Key.ToString("N").ToUpper();
                     var dataId = idToPath.Value.ToString("N").ToUpper();
@@ -365,7 +365,7 @@ namespace Talrelor.Uep.MSDataAccess
                         dict.AddToDictionary(xmlId, binFiles[xmlId]);
                     else
                         dict.AddToDictionary(xmlId, binFiles[dataId]);
-                    return xAndb;
+                    return dic;
                 });
                 
                 // The table is written to memory, rewound and copied, so ms gets a standalone
