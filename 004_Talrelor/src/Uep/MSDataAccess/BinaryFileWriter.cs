@@ -147,8 +147,8 @@ namespace Talrelor.Uep.MSDataAccess
 
             //write structure info
             var tocStruct = new BinaryFormat.StructDescriptor();
-            tocStruct.majorVersion = 1;
-            tocStruct.minorVersion = 0;
+            tocStruct.majorVersion = TOC_MAJOR;
+            tocStruct.minorVersion = TOC_MINOR;
             tocStruct.structLen = (uint)tocSize;
             var tocStructSize = Marshal.SizeOf(tocStruct);
             _outFile.Write(StructToByteArray(tocStruct, tocStructSize), 0, tocStructSize);
@@ -186,8 +186,8 @@ namespace Talrelor.Uep.MSDataAccess
             int schemaHeaderSize = Marshal.SizeOf(sh);
 
             var schHeaderStruct = new BinaryFormat.StructDescriptor();
-            schHeaderStruct.majorVersion = 1;
-            schHeaderStruct.minorVersion = 0;
+            schHeaderStruct.majorVersion = SCHEMA_MAJOR;
+            schHeaderStruct.minorVersion = SCHEMA_MINOR;
             schHeaderStruct.structLen = (uint)schemaHeaderSize;
 
             // Seeks past the reserved TOC lines; they are written later by WriteTocLine as each
@@ -437,8 +437,8 @@ namespace Talrelor.Uep.MSDataAccess
             int tableHeaderSize = Marshal.SizeOf(tableHeader);
 
             var tableStruct = new BinaryFormat.StructDescriptor();
-            tableStruct.majorVersion = 1;
-            tableStruct.minorVersion = 0;
+            tableStruct.majorVersion = DATA_MAJOR;
+            tableStruct.minorVersion = DATA_MINOR;
             tableStruct.structLen = (uint)tableHeaderSize;
 
             int structDescriptorSize = Marshal.SizeOf(tableStruct);
@@ -534,8 +534,8 @@ namespace Talrelor.Uep.MSDataAccess
             int headerSize = Marshal.SizeOf(indexHeader);
 
             var indexStruct = new BinaryFormat.StructDescriptor();
-            indexStruct.majorVersion = 1;
-            indexStruct.minorVersion = 0;
+            indexStruct.majorVersion = INDEX_MAJOR;
+            indexStruct.minorVersion = INDEX_MINOR;
             indexStruct.structLen = (uint)headerSize;
 
             int structDescriptorSize = Marshal.SizeOf(indexStruct);
