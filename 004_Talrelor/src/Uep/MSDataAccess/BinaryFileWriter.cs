@@ -266,7 +266,7 @@ namespace Talrelor.Uep.MSDataAccess
             {
                 // BlockCopy copies raw bytes, so T must be a primitive type. The record size comes
                 // from Marshal.SizeOf, so the two sizes have to agree.
-                Buffer.BlockCopy(array, 0, outArray, 2, (int)(length * recordSize));
+                Buffer.BlockCopy(array, 0, outArray, 2, length * recordSize);
             }
 
             return outArray;
