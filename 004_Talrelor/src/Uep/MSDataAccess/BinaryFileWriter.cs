@@ -752,7 +752,7 @@ namespace Talrelor.Uep.MSDataAccess
                 else
                 {
                     //append to existing table... get the rest of the table info and position
-                    //to the end so we can continue writing. _curDataOffset should already
+                    //to the end so we can continue writing. _currentDataOffset should already
                     //be positioned at the end of the file
                     ReadTableLength(_curRecordHeaderPos, out numRecords);
                 }
@@ -834,7 +834,7 @@ namespace Talrelor.Uep.MSDataAccess
                 else
                 {
                     //append to existing table... get the rest of the table info and position
-                    //to the end so we can continue writing. _curDataOffset should already
+                    //to the end so we can continue writing. _currentDataOffset should already
                     //be positioned at the end of the file
                     ReadTableLength(_curRecordHeaderPos, out numRecords);
                 }

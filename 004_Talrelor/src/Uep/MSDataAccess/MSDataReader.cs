@@ -23,7 +23,7 @@ namespace Talrelor.Uep.MSDataAccess
 
         private IPackageFile _packageFile;
         private Dictionary<Guid, UepExportItem> _resultSetMetaInfo;
-        private DictionaryWithDup /*<string, DataStreamSetType> */ _streamMetaInfo;
+        private DictionaryWithDup /*<Guid, UepStreamExportItem> */ _streamMetaInfo;
         private Dictionary<Guid, Guid> _externalStreamIdToPathId;
 
         #region IReader Methods
