@@ -23,7 +23,7 @@ namespace Talrelor.Uep.MSDataAccess
 
         private IPackageFile _packageFile;
         private Dictionary<Guid, UepExportItem> _resultSetMetaInfo;
-        private DictionaryWithDup /*<string, DataStreamSetType> */ _streamMetaInfo;
+        private DictionaryWithDup /*<Guid, UepStreamExportItem> */ _streamMetaInfo;
         private Dictionary<Guid, Guid> _externalStreamIdToPathId;
 
         #region IReader Methods
@@ -49,8 +49,8 @@ namespace Talrelor.Uep.MSDataAccess
         {
             // Result sets come only from top-level items (SubItem false); each read re-parses
             // results and channels from the package.
-            var r1 = _resultSetMetaInfo.Select(a => new ResultSet{Name = a.Value.Name, Id = a.Value.Id}).ToList<IResultSet>();
-            foreach (var rs in r1)
+            var resultSets = _resultSetMetaInfo.Select(a => new ResultSet{Name = a.Value.Name, Id = a.Value.Id}).ToList<IResultSet>();
+            foreach (var rs in resultSets)
             {
                 UpdateResultEntries(rs);
                 foreach (var r in rs.Results)
@@ -58,8 +58,7 @@ namespace Talrelor.Uep.MSDataAccess
                     UpdateChannels(r);
                 }
             }
-            var r2 = r1;
-            return r2;
+            return resultSets;
         }
 
         /// <summary>
@@ -71,16 +70,16 @@ namespace Talrelor.Uep.MSDataAccess
         {
             // The channel reader receives the serialized offset table in _fileInfoStream rather
             // than the package index.
-            Talrelor.MSDataAccess.IAccurateMassChannelReader args = Talrelor.MSDataAccess.Factory.CreateAccurateMassChannelReader(_uepFile, _fileInfoStream, Guid.Empty, c.SectionId, c.Id);
+            Talrelor.MSDataAccess.IAccurateMassChannelReader channelReader = Talrelor.MSDataAccess.Factory.CreateAccurateMassChannelReader(_uepFile, _fileInfoStream, Guid.Empty, c.SectionId, c.Id);
             // Status 0 means success; any other code is turned into a typed exception, so the
             // trailing return null is never reached.
-            if (args.Status == 0)
+            if (channelReader.Status == 0)
             {
-                return args;
+                return channelReader;
             }
             else
             {
-                ThrowReaderStatusError(args.Status, c);
+                ThrowReaderStatusError(channelReader.Status, c);
             }
 
             return null;
@@ -170,7 +169,7 @@ namespace Talrelor.Uep.MSDataAccess
             _streamMetaInfo = contents.Where(a => a.FileName.Contains(@"StreamMetaData.xml"))
                                     .Aggregate(new DictionaryWithDup(), (a, b) =>
             {
-                var key = uepParser.Parse(_packageFile.ReadFile(b.FileName), a, f => { f.Close(); return f; });
+                uepParser.Parse(_packageFile.ReadFile(b.FileName), a, f => { f.Close(); return f; });
                 return a;
             });
 
@@ -355,7 +354,7 @@ namespace Talrelor.Uep.MSDataAccess
                     return a;
                 });
 
-                externalToPathId.Aggregate(dict, (xAndb, idToPath) =>
+                externalToPathId.Aggregate(dict, (dic, idToPath) =>
                 {
                     var xmlId = idToPath.Key.ToString("N").ToUpper();
                     var dataId = idToPath.Value.ToString("N").ToUpper();
@@ -366,7 +365,7 @@ namespace Talrelor.Uep.MSDataAccess
                         dict.AddToDictionary(xmlId, binFiles[xmlId]);
                     else
                         dict.AddToDictionary(xmlId, binFiles[dataId]);
-                    return xAndb;
+                    return dic;
                 });
                 
                 // The table is written to memory, rewound and copied, so ms gets a standalone
