@@ -7,11 +7,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     public class IntactProteinParameters : ProcessingParameters
     {
         #region Membership data
-        private MaxEntOneParameters sf;
+        private MaxEntOneParameters maxEntParameters;
 
-        private ProtDeconvInputParameters sg;
+        private ProtDeconvInputParameters inputParams;
 
-        private ProtDeconvOutputParameters sh;
+        private ProtDeconvOutputParameters outputParams;
         #endregion
 
         #region Constructor
@@ -28,11 +28,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sf;
+                return this.maxEntParameters;
             }
             set
             {
-                this.sf = value;
+                this.maxEntParameters = value;
             }
         }
 
@@ -42,11 +42,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sg;
+                return this.inputParams;
             }
             set
             {
-                this.sg = value;
+                this.inputParams = value;
             }
         }
 
@@ -56,11 +56,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sh;
+                return this.outputParams;
             }
             set
             {
-                this.sh = value;
+                this.outputParams = value;
             }
         }
         #endregion
@@ -117,7 +117,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
         public static IntactProteinParameters FromXml(string xml)
         {
-            return (IntactProteinParameters)XmlAccessor.DeserializeDataContract<IntactProteinParameters>(xml);
+            return XmlAccessor.DeserializeDataContract<IntactProteinParameters>(xml);
         }
 
         public override string GetSurveyMzML()

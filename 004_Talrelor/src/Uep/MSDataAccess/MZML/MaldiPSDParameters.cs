@@ -10,11 +10,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     public class MaldiPSDParameters : ProcessingParameters
     {
         #region Membership data
-        private CalibrateParameters si;
-        private MaxEntLiteParameters sj;
-        private MassMeasureParameters sk;
+        private CalibrateParameters surveyCalibrateParameters;
+        private MaxEntLiteParameters surveyMaxEntLiteParameters;
+        private MassMeasureParameters daughterMassMeasureParameters;
 
-        private PSDPeakMatchingParameters sl;
+        private PSDPeakMatchingParameters daughterPSDPeakMatchingParameters;
         #endregion
 
         #region Constructor
@@ -31,11 +31,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.si;
+                return this.surveyCalibrateParameters;
             }
             set
             {
-                this.si = value;
+                this.surveyCalibrateParameters = value;
             }
         }
 
@@ -45,11 +45,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sj;
+                return this.surveyMaxEntLiteParameters;
             }
             set
             {
-                this.sj = value;
+                this.surveyMaxEntLiteParameters = value;
             }
         }
 
@@ -59,11 +59,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sk;
+                return this.daughterMassMeasureParameters;
             }
             set
             {
-                this.sk = value;
+                this.daughterMassMeasureParameters = value;
             }
         }
 
@@ -73,11 +73,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             get
             {
-                return this.sl;
+                return this.daughterPSDPeakMatchingParameters;
             }
             set
             {
-                this.sl = value;
+                this.daughterPSDPeakMatchingParameters = value;
             }
         }
         #endregion
@@ -240,7 +240,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
         public static MaldiPSDParameters FromXml(string xml)
         {
-            return (MaldiPSDParameters)XmlAccessor.DeserializeDataContract<MaldiPSDParameters>(xml);
+            return XmlAccessor.DeserializeDataContract<MaldiPSDParameters>(xml);
         }
         #endregion
     }
