@@ -47,10 +47,10 @@ namespace Tests
             Assert.True(spectra.IsMSMS());
             Assert.True(spectra.LockMassCorrected);
             Assert.Equal(2, spectra.PrecursorSpectrum.NumberOfPeaks);
-            Assert.Equal(2.0, spectra.PrecursorSpectrum.GetPeatAtIndex(1).Charge);
+            Assert.Equal(2.0, spectra.PrecursorSpectrum.GetPeakAtIndex(1).Charge);
             var daughter = spectra.GetDaughterSpectrum(2);
             Assert.Equal(600.5, daughter.ParentPeak.Mass);
-            Assert.Equal(new[] { 50.0, 70.0 }, new[] { daughter.GetPeatAtIndex(1).Intensity, daughter.GetPeatAtIndex(2).Intensity });
+            Assert.Equal(new[] { 50.0, 70.0 }, new[] { daughter.GetPeakAtIndex(1).Intensity, daughter.GetPeakAtIndex(2).Intensity });
             var parameters = Assert.IsType<MSParameters>(spectra.ProcessingParameters);
             Assert.Equal(9, parameters.CombineParameters.EndScan);
             Assert.Equal(Params, spectra.Parameters);
@@ -71,8 +71,8 @@ namespace Tests
             Assert.True(spectra.IsMSe());
             var daughter = spectra.GetDaughterSpectrum(7);
             Assert.Equal(2.0, daughter.ParentPeak.Charge);
-            Assert.Equal(new[] { 300.1, 500.3 }, new[] { daughter.GetPeatAtIndex(1).Mass, daughter.GetPeatAtIndex(3).Mass });
-            Assert.Null(daughter.GetPeatAtIndex(2));
+            Assert.Equal(new[] { 300.1, 500.3 }, new[] { daughter.GetPeakAtIndex(1).Mass, daughter.GetPeakAtIndex(3).Mass });
+            Assert.Null(daughter.GetPeakAtIndex(2));
             Assert.Equal(Params, spectra.Parameters);
         }
 
@@ -99,7 +99,7 @@ namespace Tests
                         "<MASS_SPECTRUM TYPE=\"MSMS\"><FORMAT FRAGMENTATION_LEVEL=\"0\"><FIELD POSITION=\"2\" NAME=\"Intensity\"/>" +
                         "<FIELD POSITION=\"1\" NAME=\"Mass\"/></FORMAT><DATA>\n500.25 1000.5\n</DATA></MASS_SPECTRUM>",
                         s => new SpectraImpPeakHandler(s));
-                    var peak = spectra.PrecursorSpectrum.GetPeatAtIndex(1);
+                    var peak = spectra.PrecursorSpectrum.GetPeakAtIndex(1);
                     Assert.Equal(new[] { 500.25, 1000.5 }, new[] { peak.Mass, peak.Intensity });
                 }
             }

@@ -405,9 +405,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 }
 
                 Spectrum daughterSpectrum = new Spectrum();
-                // Relies on GetPeatAtIndex resolving the LE id stored in the bin, which is not
+                // Relies on GetPeakAtIndex resolving the LE id stored in the bin, which is not
                 // shifted for zero-based files.
-                daughterSpectrum.ParentPeak = precursorSpectrum.GetPeatAtIndex(leid);
+                daughterSpectrum.ParentPeak = precursorSpectrum.GetPeakAtIndex(leid);
 
                 daughterSpectrum.AddPeaks(peaks);
 

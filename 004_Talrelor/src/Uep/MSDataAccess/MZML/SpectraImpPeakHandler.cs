@@ -317,7 +317,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 foreach (int leIndex in this._leIndeces)
                 {
                     Spectrum daughterSpectrum = new Spectrum();
-                    daughterSpectrum.ParentPeak = precursorSpectrum.GetPeatAtIndex(leIndex);
+                    daughterSpectrum.ParentPeak = precursorSpectrum.GetPeakAtIndex(leIndex);
                     daughterSpectrum.AddPeaks(this._hePeakCollection);
                     this._spectra.AddDaughterSpectrum(leIndex, daughterSpectrum);
                 }

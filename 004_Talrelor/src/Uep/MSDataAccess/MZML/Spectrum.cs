@@ -186,7 +186,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// </summary>
         /// <param name="peakId">peak index</param>
         /// <returns>peak</returns>
-        public Peak GetPeatAtIndex(int peakId)
+        public Peak GetPeakAtIndex(int peakId)
         {
             Peak peak;
             // Returns null for a missing id instead of throwing.
