@@ -533,7 +533,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 Spectrum spec = spectra.GetDaughterSpectrum(lePeak.PeakId);
 
                 // Get dynamic range values, etc.
-                int count1 = spec == null ? 0 : spec.NumberOfPeaks;
+                int peakCount = spec == null ? 0 : spec.NumberOfPeaks;
                 double lowestMZ = GetMZ(spec, false);
                 double highestMZ = GetMZ(spec, true);
                 double totalIonCurrentValue = GetTotalIonCurrent(spec);
@@ -548,7 +548,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 WriteData("\" index=\"", outStream, false);
                 WriteData(index.ToString(CultureInfo.InvariantCulture), outStream, false);
                 WriteData("\" defaultArrayLength=\"", outStream, false);
-                WriteData(count1.ToString(CultureInfo.InvariantCulture), outStream, false);
+                WriteData(peakCount.ToString(CultureInfo.InvariantCulture), outStream, false);
                 WriteData("\">", outStream, true);
 
 

@@ -578,9 +578,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             string[] data = _data.ToString().Split(charArr);
             int tempSize = data.Length;
             int articleLineCount = 1;
-            foreach (string xx in data)
+            foreach (string line in data)
             {
-                string articleLine = xx.Trim();
+                string articleLine = line.Trim();
                 if (articleLine == null || articleLine.Length == 0)
                 {
                     tempSize--;

@@ -269,7 +269,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // Uses only the level of the last FORMAT read; the other level's list is passed on
             // unfiltered.
             List<string> fields = _formatInfo[_formatFragLevel];
-            List<int> favorites = new List<int>();
+            List<int> indexOfRemovedField = new List<int>();
 
             for (int i = 0; i < fields.Count; i++)
             {
@@ -290,15 +290,15 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 }
                 else
                 {
-                    favorites.Add(i);
+                    indexOfRemovedField.Add(i);
                 }
             }
 
             // Removing from the highest index down keeps the remaining collected indexes valid.
-            for (int i = favorites.Count - 1; i >= 0; i--)
+            for (int i = indexOfRemovedField.Count - 1; i >= 0; i--)
             {
-                int mdeIndex = favorites[i];
-                _formatInfo[_formatFragLevel].RemoveAt(mdeIndex);
+                int remove = indexOfRemovedField[i];
+                _formatInfo[_formatFragLevel].RemoveAt(remove);
             }
         }
 

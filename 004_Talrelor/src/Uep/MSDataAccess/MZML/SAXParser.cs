@@ -54,7 +54,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// <param name="handler">A DefaultHandler containing the specifics of the parse.</param>
         public void Parse(XmlTextReader reader, DefaultHandler handler)
         {
-            Stack atts = new Stack();
+            Stack prefixes = new Stack();
             Locator locator = new Locator();
             errorHandler = handler;
 
@@ -67,7 +67,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 handler.StartDocument();
                 while (reader.Read())
                 {
-                    String nsURI = null;
+                    String prefix = null;
                     locator.LineNumber = reader.LineNumber;
                     locator.ColumnNumber = reader.LinePosition;
                     switch (reader.NodeType)
@@ -75,39 +75,39 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         case XmlNodeType.Element:
                             // A null marker separates this element's prefix declarations on the
                             // stack; they are popped down to it when the element ends.
-                            atts.Push(null);
+                            prefixes.Push(null);
 
-                            Attributes _atts = new Attributes();
+                            Attributes attributes = new Attributes();
                             while (reader.MoveToNextAttribute())
                             {
                                 if (reader.NamespaceURI.Equals(nsDecl))
                                 {
-                                    nsURI = "";
+                                    prefix = "";
                                     if (reader.Prefix == "xmlns")
-                                        nsURI = reader.LocalName;
-                                    atts.Push(nsURI);
-                                    handler.StartPrefixMapping(nsURI, reader.Value);
+                                        prefix = reader.LocalName;
+                                    prefixes.Push(prefix);
+                                    handler.StartPrefixMapping(prefix, reader.Value);
                                 }
                                 else
                                 {
-                                    _atts.Add(new SaxAttribute(reader.Name, reader.NamespaceURI, reader.Value));
+                                    attributes.Add(new SaxAttribute(reader.Name, reader.NamespaceURI, reader.Value));
                                 }
                             }
                             // The reader must return to the element node so its names and
                             // IsEmptyElement describe the element, not the last attribute.
                             reader.MoveToElement();
-                            handler.StartElement(reader.NamespaceURI, reader.LocalName, reader.Name, _atts.TrimArray());
+                            handler.StartElement(reader.NamespaceURI, reader.LocalName, reader.Name, attributes.TrimArray());
                             // An empty element gets no EndElement node from the reader, so its end
                             // is reported here to keep start and end calls paired.
                             if (reader.IsEmptyElement)
                             {
                                 handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
-                                while (atts.Pop() != null) { }
+                                while (prefixes.Pop() != null) { }
                             }
                             break;
                         case XmlNodeType.EndElement:
                             handler.EndElement(reader.NamespaceURI, reader.LocalName, reader.Name);
-                            while (atts.Pop() != null) { }
+                            while (prefixes.Pop() != null) { }
                             break;
 
                         case XmlNodeType.Text:

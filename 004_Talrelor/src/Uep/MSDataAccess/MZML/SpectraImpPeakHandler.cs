@@ -20,7 +20,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// <summary>
         /// peak indices of precursor peaks
         /// </summary>
-        private Collection<int> _leIndeces;
+        private Collection<int> _leIndices;
         /// <summary>
         /// Map of low energy peak indices and associated high energy peak indices
         /// </summary>
@@ -49,7 +49,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
             else
             {
-                _leIndeces.Add(lePeakId);
+                _leIndices.Add(lePeakId);
             }
         }
 
@@ -181,8 +181,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 if (peakIndices.IndexOf(',') != -1)
                 {
                     char[] splitArray = { ',' };
-                    string[] tempIndeces = peakIndices.ToString().Split(splitArray);
-                    foreach (string s in tempIndeces)
+                    string[] tempIndices = peakIndices.ToString().Split(splitArray);
+                    foreach (string s in tempIndices)
                     {
                         this.addPrecursorIonIndex(int.Parse(s));
                     }
@@ -290,7 +290,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             else if (name.Equals("FRAGMENTATION", StringComparison.InvariantCultureIgnoreCase))
             {
                 this._readingHighEnergyData = true;
-                this._leIndeces = new Collection<int>();
+                this._leIndices = new Collection<int>();
 
                 this._data = new StringBuilder();
                 this.extractFragmentationAttributes(atts);
@@ -314,7 +314,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             if (this._readingHighEnergyData)
             {
                 Spectrum precursorSpectrum = this.GetPrecursorSpectrum();
-                foreach (int leIndex in this._leIndeces)
+                foreach (int leIndex in this._leIndices)
                 {
                     Spectrum daughterSpectrum = new Spectrum();
                     daughterSpectrum.ParentPeak = precursorSpectrum.GetPeakAtIndex(leIndex);
