@@ -42,13 +42,13 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 		public ESMSParameters()
 			: base()
 		{
-            DeisoMethod = 0;
+            DeisoMethod = DEISO_NONE;
 		}
 
         public ESMSParameters(String id, String name)
             : base(id, name)
         {
-            DeisoMethod = 0;
+            DeisoMethod = DEISO_NONE;
         }
 
         public ESMSParameters(String id, String name, XmlDocument xmlProcDoc, String rawDataPath, InetAddress rawDataLocation)
@@ -56,7 +56,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             _rawDataPath = rawDataPath;
             _rawDataLocation = rawDataLocation;
-            this.DeisoMethod = 0;
+            this.DeisoMethod = DEISO_NONE;
             this.ParseDocument(xmlProcDoc);
         }
 
@@ -110,7 +110,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 switch (deisotopeNodes.Count)
                 {
                     case 0:
-                        DeisoMethod = 0;
+                        DeisoMethod = DEISO_NONE;
                         break;
                     case 1:
                         XmlElement curnode = (XmlElement)deisotopeNodes.Item(0);
@@ -118,7 +118,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         // or none, throws rather than being skipped.
                         if (curnode != null && "MaxentLite".Equals(curnode.GetAttribute("METHOD")))
                         {
-                            DeisoMethod = 3;
+                            DeisoMethod = DEISO_MAXENT_LITE;
                             XmlNodeList maxentLiteNodes = curnode.GetElementsByTagName("MAXENT_LITE");
 						    if (maxentLiteNodes.Count != 1)
 						    {

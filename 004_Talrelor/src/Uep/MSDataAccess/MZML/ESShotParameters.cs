@@ -78,12 +78,12 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// and stay that way unless set through the properties or deserialization.
         /// </summary>
         [DataMemberAttribute]
-        private Int32 mLEDeisoMethod = 3;
+        private Int32 mLEDeisoMethod = DEISO_MAXENT_LITE;
         [DataMemberAttribute]
         public ThreeDimParameters mThreeDimParameters { get; set; }
 
         [DataMemberAttribute]
-        private Int32 mHEDeisoMethod = 3;
+        private Int32 mHEDeisoMethod = DEISO_MAXENT_LITE;
         [DataMemberAttribute]
         public CombineParameters mCombineHEParameters { get; set; }
 

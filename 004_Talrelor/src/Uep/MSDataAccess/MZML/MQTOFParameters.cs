@@ -133,11 +133,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
         //Survey deiso method --> 0-> None, 1-> Transform, 2-> Maxent3, 3-> MaxentLite, 4-> BayesSpray
         [DataMember]
-        private int _surveyDeisoMethod = 1;
+        private int _surveyDeisoMethod = DEISO_TRANSFORM;
 
         //Daughter deiso method --> 0-> None, 1-> Transform, 2-> Maxent3, 3-> MaxentLite, 4-> BayesSpray
         [DataMember]
-        private int _daughterDeisoMethod = 0;
+        private int _daughterDeisoMethod = DEISO_NONE;
 
         /// <summary>
         /// Summary description for MQTOFParameter.
@@ -257,19 +257,19 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     switch (nlist.Count)
                     {
                         case 0:
-                            this._surveyDeisoMethod = 0;
+                            this._surveyDeisoMethod = DEISO_NONE;
                             break;
                         case 1:
                             {
                                 if ("Transform".Equals(((XmlElement)nlist.Item(0)).
                                     GetAttribute("METHOD")))
                                 {
-                                    _surveyDeisoMethod = 1;
+                                    _surveyDeisoMethod = DEISO_TRANSFORM;
                                 }
                                 else if ("Maxent3".Equals(((XmlElement)nlist.Item(0)).
                                     GetAttribute("METHOD")))
                                 {
-                                    _surveyDeisoMethod = 2;
+                                    _surveyDeisoMethod = DEISO_MAXENT3;
                                     // nlist is reused here, so from now on it holds the child list
                                     // and not the DEISOTOPE list. Maxent3 needs exactly one
                                     // MAXENT3 child inside the DEISOTOPE element.
@@ -289,7 +289,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                                     // The stored code 4 is out of step with the branch order:
                                     // BayesSpray is 4 and MaxentLite is 3, matching the code table
                                     // on the field declarations, not the order of the checks.
-                                    _surveyDeisoMethod = 4;
+                                    _surveyDeisoMethod = DEISO_BAYESSPRAY;
                                     nlist = ((XmlElement)nlist.Item(0)).
                                         GetElementsByTagName("BAYESSPRAY");
                                     if (nlist.Count != 1)
@@ -303,7 +303,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                                 else if ("MaxentLite".Equals(((XmlElement)nlist.Item(0)).
                                     GetAttribute("METHOD")))
                                 {
-                                    _surveyDeisoMethod = 3;
+                                    _surveyDeisoMethod = DEISO_MAXENT_LITE;
                                     nlist = ((XmlElement)nlist.Item(0)).
                                         GetElementsByTagName("MAXENT_LITE");
                                     if (nlist.Count != 1)
@@ -329,7 +329,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     // that the switch just set. With method 0 or 1, exactly one MASS_MEASURE is
                     // required. With methods 2 to 4 it is optional, and more than one still
                     // throws.
-                    if (_surveyDeisoMethod == 1 || _surveyDeisoMethod == 0)
+                    if (_surveyDeisoMethod == DEISO_TRANSFORM || _surveyDeisoMethod == DEISO_NONE)
                     {
                         //then add mass meaure
                         nlist = surveyElement.GetElementsByTagName("MASS_MEASURE");
@@ -413,12 +413,12 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         if ("Transform".Equals(((XmlElement)nlist.Item(0)).
                             GetAttribute("METHOD")))
                         {
-                            _daughterDeisoMethod = 1;
+                            _daughterDeisoMethod = DEISO_TRANSFORM;
                         }
                         else if ("Maxent3".Equals(((XmlElement)nlist.Item(0)).
                             GetAttribute("METHOD")))
                         {
-                            _daughterDeisoMethod = 2;
+                            _daughterDeisoMethod = DEISO_MAXENT3;
                             nlist = ((XmlElement)nlist.Item(0)).
                                 GetElementsByTagName("MAXENT3");
                             if (nlist.Count != 1)
@@ -432,7 +432,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         else if ("BayesSpray".Equals(((XmlElement)nlist.Item(0)).
                             GetAttribute("METHOD")))
                         {
-                            _daughterDeisoMethod = 4;
+                            _daughterDeisoMethod = DEISO_BAYESSPRAY;
                             nlist = ((XmlElement)nlist.Item(0)).
                                 GetElementsByTagName("BAYESSPRAY");
                             if (nlist.Count != 1)
@@ -446,7 +446,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         else if ("MaxentLite".Equals(((XmlElement)nlist.Item(0)).
                             GetAttribute("METHOD")))
                         {
-                            _daughterDeisoMethod = 3;
+                            _daughterDeisoMethod = DEISO_MAXENT_LITE;
                             nlist = ((XmlElement)nlist.Item(0)).
                                 GetElementsByTagName("MAXENT_LITE");
                             if (nlist.Count != 1)
@@ -462,7 +462,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     }
                     else if (nlist.Count == 0)
                     {
-                        _daughterDeisoMethod = 0;
+                        _daughterDeisoMethod = DEISO_NONE;
                     }
                     else
                     {
@@ -473,7 +473,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                     // A daughter mass measure is only read when the method is 0 or 1. For methods
                     // 2 to 4, any MASS_MEASURE under the daughter level is ignored and
                     // DaughterMassMeasureParameters stays null.
-                    if (_daughterDeisoMethod == 1 || _daughterDeisoMethod == 0)
+                    if (_daughterDeisoMethod == DEISO_TRANSFORM || _daughterDeisoMethod == DEISO_NONE)
                     {
                         //then add mass measure
                         nlist = daughterElement.GetElementsByTagName("MASS_MEASURE");

@@ -24,7 +24,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         [DataMember]
         private CalibrateParameters SurveyCalibrateParameters {get; set;}
         [DataMember]
-        private int _surveyDeisoMethod = 0;
+        private int _surveyDeisoMethod = DEISO_NONE;
         [DataMember]
         private MaxEntThreeParameters SurveyMaxEnt3Parameters {get; set;}
         [DataMember]
@@ -40,7 +40,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         [DataMember]
         private CalibrateParameters DaughterCalibrateParameters {get; set;}
         [DataMember]
-        private int _daughterDeisoMethod = 0;
+        private int _daughterDeisoMethod = DEISO_NONE;
         [DataMember]
         private MaxEntThreeParameters DaughterMaxEnt3Parameters {get; set;}
         [DataMember]
@@ -128,18 +128,18 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 switch (deisoNodes.Count)
                 {
                     case 0:
-                        this._surveyDeisoMethod = 0;
+                        this._surveyDeisoMethod = DEISO_NONE;
                         break;
                     case 1:
                         XmlElement deisoNode = (XmlElement)deisoNodes.Item(0);
                         XmlNodeList methodNodes;
                         if (deisoNode != null && "Transform".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._surveyDeisoMethod = 1;
+                            this._surveyDeisoMethod = DEISO_TRANSFORM;
                         }
                         else if (deisoNode != null && "Maxent3".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._surveyDeisoMethod = 2;
+                            this._surveyDeisoMethod = DEISO_MAXENT3;
                             methodNodes = deisoNode.GetElementsByTagName("MAXENT3");
                             if (methodNodes.Count != 1)
                             {
@@ -149,7 +149,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if (deisoNode != null && "BayesSpray".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._surveyDeisoMethod = 4;
+                            this._surveyDeisoMethod = DEISO_BAYESSPRAY;
                             methodNodes = deisoNode.GetElementsByTagName("BAYESSPRAY");
                             if (methodNodes.Count != 1)
                             {
@@ -159,7 +159,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if (deisoNode != null && "MaxentLite".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._surveyDeisoMethod = 3;
+                            this._surveyDeisoMethod = DEISO_MAXENT_LITE;
                             methodNodes = deisoNode.GetElementsByTagName("MAXENT_LITE");
                             if (methodNodes.Count != 1)
                             {
@@ -177,7 +177,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 }
 
                 // Get the mass measure parameters, but only if it is default or transform.
-                if (_surveyDeisoMethod == 1 || _surveyDeisoMethod == 0)
+                if (_surveyDeisoMethod == DEISO_TRANSFORM || _surveyDeisoMethod == DEISO_NONE)
                 {
                     XmlNodeList massMeasureNodes = surveyProcessNode.GetElementsByTagName("MASS_MEASURE");
                     if (massMeasureNodes.Count != 1)
@@ -228,7 +228,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 switch (deisoNodes.Count)
                 {
                     case 0:
-                        this._daughterDeisoMethod = 0;
+                        this._daughterDeisoMethod = DEISO_NONE;
                         break;
                     case 1:
                         XmlElement deisoNode = (XmlElement)deisoNodes.Item(0);
@@ -245,11 +245,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         if (deisoNode != null && "Transform".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._daughterDeisoMethod = 1;
+                            this._daughterDeisoMethod = DEISO_TRANSFORM;
                         }
                         else if (deisoNode != null && "Maxent3".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._daughterDeisoMethod = 2;
+                            this._daughterDeisoMethod = DEISO_MAXENT3;
                             methodNodes = deisoNode.GetElementsByTagName("MAXENT3");
                             if (methodNodes.Count != 1)
                             {
@@ -259,7 +259,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if (deisoNode != null && "BayesSpray".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._daughterDeisoMethod = 4;
+                            this._daughterDeisoMethod = DEISO_BAYESSPRAY;
                             methodNodes = deisoNode.GetElementsByTagName("BAYESSPRAY");
                             if (methodNodes.Count != 1)
                             {
@@ -269,7 +269,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if (deisoNode != null && "MaxentLite".Equals(deisoNode.GetAttribute("METHOD")))
                         {
-                            this._daughterDeisoMethod = 3;
+                            this._daughterDeisoMethod = DEISO_MAXENT_LITE;
                             methodNodes = deisoNode.GetElementsByTagName("MAXENT_LITE");
                             if (methodNodes.Count != 1)
                             {
@@ -288,7 +288,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
 
             // Get the mass measure parameters, but only if it is default or transform.
-            if (this._daughterDeisoMethod == 1 || this._daughterDeisoMethod == 0)
+            if (this._daughterDeisoMethod == DEISO_TRANSFORM || this._daughterDeisoMethod == DEISO_NONE)
             {
                 if (daughterProcessNode != null)
                 {

@@ -32,12 +32,12 @@ namespace Talrelor.Uep.MSDataAccess.MZML
 
         public MSParameters()
         {
-            this.DeisoMethod = 0;
+            this.DeisoMethod = DEISO_NONE;
         }
 
         public MSParameters( string id, string name ) : base( id, name )
         {
-            this.DeisoMethod = 0;
+            this.DeisoMethod = DEISO_NONE;
         }
 
         public MSParameters( string id, string name, XmlDocument xmlProcDoc, string rawDataPath, InetAddress rawDataLocation )
@@ -46,7 +46,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             _rawDataPath = rawDataPath;
             _rawDataLocation = rawDataLocation;
 
-            this.DeisoMethod = 0;
+            this.DeisoMethod = DEISO_NONE;
 
             ParseDocument( xmlProcDoc );
         }
@@ -89,7 +89,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 switch( deisoNodeList.Count )
                 {
                     case 0:
-                        this.DeisoMethod = 0;
+                        this.DeisoMethod = DEISO_NONE;
                         break;
                     case 1:
                         XmlElement deisoElem = (XmlElement)deisoNodeList.Item( 0 );
@@ -100,11 +100,11 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         // MaxentLite, and 0 when DEISOTOPE is absent.
                         if( "Transform".Equals( deisoElem.GetAttribute( "METHOD" ) ) )
                         {
-                            DeisoMethod = 1;
+                            DeisoMethod = DEISO_TRANSFORM;
                         }
                         else if( "Maxent3".Equals( deisoElem.GetAttribute( "METHOD" ) ) )
                         {
-                            this.DeisoMethod = 2;
+                            this.DeisoMethod = DEISO_MAXENT3;
                             XmlNodeList subDeisoElemList = deisoElem.GetElementsByTagName( "MAXENT3" );
                             if( subDeisoElemList.Count != 1 )
                                 throw new ProcessingParametersException( "Wrong number of MAXENT3 nodes in deisotope" );
@@ -112,7 +112,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if( "BayesSpray".Equals( deisoElem.GetAttribute( "METHOD" ) ) )
                         {
-                            DeisoMethod = 4;
+                            DeisoMethod = DEISO_BAYESSPRAY;
                             XmlNodeList subDeisoElemList = deisoElem.GetElementsByTagName( "BAYESSPRAY" );
                             if( subDeisoElemList.Count != 1 )
                                 throw new ProcessingParametersException( "Wrong number of BAYESSPRAY nodes in deisotope" );
@@ -120,7 +120,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         }
                         else if( "MaxentLite".Equals( deisoElem.GetAttribute( "METHOD" ) ) )
                         {
-                            DeisoMethod = 3;
+                            DeisoMethod = DEISO_MAXENT_LITE;
                             XmlNodeList subDeisoElemList = deisoElem.GetElementsByTagName( "MAXENT_LITE" );
                             if( subDeisoElemList.Count != 1 )
                                 throw new ProcessingParametersException( "Wrong number of MAXENT_LITE nodes in deisotope" );
@@ -137,7 +137,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             }
 
             // With no deisotoping or Transform, MASS_MEASURE must appear exactly once.
-            if( DeisoMethod == 1 || DeisoMethod == 0 )
+            if( DeisoMethod == DEISO_TRANSFORM || DeisoMethod == DEISO_NONE )
             {
                 if( levelElem != null )
                 {
