@@ -25,7 +25,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// <summary>
         /// Zero is COMBINE_ALL.
         /// </summary>
-        private static int COMBINE_METHOD_DEF = 0;
+        private static int COMBINE_METHOD_DEF = COMBINE_ALL;
 
         [DataMember]
         private int startScan = START_SCAN_DEF;

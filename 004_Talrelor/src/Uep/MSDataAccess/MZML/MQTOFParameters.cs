@@ -527,7 +527,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             StringBuilder mzML = new StringBuilder();
             //1. Calibrate
-            mzML.Append(MzMLParameterConverter.Convert(1, this.DaughterCalibrateParameters, 2));
+            mzML.Append(MzMLParameterConverter.Convert(1, this.DaughterCalibrateParameters, MzMLParameterConverter.TOF));
 
             //2. Deconvoltion
             mzML.Append(MzMLParameterConverter.Convert(1, this.DaughterMaxEntLiteParameters,
@@ -578,7 +578,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         {
             StringBuilder mzML = new StringBuilder();
             //1. Calibrate
-            mzML.Append(MzMLParameterConverter.Convert(0, this.SurveyCalibrateParameters, 1));
+            mzML.Append(MzMLParameterConverter.Convert(0, this.SurveyCalibrateParameters, MzMLParameterConverter.MALDI));
 
             //2. Deconvoltion
             mzML.Append(MzMLParameterConverter.Convert(0, this.SurveyMaxEntLiteParameters,

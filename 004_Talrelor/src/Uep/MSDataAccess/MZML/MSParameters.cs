@@ -195,8 +195,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             outString.Append( MzMLParameterConverter.Convert( 0, this.MaxEntLiteParameters, this.MaxEnt3Parameters, this.BayesSprayParameters, DeisoMethod ) );
             outString.Append( MzMLParameterConverter.Convert( 0, this.MassMeasureParameters ) );
             // In mzML calibration comes last, after mass measure, unlike the mzData order, and
-            // takes 1 where the two-level class passes TOF.
-            outString.Append( MzMLParameterConverter.Convert( 0, this.CalibrateParameters, 1 ) );
+            // takes MALDI where the two-level class passes TOF.
+            outString.Append( MzMLParameterConverter.Convert( 0, this.CalibrateParameters, MzMLParameterConverter.MALDI ) );
             return outString.ToString();
         }
 

@@ -226,9 +226,9 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         public override string GetSurveyMzML()
         {
             StringBuilder sb = new StringBuilder();
-            // The trailing 3 is passed only for the calibration settings; the data-format output
-            // instead passes the PSD constant.
-            sb.Append(MzMLParameterConverter.Convert(0, SurveyCalibrateParameters, 3));
+            // The PSD type is passed only for the calibration settings; the data-format output
+            // passes the same PSD constant.
+            sb.Append(MzMLParameterConverter.Convert(0, SurveyCalibrateParameters, MzMLParameterConverter.PSD));
             sb.Append(MzMLParameterConverter.Convert(0, SurveyMaxEntLiteParameters));
             return sb.ToString();
         }

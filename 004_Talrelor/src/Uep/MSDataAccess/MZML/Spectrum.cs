@@ -24,7 +24,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
         /// intensity, retention time and charge.
         ///  
         /// </summary>
-        const double InvalidValue = -2147483648;
+        const double InvalidValue = int.MinValue;
 
         //store peak id and peak object key pair information for the spectrum.
         private Dictionary<int, Peak> peakMap;
