@@ -389,7 +389,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                         XmlElement spectrumElt = (XmlElement)nlist.Item(0);
                         if (spectrumElt != null)
                         {
-                            string filterPer = spectrumElt.GetAttribute("SPECTRUM_FILTER").ToString().Trim();
+                            string filterPer = spectrumElt.GetAttribute("SPECTRUM_FILTER").Trim();
                             if (!filterPer.Equals(""))
                             {
                                 this._filterPercentage = Double.Parse(filterPer, CultureInfo.InvariantCulture);

@@ -1073,7 +1073,6 @@ namespace Talrelor.Uep.MSDataAccess.MZML
             // times 5, 3, 4 and startTime true, time goes MaxValue, then 5, then 3. On an empty
             // spectrum the sentinel double.MaxValue or double.MinValue is returned as is.
             spectrum.PeakMap.Values.Select(peak => peak.RetentionTime).Where(rt => (startTime && rt < time) || (!startTime && rt > time))
-                .Select(rt => (double)rt)
                 .ForEach(rt => time = rt);
 
             return time;

@@ -181,7 +181,7 @@ namespace Talrelor.Uep.MSDataAccess.MZML
                 if (peakIndices.IndexOf(',') != -1)
                 {
                     char[] splitArray = { ',' };
-                    string[] tempIndices = peakIndices.ToString().Split(splitArray);
+                    string[] tempIndices = peakIndices.Split(splitArray);
                     foreach (string s in tempIndices)
                     {
                         this.addPrecursorIonIndex(int.Parse(s));
