@@ -7,8 +7,8 @@ namespace Talrelor.Uep.MSDataAccess.MZML
     using System.Xml;
 
     /// <summary>
-    /// This class allows the data contained in an XML document to be accessed in a polling fashion. The starting parse point
-    /// is determined by the offset parameter in the parse method. This class expects an xml formatted stream.
+    /// This class reports the data contained in an XML document to a DefaultHandler, node by node, from the start of
+    /// the reader given to the parse method. This class expects an xml formatted stream.
     /// </summary>
     public class SAXParser
     {
