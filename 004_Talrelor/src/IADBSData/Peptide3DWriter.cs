@@ -30,7 +30,7 @@ namespace IADBSData
 			bool ionsToBinaryFile)
 		{
 			DbSchema schema = new DbSchema("Spectrum", 1, 0);
-			schema.AddTableSchema(typeof(AcquistionParameters));
+			schema.AddTableSchema(typeof(AcquisitionParameters));
 			schema.AddTableSchema(typeof(InstrumentInfo));
 			schema.AddTableSchema(typeof(FunctionParameter));
 			schema.AddTableSchema(typeof(PeakDetectParameter));
@@ -46,7 +46,7 @@ namespace IADBSData
 			using (BinaryFileWriter writer = new BinaryFileWriter(outputStream, schema))
 			{
 				writer.AddTable(
-					new AcquistionParameters
+					new AcquisitionParameters
 						{
 							inputFile = resultName,
 							hasIMS = false

@@ -328,7 +328,7 @@ namespace Talrelor.Uep.MSDataAccess
                         // 0.
                         amrt.chargeClusters[j].isotopes[k].peakProperties.HasDriftTime = peakDriftTimeV != null && peakDriftTimeV.Length > 0;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.HasMSPeakWidth = true;
-                        amrt.chargeClusters[j].isotopes[k].peakProperties.HasRetentonTime = true;
+                        amrt.chargeClusters[j].isotopes[k].peakProperties.HasRetentionTime = true;
                         amrt.chargeClusters[j].isotopes[k].peakProperties.Intensity = intV[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IntensitySD = intSDV[peakIndex];
                         amrt.chargeClusters[j].isotopes[k].peakProperties.IsAccurate = true;

@@ -113,10 +113,10 @@ namespace Talrelor.Uep.MSDataAccess
                         return list;
                     });
 
-                var tolerence = 0.01;
+                var tolerance = 0.01;
                 // Duplicate products are merged within a 0.01 tolerance. An empty product list
                 // skips the call and yields an empty array.
-                var lists = productAmrts.Count > 0 ? productAmrts.RemoveDuplicates(tolerence) : new List<AMRT>();
+                var lists = productAmrts.Count > 0 ? productAmrts.RemoveDuplicates(tolerance) : new List<AMRT>();
                 precursorProduct.Products = lists.ToArray();
                 outputs.Add(precursorProduct);
             }
@@ -480,7 +480,7 @@ namespace Talrelor.Uep.MSDataAccess
             
             // Optional:            
             IList<double> rtFWHMVector = null, rtStartVector = null, rtEndVector = null;
-            IList<double> rtBaseLineStartVecor = null, rtBaseLineEndVector = null;
+            IList<double> rtBaseLineStartVector = null, rtBaseLineEndVector = null;
             IList<double> rtInflectionUpVector = null, rtInflectionDownVector = null;
             
             if (getRTLimits)
@@ -488,7 +488,7 @@ namespace Talrelor.Uep.MSDataAccess
                 rtFWHMVector = rdr.ReadFieldDouble("rtFWHMVector");
                 rtStartVector = rdr.ReadFieldDouble("retentionTimeStartVector");
                 rtEndVector = rdr.ReadFieldDouble("retentionTimeEndVector");
-                rtBaseLineStartVecor = rdr.ReadFieldDouble("retentionTimeBaselineStartVector");
+                rtBaseLineStartVector = rdr.ReadFieldDouble("retentionTimeBaselineStartVector");
                 rtBaseLineEndVector = rdr.ReadFieldDouble("retentionTimeBaselineEndVector");
                 rtInflectionUpVector = rdr.ReadFieldDouble("retentionTimeInflectionUpVector");
                 rtInflectionDownVector = rdr.ReadFieldDouble("retentionTimeInflectionDownVector");
@@ -598,9 +598,9 @@ namespace Talrelor.Uep.MSDataAccess
                 {
                     p.RetentionTimeEnd = rtEndVector[i];
                 }
-                if (rtBaseLineStartVecor != null)
+                if (rtBaseLineStartVector != null)
                 {
-                    p.RetentionTimeClusterStart = rtBaseLineStartVecor[i];
+                    p.RetentionTimeClusterStart = rtBaseLineStartVector[i];
                 }
                 if (rtBaseLineEndVector != null)
                 {

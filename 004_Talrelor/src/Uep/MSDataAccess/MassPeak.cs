@@ -109,7 +109,7 @@ namespace Talrelor.Uep.MSDataAccess
             this.MsSNR = other.MsSNR;
             this.DrSNR = other.DrSNR;
             // The setters above set the presence flags, so the source's flags are copied last.
-            this.HasRetentonTime = other.HasRetentonTime;
+            this.HasRetentionTime = other.HasRetentionTime;
             this.HasDriftTime = other.HasDriftTime;
             this.HasMSPeakWidth = other.HasMSPeakWidth;
         }
@@ -385,7 +385,7 @@ namespace Talrelor.Uep.MSDataAccess
         /// element it assigns it through the setter, which restores this flag to true.
         /// </summary>
         [XmlIgnoreAttribute]
-        public bool HasRetentonTime
+        public bool HasRetentionTime
         {
             get { return hasRetentionTime; }
             set { hasRetentionTime = value; }
@@ -393,7 +393,7 @@ namespace Talrelor.Uep.MSDataAccess
 
         /// <summary>
         /// Any assignment, including 0, marks the peak as having a retention time. Clearing the
-        /// flag needs an explicit HasRetentonTime = false after the value is set.
+        /// flag needs an explicit HasRetentionTime = false after the value is set.
         /// </summary>
         public double RetentionTime
         {

@@ -5,7 +5,7 @@ namespace Talrelor.Uep.MSDataAccess.Schema
     [TableName("AcquistionParameters")]
     [TableVersion(1, 0)]
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    internal class AcquistionParameters
+    internal class AcquisitionParameters
     {
         /// <summary>
         /// Fixed width, so that the record stays fixed length; longer names are cut.
